@@ -1,0 +1,17 @@
+namespace ValriRen.NVR.Networking {
+    /// <summary>
+    /// Outcome of an image request; each member names a different result.
+    /// </summary>
+    public enum ImageState
+    {
+        ImageData,
+        VideoLoss,
+        /// <summary>
+        /// Reading beyond the end of a search is reported apart from Error.
+        /// </summary>
+        AttemptToReadPastEndOfSearch,
+        ImageRequestTimeout,
+        Error,
+        MessageImage
+    }
+}

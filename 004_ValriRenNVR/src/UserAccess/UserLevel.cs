@@ -1,0 +1,12 @@
+namespace ValriRen.NVR.UserAccess
+{
+    public enum UserLevel
+    {
+        Administrator,
+        Standard,
+        /// <summary>
+        /// Disabled is a level here, not a separate flag.
+        /// </summary>
+        Disabled
+    }
+}

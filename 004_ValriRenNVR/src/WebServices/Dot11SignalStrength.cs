@@ -1,0 +1,21 @@
+namespace WebServices {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "3.0.4506.2152")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public enum Dot11SignalStrength {
+        
+        None,
+        
+        [System.Xml.Serialization.XmlEnumAttribute("Very Bad")]
+        VeryBad,
+        
+        Bad,
+        
+        Good,
+        
+        [System.Xml.Serialization.XmlEnumAttribute("Very Good")]
+        VeryGood,
+        
+        Extended,
+    }
+}

@@ -1,0 +1,14 @@
+namespace WebServices {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "3.0.4506.2152")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public enum Dot11StationMode {
+        
+        [System.Xml.Serialization.XmlEnumAttribute("Ad-hoc")]
+        Adhoc,
+        
+        Infrastructure,
+
+        Extended,
+    }
+}

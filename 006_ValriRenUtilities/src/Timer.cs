@@ -1,0 +1,26 @@
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace ValriRen.Utilities {
+    public class Timer
+    {
+        public static event PauseProgressDelegate PauseProgress;
+
+        /// <summary>
+        /// A busy loop that pumps messages, so UI events and handlers can run during the pause and
+        /// a CPU core stays busy. PauseProgress gets the elapsed milliseconds on each pass. Zero or
+        /// negative values return at once.
+        /// </summary>
+        public static void Pause(int milliseconds)
+        {
+            Stopwatch timer = new Stopwatch();
+            timer.Start();
+            while ( timer.ElapsedMilliseconds < milliseconds )
+            {
+                Application.DoEvents();
+                if ( PauseProgress != null)PauseProgress(timer.ElapsedMilliseconds);
+            }
+            timer.Stop();
+        }
+    }
+}
