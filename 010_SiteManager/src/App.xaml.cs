@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using ValriRen.Server.Divis;
 using System.Windows.Threading;
 using System.IO;
 using ValriRen.NVR;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CysaDex
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using ValriRen.Utilities;
+using Xunit;
+
+namespace ValriRen.Tests.Utilities
+{
+    /// <summary>
+    /// Commandline reads the process's own arguments, so these tests parse the test host's command line
+    /// (vstest starts it as "testhost --port N --endpoint … --role client …").
+    /// </summary>
+    public class CommandlineTests
+    {
+        [Fact]
+        public void ASwitchCollectsTheValuesThatFollowIt()
+        {
+            string[] args = Environment.GetCommandLineArgs();
+            int index = Array.IndexOf(args, "--port");
+            Assert.True(index > 0 && index + 1 < args.Length, "the test host has a --port argument");
+
+            Commandline commandline = new Commandline();
+            commandline.Identifier = "-";
+            commandline.ReParse();
+
+            Assert.Equal(args[index + 1], commandline.GetArgument("-port", "none"));
+            Assert.Equal(int.Parse(args[index + 1]), commandline.GetArgument("-port", -1));
+            Assert.Equal(args.Skip(index + 1).TakeWhile(a => !a.StartsWith("-")), commandline.Arguments["-port"]);
+        }
+
+        [Fact]
+        public void GetArgumentFallsBackForAMissingSwitchAndForANonNumber()
+        {
+            string[] args = Environment.GetCommandLineArgs();
+            int index = Array.IndexOf(args, "--role");
+            Assert.True(index > 0 && index + 1 < args.Length, "the test host has a --role argument");
+
+            Commandline commandline = new Commandline();
+            commandline.Identifier = "-";
+            commandline.ReParse();
+
+            Assert.Equal(7, commandline.GetArgument("-no-such-switch", 7));
+            Assert.Equal("fallback", commandline.GetArgument("-no-such-switch", "fallback"));
+            Assert.Equal(7, commandline.GetArgument("-role", 7));
+        }
+    }
+}
