@@ -46,6 +46,11 @@ namespace ValriRen.WPF.Utilities
         public class DateSelectionChangedEventArgs : EventArgs
         {
             public DateTime Date { get; set; }
+
+            /// <summary>
+            /// Set by the raiser when the handler should move to the exact time of Date, not only to its day.
+            /// </summary>
+            public bool AttemptMoveToExactTime { get; set; }
         }
         /// <summary>
         /// This class holds appearance information for a day, 

@@ -6,7 +6,6 @@ namespace ValriRen.WCF.Utilities
     using System.Collections.Generic;
     using System.Linq;
     using System.ServiceModel;
-    using ValriRen.WCF.IServiceContractBase;
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true, AddressFilterMode = AddressFilterMode.Any)]
     public class BasicServiceContract : IBasicServiceContract, IServiceContractBase

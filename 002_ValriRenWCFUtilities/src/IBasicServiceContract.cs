@@ -1,6 +1,5 @@
 namespace ValriRen.WCF.Utilities
 {
-    using ValriRen.WCF.IServiceContractBase;
     using System.ServiceModel;
 
     [ServiceContract]

@@ -7,6 +7,16 @@ namespace ValriRen.WCF.Utilities
         AccessDenied = 0,
         RequestFailure = 1,
         RequestSuccess = 2,
+        Unverified = 3,
+        CommunicationFailure = 4,
+        Success = RequestSuccess,
+        Positive = RequestSuccess,
+        AlreadyLoggedIn = RequestSuccess,
+        Generic = RequestFailure,
+        Negative = RequestFailure,
+        InvalidLogin = Unverified,
+        ConnectionFailed = CommunicationFailure,
+        NoResult = CommunicationFailure,
     }
 
     public class ServiceResult

@@ -8,13 +8,14 @@ namespace ValriRen.WCF.Utilities
     using System.ServiceModel.Channels;
     using System.ServiceModel.Security;
     using System.ServiceModel.Description;
-    using ValriRen.WCF.IServiceContractBase;
 
     public enum WCFServiceType
     {
         NetTcp = 0,
         InterProcess = 1,
-        REST = 2
+        REST = 2,
+        CLIP = 3,
+        NetPipe = InterProcess
     }
 
     public delegate ServiceResult OnServiceMessageSecurityExceptionCallBackDelegate(Object state);
@@ -59,7 +60,7 @@ namespace ValriRen.WCF.Utilities
                     {
                         the_result.Message = "Failed To Connect";
                         the_result.ExtendedMessage = this.ErrorMessage;
-                        the_result.Result = ServiceResultType.RequestFailure;
+                        the_result.Result = ServiceResultType.CommunicationFailure;
                     }
                 }
                 catch (MessageSecurityException mse)
@@ -72,7 +73,7 @@ namespace ValriRen.WCF.Utilities
                 {
                     the_result.Message = "Request Failure";
                     the_result.ExtendedMessage = ex.Message;
-                    the_result.Result = ServiceResultType.RequestFailure;
+                    the_result.Result = (ex is TimeoutException || (ex is CommunicationException && !(ex is FaultException))) ? ServiceResultType.CommunicationFailure : ServiceResultType.RequestFailure;
                 }
 
                 the_count += 1;
@@ -119,7 +120,7 @@ namespace ValriRen.WCF.Utilities
                     {
                         the_result.Message = "Failed To Connect";
                         the_result.ExtendedMessage = this.ErrorMessage;
-                        the_result.Result = ServiceResultType.RequestFailure;
+                        the_result.Result = ServiceResultType.CommunicationFailure;
                     }
                 }
                 catch (MessageSecurityException mse)
@@ -132,7 +133,7 @@ namespace ValriRen.WCF.Utilities
                 {
                     the_result.Message = "Request Failure";
                     the_result.ExtendedMessage = ex.Message;
-                    the_result.Result = ServiceResultType.RequestFailure;
+                    the_result.Result = (ex is TimeoutException || (ex is CommunicationException && !(ex is FaultException))) ? ServiceResultType.CommunicationFailure : ServiceResultType.RequestFailure;
                 }
 
                 the_count += 1;
@@ -285,6 +286,7 @@ namespace ValriRen.WCF.Utilities
                 switch (this.ServiceType)
                 {
                     case WCFServiceType.NetTcp:
+                    case WCFServiceType.CLIP:
                         var b1 = new NetTcpBinding();
                         b1.MaxReceivedMessageSize = this.MaximumMessageSize;
                         b1.ReaderQuotas.MaxArrayLength = this.MaximumMessageSize;

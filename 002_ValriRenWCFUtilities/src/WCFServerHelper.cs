@@ -164,6 +164,7 @@ namespace ValriRen.WCF.Utilities
                 switch (this.ServiceType)
                 {
                     case WCFServiceType.NetTcp:
+                    case WCFServiceType.CLIP:
                         var b1 = new NetTcpBinding(SecurityMode.None);
                         b1.MaxReceivedMessageSize = this.MaximumMessageSize;
                         b1.ReaderQuotas.MaxArrayLength = this.MaximumMessageSize;

@@ -8,6 +8,11 @@ using System.Diagnostics;
 
 namespace ValriRen.Utilities
 {
+    /// <summary>
+    /// Receives the bytes held since the last flush and the same bytes as text.
+    /// </summary>
+    public delegate void OnDataFlushDelegate(byte[] data, string chars);
+
     public class ByteBuffer
     {
         #region Constants
@@ -242,7 +247,7 @@ namespace ValriRen.Utilities
             Array new_array = Array.CreateInstance(type, new_size);
             // Example: when 10 elements are resized to 4, only the first 4 are copied; growing to
             // a larger size leaves the extra slots at their default values.
-            int copyLength = Math.Min(length, new_size);
+            int copyLength = System.Math.Min(length, new_size);
             if (copyLength > 0) Array.Copy(old_array, new_array, copyLength);
             return new_array;
         }

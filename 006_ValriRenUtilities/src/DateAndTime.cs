@@ -1,7 +1,7 @@
 using System;
 
 namespace ValriRen.Utilities {
-    public class DateAndTime
+    public static class DateAndTime
     {
         #region DATE AND TIME FAR SAVE OPERATIONS
         /// <summary>
@@ -49,24 +49,24 @@ namespace ValriRen.Utilities {
             return temp_3;
         }
 
-        public static DateTime DateTimeTime(DateTime datetime, int hour, int minute,int second, int millisecond)
+        public static DateTime DateTimeTime(this DateTime datetime, int hour, int minute,int second, int millisecond)
         {
             // Keeps the date and replaces the time. The Kind becomes Unspecified, and out-of-range
             // parts throw ArgumentOutOfRangeException.
             return new DateTime(datetime.Year, datetime.Month, datetime.Day, hour, minute, second, millisecond);
         }
 
-        public static DateTime DateTimeTime(DateTime datetime, int hour, int minute, int second)
+        public static DateTime DateTimeTime(this DateTime datetime, int hour, int minute, int second)
         {
             return new DateTime(datetime.Year, datetime.Month, datetime.Day, hour, minute, second);
         }
 
-        public static DateTime DateTimeTime(DateTime datetime, int hour, int minute)
+        public static DateTime DateTimeTime(this DateTime datetime, int hour, int minute)
         {
             return new DateTime(datetime.Year, datetime.Month, datetime.Day, hour, minute,0);
         }
 
-        public static DateTime DateTimeTime(DateTime datetime, int hour)
+        public static DateTime DateTimeTime(this DateTime datetime, int hour)
         {
             return new DateTime(datetime.Year, datetime.Month, datetime.Day, hour, 0,0);
         }

@@ -20,7 +20,7 @@ namespace ValriRen.Utilities
         /// GetDiskFreeSpaceEx returns a nonzero value on success. A failure or an exception leaves
         /// all three outputs at 0.
         /// </summary>
-        public bool GetUNCFreeSpace(string uncpath, out long bytes_free, out long total_bytes, out long total_bytes_free)
+        public bool GetUNCFreeSpace(string uncpath, ref long bytes_free, ref long total_bytes, ref long total_bytes_free)
         {
             bool Result = false;
             // bytes_free is the space available to the calling user, which can be less than
@@ -36,9 +36,43 @@ namespace ValriRen.Utilities
                         Result = true;
                 }
                 catch (Exception)
-                { }
+                {
+                    // kernel32 is missing (Mono on Linux) or failed: the drive that holds the path gives the figures.
+                    Result = false;
+                }
+                if (!Result)
+                    Result = _GetDriveFreeSpace(uncpath, ref bytes_free, ref total_bytes, ref total_bytes_free);
             }
             return Result;
+        }
+
+        /// <summary>
+        /// Reads the free and total space of the mounted drive whose root is the longest prefix of the full path.
+        /// </summary>
+        private bool _GetDriveFreeSpace(string path, ref long bytes_free, ref long total_bytes, ref long total_bytes_free)
+        {
+            try
+            {
+                string full_path = System.IO.Path.GetFullPath(path);
+                System.IO.DriveInfo drive = null;
+                foreach (System.IO.DriveInfo candidate in System.IO.DriveInfo.GetDrives())
+                {
+                    string root = candidate.RootDirectory.FullName;
+                    if (full_path.StartsWith(root, StringComparison.OrdinalIgnoreCase) && (drive == null || root.Length > drive.RootDirectory.FullName.Length) && candidate.IsReady)
+                        drive = candidate;
+                }
+                if (drive == null)
+                    return false;
+
+                bytes_free = drive.AvailableFreeSpace;
+                total_bytes = drive.TotalSize;
+                total_bytes_free = drive.TotalFreeSpace;
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         [System.Runtime.InteropServices.DllImport("kernel32")]

@@ -2,6 +2,11 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace ValriRen.Utilities {
+    /// <summary>
+    /// Receives the milliseconds elapsed so far on each pass of Timer.Pause.
+    /// </summary>
+    public delegate void PauseProgressDelegate(long elapsed_ms);
+
     public class Timer
     {
         public static event PauseProgressDelegate PauseProgress;

@@ -7,6 +7,16 @@ using System.Windows.Forms;
 namespace ValriRen.Utilities.Drive
 {
 	/// <summary>
+	/// Receives the drive that was inserted.
+	/// </summary>
+	public delegate void DiskInsertedDelegate(DriveInfo drive_info);
+
+	/// <summary>
+	/// Receives the drive that was ejected.
+	/// </summary>
+	public delegate void DiskEjectedDelegate(DriveInfo drive_info);
+
+	/// <summary>
 	/// Raises DiskInserted or DiskEjected for drives of DetectDriveType; a form must pass its
 	/// WndProc messages to FilterWndProcMessage.
 	/// </summary>

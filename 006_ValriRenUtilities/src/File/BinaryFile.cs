@@ -28,6 +28,11 @@ namespace ValriRen.Utilities.File
 
 
     /// <summary>
+    /// Reports the progress of a copy; setting cancel stops it.
+    /// </summary>
+    public delegate void CopyProgressDelegate(int percentage, long size, long bytes_copied, byte[] buffer, ref bool cancel);
+
+    /// <summary>
     /// Provides binary file reading facilities
     /// </summary>
     public class BinaryFile
@@ -157,7 +162,7 @@ namespace ValriRen.Utilities.File
                     _Size = _filestream_read.Length;
                     // Rounds up so a short last chunk counts: 20000 / 8000 = 2.5 gives 3, and an
                     // empty file gives 0. A later change to BufferSize does not update it.
-                    _BufferTotal = (int)Math.Ceiling(((double)_Size / (double)_BufferSize));
+                    _BufferTotal = (int)System.Math.Ceiling(((double)_Size / (double)_BufferSize));
                     result = true;
                 }
             }

@@ -82,7 +82,7 @@ namespace ValriRen.Utilities.Logging
 
                     for (int x = 0; x < all_files.Length; x++)
                     {
-                        File.Delete(all_files[x]);
+                        System.IO.File.Delete(all_files[x]);
                     }
                 }
                 catch (Exception)

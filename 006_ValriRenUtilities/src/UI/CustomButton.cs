@@ -5,6 +5,11 @@ using System.IO;
 
 namespace ValriRen.Utilities.UI
 {
+    /// <summary>
+    /// Receives the picture box of the button that was clicked.
+    /// </summary>
+    public delegate void CustomButtonClicked(PictureBox sender);
+
     public class CustomButton
     {
         private PictureBox _picturebox; // conatins refernce to the picture box administered

@@ -157,7 +157,7 @@ namespace ValriRen.Utilities.UI
             if (m.Msg == WM_PAINT)
             {
                 //gain access to the canvas for drawing
-                Graphics g = Graphics.FromHwnd(this.Handle);
+                System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(this.Handle);
 
                 //create a paint event
                 PaintEventArgs e = new PaintEventArgs(g, new Rectangle(0, 0, this.Width, this.Height));
@@ -178,7 +178,7 @@ namespace ValriRen.Utilities.UI
             base.OnPaint(e);
 
             //get access to the graphics control
-            Graphics g = e.Graphics;
+            System.Drawing.Graphics g = e.Graphics;
 
             //get the range of displayed dates
             _range = GetDisplayRange(false);

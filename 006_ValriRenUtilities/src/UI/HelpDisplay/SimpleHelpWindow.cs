@@ -7,6 +7,16 @@ using System.IO;
 namespace ValriRen.Utilities.UI.HelpDisplay
 {
     /// <summary>
+    /// The format of a help document.
+    /// </summary>
+    public enum DisplayFormat
+    {
+        BasicText,
+        RichText,
+        Html
+    }
+
+    /// <summary>
     /// simple window that shows a help document as text, rich text or html
     /// </summary>
     public class SimpleHelpUserInterface : Form
@@ -193,7 +203,7 @@ namespace ValriRen.Utilities.UI.HelpDisplay
                 string stringErrorMsg = @"Help File Not Found!";
                 try
                 {
-                    if (File.Exists(filename))
+                    if (System.IO.File.Exists(filename))
                     {
                         if (displayformat == DisplayFormat.RichText)
                         {
@@ -224,7 +234,7 @@ namespace ValriRen.Utilities.UI.HelpDisplay
                 string stringErrorMsg = @"Help File Not Found! ";
                 try
                 {
-                    if (File.Exists(filename))
+                    if (System.IO.File.Exists(filename))
                     {
                         // format the uri.
                         string str = Path.GetFullPath(filename);
@@ -271,7 +281,7 @@ namespace ValriRen.Utilities.UI.HelpDisplay
             bool result = false;
             try
             {
-                if (File.Exists(filename))
+                if (System.IO.File.Exists(filename))
                 {
                     using (StreamReader sr = new StreamReader(filename))
                     {

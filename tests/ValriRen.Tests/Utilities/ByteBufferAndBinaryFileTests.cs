@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Diagnostics;
+using System.Threading;
+using ValriRen.Utilities;
+using ValriRen.Utilities.File;
+using Xunit;
+
+namespace ValriRen.Tests.Utilities
+{
+    public class ByteBufferAndBinaryFileTests
+    {
+        [Fact]
+        public void ByteBufferFlushesWhatWasAddedAfterTheIdleTimeout()
+        {
+            ByteBuffer buffer = new ByteBuffer { MinimumFlushSize = 1000, NoActivityFlushTimeOut = 200 };
+            string flushed = null;
+            byte[] flushed_bytes = null;
+            Stopwatch idle = Stopwatch.StartNew();
+            long flushed_after = -1;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            buffer.OnDataFlush += (data, chars) =>
+            {
+                if (done.IsSet)
+                    return;
+                flushed_after = idle.ElapsedMilliseconds;
+                flushed_bytes = data;
+                flushed = chars;
+                done.Set();
+            };
+
+            buffer.Add("abcdef");
+
+            Assert.True(done.Wait(5000));
+            Assert.True(flushed_after >= 190, flushed_after.ToString());
+            Assert.Equal("abcdef", flushed);
+            Assert.Equal(new byte[] { 97, 98, 99, 100, 101, 102 }, flushed_bytes);
+        }
+
+        [Fact]
+        public void CopyFileCopiesAndReportsProgressUpToAHundred()
+        {
+            string source = Path.GetTempFileName();
+            string target = source + ".copy";
+            try
+            {
+                byte[] content = Enumerable.Range(0, 20000).Select(i => (byte)(i % 251)).ToArray();
+                File.WriteAllBytes(source, content);
+                BinaryFile file = new BinaryFile();
+                int last_percentage = -1;
+                file.CopyProgress += (int percentage, long size, long bytes_copied, byte[] chunk, ref bool cancel) => last_percentage = percentage;
+
+                Assert.True(file.CopyFile(source, target, true));
+
+                Assert.Equal(content, File.ReadAllBytes(target));
+                Assert.Equal(100, last_percentage);
+            }
+            finally
+            {
+                File.Delete(source);
+                File.Delete(target);
+            }
+        }
+
+        [Fact]
+        public void CancelInCopyProgressStopsTheCopy()
+        {
+            string source = Path.GetTempFileName();
+            string target = source + ".copy";
+            try
+            {
+                File.WriteAllBytes(source, new byte[20000]);
+                BinaryFile file = new BinaryFile();
+                file.CopyProgress += (int percentage, long size, long bytes_copied, byte[] chunk, ref bool cancel) => cancel = true;
+
+                Assert.False(file.CopyFile(source, target, true));
+
+                Assert.NotEqual(string.Empty, file.ErrorMessage);
+                Assert.True(new FileInfo(target).Length < 20000);
+            }
+            finally
+            {
+                File.Delete(source);
+                File.Delete(target);
+            }
+        }
+    }
+}
