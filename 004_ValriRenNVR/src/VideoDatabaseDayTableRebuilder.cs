@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.NVR
 {

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Diagnostics;
 
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 using ValriRen.NVR.Utilities;
 

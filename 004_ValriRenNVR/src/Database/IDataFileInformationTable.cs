@@ -1,4 +1,4 @@
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Utilities;
 
 namespace ValriRen.NVR.Database

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Xceed.Wpf.Toolkit;
 using System.ServiceModel.Web;
 using System.ServiceModel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.NVR.Database
 {

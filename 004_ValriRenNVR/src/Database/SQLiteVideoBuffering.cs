@@ -1,6 +1,5 @@
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Utilities;
-using ValriRen.NVR.WCF.DataContracts.Responses;
 using ValriRen.WCF.Utilities;
 using System;
 using System.Collections.Generic;

@@ -20,7 +20,7 @@ namespace ValriRen.NVR.Database
         public int RequestTimeout { get; set; }
 
         private ValriRen.NVR.Database.LowLevel.FileSystemIO _filesystem_io = new LowLevel.FileSystemIO();
-        private Database.LowLevel.Constants _constants = new LowLevel.Constants();
+        private Constants _constants = new Constants();
         
         /// <summary>
         /// Setup and get ready to work with the database.
@@ -43,7 +43,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult CreateDataPath(string location, int percentage_of_freespace,out string datapath)
         {
-            LowLevel.DataPathWriter dpw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dpw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dpw.Create(location,percentage_of_freespace,out datapath);
 
             _WriteToLog(LoggingBase.LogActivityType.Information, "CreateDataPath", "Started create : " + location + ", % of free space to use : " + percentage_of_freespace.ToString() + ", result : " + result.IsSuccess.ToString());
@@ -72,7 +72,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult CreateDataPath(string location, long space_to_use,out string datapath)
         {
-            LowLevel.DataPathWriter dpw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dpw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dpw.Create(location, space_to_use, out datapath);
 
             _WriteToLog(LoggingBase.LogActivityType.Information, "CreateDataPath", "Started create : " + location + ", space to use : " + space_to_use.ToString() + ", result : " + result.IsSuccess.ToString());
@@ -96,12 +96,12 @@ namespace ValriRen.NVR.Database
         /// <returns></returns>
         public IOResult ExpandDataPath(string datapath_name, long space_to_add)
         {
-            LowLevel.DataPathWriter dpw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dpw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dpw.ExpandDataPath(datapath_name, space_to_add);
 
             if (result.IsSuccess)
             {
-                LowLevel.DataPathReader dr = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+                DataPathReader dr = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
                 result = dr.GetSystemTable(datapath_name);
 
                 
@@ -116,7 +116,7 @@ namespace ValriRen.NVR.Database
                     result.Set(st != null);
                     if (result.IsSuccess)
                     {
-                        LowLevel.MasterIndexWriter mi = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+                        MasterIndexWriter mi = new MasterIndexWriter(_iorequest_group.DatabaseID);
 
                         //As part of masterindex update, update free space successful, so use datatpath id with success result.
                         mi.SetSelectedDatapathResult(st.DatapathID, new IOResult(IOResult.DatabaseResult.Success,string.Empty));
@@ -137,7 +137,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult AddNewDataPath(string datapath_name)
         {
-            LowLevel.MasterIndexWriter mi = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+            MasterIndexWriter mi = new MasterIndexWriter(_iorequest_group.DatabaseID);
             IOResult result = mi.AddNewDataPath(datapath_name);
 
             _WriteToLog(LoggingBase.LogActivityType.Information, "AddNewDataPath", "Path : " + datapath_name + ", result : " + result.IsSuccess.ToString());
@@ -148,7 +148,7 @@ namespace ValriRen.NVR.Database
                 int datapath_id = result.GetDataProperty<int>(0);
 
                 //Save the datapath id back to the system table in the new datapath root folder.
-                LowLevel.DataPathWriter pd = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+                DataPathWriter pd = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
 
                 // If this step keeps failing, the master index still holds the record while the
                 // datapath's own system table lacks the id.
@@ -180,7 +180,7 @@ namespace ValriRen.NVR.Database
         /// </summary>
         public IOResult AddExistingDataPath(string datapath_name)
         {
-            LowLevel.DataPathReader dr = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dr = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dr.GetSystemTable(datapath_name);
 
             if (result.IsSuccess)
@@ -201,13 +201,13 @@ namespace ValriRen.NVR.Database
 
                     //We need to change the database id in the system file.
 
-                    LowLevel.MasterIndexWriter mi = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+                    MasterIndexWriter mi = new MasterIndexWriter(_iorequest_group.DatabaseID);
                     result = mi.AddExistingDataPath(dpi);
 
                     //Only continue if the add existing datapath was successful.
                     if (result.IsSuccess)
                     {
-                        LowLevel.DataPathWriter dpw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+                        DataPathWriter dpw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
                         result = dpw.UpdateDatabaseID(datapath_name);
                     }
                 }
@@ -229,7 +229,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult GetDatabaseID(string datapath, out string database_id)
         {
-            LowLevel.DataPathReader dr = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dr = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dr.GetSystemTable(datapath);
 
             database_id = string.Empty;
@@ -258,7 +258,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult GetDatapaths(out List<LowLevel.DatapathInformation> datapaths)
         {
-            LowLevel.MasterIndexReader mi = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi = new MasterIndexReader(_iorequest_group.DatabaseID);
             return mi.GetDatapaths(out datapaths);
 
         }
@@ -271,7 +271,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult GetDatapathName(int datapath_id,out string datapath)
         {
-            LowLevel.MasterIndexReader mi = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi = new MasterIndexReader(_iorequest_group.DatabaseID);
             return mi.GetDatapathFromID(datapath_id, out datapath);
         }
 
@@ -283,7 +283,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult GetDatapathName(long data_id, out string datapath)
         {
-            LowLevel.MasterIndexReader mi = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi = new MasterIndexReader(_iorequest_group.DatabaseID);
 
             int datapath_id = 0;
             int record_id = 0;
@@ -305,12 +305,12 @@ namespace ValriRen.NVR.Database
 
             //Remove it from the masterindex..
 
-            LowLevel.MasterIndexWriter mi = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+            MasterIndexWriter mi = new MasterIndexWriter(_iorequest_group.DatabaseID);
             mi.RemoveDataPath(dpi);
 
             //Ask the datapath hander to remove all of the datapath information.
 
-            LowLevel.DataPathWriter dr = new ValriRen.NVR.Database.LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dr = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dr.DeleteDataPath(dpi.DatapathName);
 
 
@@ -326,10 +326,10 @@ namespace ValriRen.NVR.Database
         {
             // Unlike DeleteDatapath, this closes the datapath instead of deleting it, so its files
             // stay on disk and it can be added back later with AddExistingDataPath.
-            LowLevel.MasterIndexWriter mwt = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+            MasterIndexWriter mwt = new MasterIndexWriter(_iorequest_group.DatabaseID);
             mwt.RemoveDataPath(dpi);
 
-            LowLevel.DataPathWriter dw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             return dw.CloseDataPath(dpi.DatapathName);
         }
 
@@ -343,7 +343,7 @@ namespace ValriRen.NVR.Database
         {
             _WriteToLog(LoggingBase.LogActivityType.DebugData, "Upgrading legacy datafile, " + datapath + @"\" + dfileinfo.Datafilename);
 
-            LowLevel.DataPathWriter dp = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dp = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dp.UpgradeDataFileFromLegacy(datapath, dfileinfo);
 
             return result;
@@ -360,8 +360,8 @@ namespace ValriRen.NVR.Database
             LowLevel.DatapathInformation dpi = null;
             IOResult result = new IOResult();
 
-            LowLevel.MasterIndexReader dm = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
-            LowLevel.MasterIndexWriter mi = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+            MasterIndexReader dm = new MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexWriter mi = new MasterIndexWriter(_iorequest_group.DatabaseID);
 
             //The data add might fail if the datapath has <=10MB free space, a datafile is 10MB.
 
@@ -387,7 +387,7 @@ namespace ValriRen.NVR.Database
                     _WriteToLog(LoggingBase.LogActivityType.DebugData, "AddData", "Datapath issued : " + dpi.ToString() + ", result : " + result.Result.ToString());
 
                     //Now try to add to the datapath.
-                    LowLevel.DataPathWriter dw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+                    DataPathWriter dw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
                     result = dw.AddDataFile(dpi.DatapathName, dfileinfo);
                     if (result.IsSuccess)
                     {
@@ -496,7 +496,7 @@ namespace ValriRen.NVR.Database
 
             General.ConvertFromDataID(data_id, out datapath_id, out record_id);
 
-            LowLevel.MasterIndexReader mi_reader = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi_reader = new MasterIndexReader(_iorequest_group.DatabaseID);
             IOResult result;
             string datapath;
             result = mi_reader.GetDatapathFromID(datapath_id, out datapath);
@@ -548,8 +548,8 @@ namespace ValriRen.NVR.Database
             IOResult result = new IOResult();
 
             //Get the datapath.
-            LowLevel.MasterIndexReader mi_reader = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            MasterIndexReader mi_reader = new MasterIndexReader(_iorequest_group.DatabaseID);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             string datapath = string.Empty;
 
             result = mi_reader.GetDatapathFromID(datapath_id, out datapath);
@@ -588,7 +588,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult FindData(int datapath_id, out LowLevel.IndexIO.DatafileInfo[] datafiles)
         {
-            LowLevel.MasterIndexReader mi_reader = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi_reader = new MasterIndexReader(_iorequest_group.DatabaseID);
             string datapath = string.Empty;
             datafiles = new Database.LowLevel.IndexIO.DatafileInfo[0];
 
@@ -596,16 +596,16 @@ namespace ValriRen.NVR.Database
 
             if (result.IsSuccess)
             {
-                LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+                DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
                 // The handler's timeout is passed on here, because listing a whole datapath can
                 // outlast the reader's own default.
                 dp_reader.RequestTimeout = RequestTimeout;
                 // Placeholders are left out, so only user data is listed. Placeholders are fetched
                 // separately by FindPlaceholders.
-                result = dp_reader.GetDataFiles(datapath, new[] {LowLevel.DatafileTypes.Other,
-                                                                  LowLevel.DatafileTypes.Picture,
-                                                                  LowLevel.DatafileTypes.Sound,
-                                                                  LowLevel.DatafileTypes.Video });
+                result = dp_reader.GetDataFiles(datapath, new[] {DatafileTypes.Other,
+                                                                  DatafileTypes.Picture,
+                                                                  DatafileTypes.Sound,
+                                                                  DatafileTypes.Video });
 
                 if (result.IsSuccess)
                 {
@@ -637,12 +637,12 @@ namespace ValriRen.NVR.Database
             datafiles = new Database.LowLevel.IndexIO.DatafileInfo[0];
             IOResult result = new IOResult();
 
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             dp_reader.RequestTimeout = RequestTimeout;
-            result = dp_reader.GetDataFiles(datapath, new[] {LowLevel.DatafileTypes.Other,
-                                                                  LowLevel.DatafileTypes.Picture,
-                                                                  LowLevel.DatafileTypes.Sound,
-                                                                  LowLevel.DatafileTypes.Video });
+            result = dp_reader.GetDataFiles(datapath, new[] {DatafileTypes.Other,
+                                                                  DatafileTypes.Picture,
+                                                                  DatafileTypes.Sound,
+                                                                  DatafileTypes.Video });
 
             if (result.IsSuccess)
             {
@@ -661,7 +661,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome, actual return is in properties 'result', bool.</returns>
         public IOResult DateExists(string datapath, DateTime date)
         {
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             dp_reader.RequestTimeout = RequestTimeout;
             IOResult result = dp_reader.DateExistsInDB(datapath, date);
 
@@ -703,7 +703,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome, actual return is in properties 'result', bool.</returns>
         public IOResult DateExists(DateTime date)
         {
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             dp_reader.RequestTimeout = RequestTimeout;
 
             List<LowLevel.DatapathInformation> datapaths;
@@ -750,15 +750,15 @@ namespace ValriRen.NVR.Database
             datafiles = new Database.LowLevel.IndexIO.DatafileInfo[0];
             IOResult result = new IOResult();
 
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             dp_reader.RequestTimeout = RequestTimeout;
             // Unlike FindData, the legacy read also includes placeholders, so the list matches
             // every file the old index described.
-            result = dp_reader.GetDataFilesFromLegacyIndex(datapath, new[] {LowLevel.DatafileTypes.Other,
-                                                                  LowLevel.DatafileTypes.Picture,
-                                                                  LowLevel.DatafileTypes.Sound,
-                                                                  LowLevel.DatafileTypes.Video,
-                                                                  LowLevel.DatafileTypes.Placeholder });
+            result = dp_reader.GetDataFilesFromLegacyIndex(datapath, new[] {DatafileTypes.Other,
+                                                                  DatafileTypes.Picture,
+                                                                  DatafileTypes.Sound,
+                                                                  DatafileTypes.Video,
+                                                                  DatafileTypes.Placeholder });
 
             if (result.IsSuccess)
             {
@@ -782,7 +782,7 @@ namespace ValriRen.NVR.Database
             datafiles = new Database.LowLevel.IndexIO.DatafileInfo[0];
             IOResult result = new IOResult();
 
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             dp_reader.RequestTimeout = RequestTimeout;
             result = dp_reader.GetDataFileByNameLegacyIndex(datapath, datafile_name);
 
@@ -804,7 +804,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult FindPlaceholders(int datapath_id, out LowLevel.IndexIO.DatafileInfo[] datafiles)
         {
-            LowLevel.MasterIndexReader mi_reader = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi_reader = new MasterIndexReader(_iorequest_group.DatabaseID);
             string datapath = string.Empty;
             datafiles = new Database.LowLevel.IndexIO.DatafileInfo[0];
 
@@ -812,9 +812,9 @@ namespace ValriRen.NVR.Database
 
             if (result.IsSuccess)
             {
-                LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+                DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
                 dp_reader.RequestTimeout = RequestTimeout;
-                result = dp_reader.GetDataFiles(datapath, new[] { LowLevel.DatafileTypes.Placeholder });
+                result = dp_reader.GetDataFiles(datapath, new[] { DatafileTypes.Placeholder });
 
                 if (result.IsSuccess)
                     datafiles = result.GetDataProperty<LowLevel.IndexIO.DatafileInfo[]>(new Database.LowLevel.IndexIO.DatafileInfo[0]);
@@ -840,9 +840,9 @@ namespace ValriRen.NVR.Database
             datafiles = new Database.LowLevel.IndexIO.DatafileInfo[0];
             IOResult result = new IOResult();
 
-            LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             dp_reader.RequestTimeout = RequestTimeout;
-            result = dp_reader.GetDataFiles(datapath, new[] { LowLevel.DatafileTypes.Placeholder });
+            result = dp_reader.GetDataFiles(datapath, new[] { DatafileTypes.Placeholder });
 
             if (result.IsSuccess)
                 datafiles = result.GetDataProperty<LowLevel.IndexIO.DatafileInfo[]>(new Database.LowLevel.IndexIO.DatafileInfo[0]);
@@ -860,7 +860,7 @@ namespace ValriRen.NVR.Database
         {
             // With wait set to false, the delete is reported as succeeding whatever the writer
             // returned. That allows the old record to be removed in the background.
-            LowLevel.MasterIndexReader mi_reader = new LowLevel.MasterIndexReader(_iorequest_group.DatabaseID);
+            MasterIndexReader mi_reader = new MasterIndexReader(_iorequest_group.DatabaseID);
             string datapath = string.Empty;
 
             int datapath_id = 0;
@@ -873,7 +873,7 @@ namespace ValriRen.NVR.Database
             if (result.IsSuccess)
             {
                 //Delete the item.
-                LowLevel.DataPathWriter dp_writer = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+                DataPathWriter dp_writer = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
                 result = dp_writer.DeleteDataFile(datapath, record_id, wait);
 
                 WriteToDebugLog("DeleteData", string.Format("DELETE: {0}, {1}, dataid:{2}, recordid:{3} ", !result.IsSuccess ? "FAILED" : "SUCCESS", datapath, data_id, record_id));
@@ -882,7 +882,7 @@ namespace ValriRen.NVR.Database
                     result.Set(true);
 
                 //Update the space for selected datapath.
-                LowLevel.MasterIndexWriter mi = new LowLevel.MasterIndexWriter(_iorequest_group.DatabaseID);
+                MasterIndexWriter mi = new MasterIndexWriter(_iorequest_group.DatabaseID);
                 // The datapath's space is marked for refresh after any delete attempt, because it
                 // may now have room again.
                 mi.SetSelectedDatapathResult(datapath_id, new IOResult(IOResult.DatabaseResult.Success, string.Empty));
@@ -896,7 +896,7 @@ namespace ValriRen.NVR.Database
         {
             id = 0;
 
-            LowLevel.DataPathReader dr = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathReader dr = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dr.GetSystemTable(datapath);
 
             if (result.IsSuccess)
@@ -935,7 +935,7 @@ namespace ValriRen.NVR.Database
             // came back. The returned result is the one from the last system table read.
             if (databasehandler != null)
             {
-                LowLevel.DataPathReader dr = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+                DataPathReader dr = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
 
                 foreach (LowLevel.DatapathInformation dpi in databasehandler)
                 {
@@ -1007,7 +1007,7 @@ namespace ValriRen.NVR.Database
                         result.Message = "Datapath failed basic validation, index to physical file count mismatch, " + datapath;
                     else
                     {
-                        LowLevel.DataPathReader dp_reader = new LowLevel.DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
+                        DataPathReader dp_reader = new DataPathReader(_iorequest_group.DatapathIndexRequestHandler);
                         result = dp_reader.GetSystemTable(datapath);
 
                         if (result.IsSuccess)
@@ -1251,7 +1251,7 @@ namespace ValriRen.NVR.Database
                 dfi.CameraNumber = -1;
                 dfi.Datafilename = filename;
                 dfi.EndTime = DateTime.Now;
-                dfi.FileType = Database.LowLevel.DatafileTypes.Other;
+                dfi.FileType = DatafileTypes.Other;
                 dfi.StartTime = DateTime.Now;
                 dfi.FrameSize = "NA";
 
@@ -1321,7 +1321,7 @@ namespace ValriRen.NVR.Database
         /// <returns>Outcome</returns>
         public IOResult AddUncheckedDataFileInfo(string datapath_name, LowLevel.IndexIO.DatafileInfo dfileinfo)
         {
-            LowLevel.DataPathWriter dpw = new LowLevel.DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
+            DataPathWriter dpw = new DataPathWriter(_iorequest_group.DatapathIndexRequestHandler);
             IOResult result = dpw.AddDataFile(datapath_name, dfileinfo);
 
             if (result.IsSuccess)
@@ -1343,7 +1343,7 @@ namespace ValriRen.NVR.Database
             // Returns 0 when the master index read fails.
             int id = 0;
 
-            LowLevel.MasterIndexReader mi = new LowLevel.MasterIndexReader(this._iorequest_group.DatabaseID);
+            MasterIndexReader mi = new MasterIndexReader(this._iorequest_group.DatabaseID);
             IOResult result = mi.GetNextDatapathID();
             if (result.IsSuccess)
             {

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoDatabase;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Database.LowLevel;
 
 namespace ValriRen.NVR.Database

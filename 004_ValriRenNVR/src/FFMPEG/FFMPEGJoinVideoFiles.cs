@@ -65,6 +65,8 @@ namespace ValriRen.NVR.FFMPEG
             FFMPEGParameters = new FFMPEGParams();
             // The concat format reads the list file built by _CreateJoinFile as its input.
             FFMPEGParameters.InputModifier["f"] = "concat";
+            // The list holds absolute paths, which the concat format refuses unless "-safe 0" precedes the input.
+            FFMPEGParameters.InputModifier["safe"] = "0";
             FFMPEGParameters.OutputModifier["c"] = "copy";
             InputVideoFiles = new List<string>();
         }

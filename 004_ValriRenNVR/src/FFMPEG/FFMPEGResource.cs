@@ -60,6 +60,7 @@ namespace ValriRen.NVR.FFMPEG
             {
                 Assembly current_assembly = Assembly.GetExecutingAssembly();
                 string[] ResourceList = current_assembly.GetManifestResourceNames();
+                bool resource_found = false;
                 foreach (string resource_name in ResourceList)
                 {
                     // Match is a lowercase substring test on the resource name, so a name like
@@ -67,6 +68,7 @@ namespace ValriRen.NVR.FFMPEG
                     // of the break below.
                     if (resource_name.ToLower().Contains(Path.GetFileName(dest_path_to_file)))
                     {
+                        resource_found = true;
                         try
                         {
                             // A failure to create the folder leaves result false and nothing is
@@ -140,12 +142,18 @@ namespace ValriRen.NVR.FFMPEG
                     }
                 }
 
-                // If no resource name matched, result stays false and path_to_exe stays empty.
                 if (result)
                 {
                     // Success also needs the file to exist on disk after writing.
                     result = File.Exists(path_to_exe);
                     _WriteToLog(LogActivityType.DebugData, "Resource extraction successful.");
+                }
+
+                // No resource holds the encoder: the ffmpeg found in the PATH folders does the work.
+                if (!resource_found)
+                {
+                    result = _FindFFMPEGOnPath(out path_to_exe);
+                    _WriteToLog(LogActivityType.Information, "No embedded encoder, ffmpeg on PATH : " + (result ? path_to_exe : "not found"));
                 }
             }
             else
@@ -255,6 +263,26 @@ namespace ValriRen.NVR.FFMPEG
                 result = Path.GetTempPath();
 
             return result;
+        }
+
+        /// <summary>
+        /// Looks for ffmpeg (ffmpeg.exe on Windows) in the folders of the PATH variable.
+        /// </summary>
+        private bool _FindFFMPEGOnPath(out string path_to_exe)
+        {
+            path_to_exe = String.Empty;
+            string exe_name = Environment.OSVersion.Platform == PlatformID.Win32NT ? "ffmpeg.exe" : "ffmpeg";
+            foreach (string folder in (Environment.GetEnvironmentVariable("PATH") ?? String.Empty).Split(Path.PathSeparator))
+            {
+                string folder_name = folder.Trim().Trim('"');
+                if (folder_name.Length > 0 && folder_name.IndexOfAny(Path.GetInvalidPathChars()) < 0 && File.Exists(Path.Combine(folder_name, exe_name)))
+                {
+                    path_to_exe = Path.Combine(folder_name, exe_name);
+                    return true;
+                }
+            }
+
+            return false;
         }
         #endregion
 

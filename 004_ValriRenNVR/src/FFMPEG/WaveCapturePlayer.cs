@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Timer = System.Threading.Timer;
 using NAudio.Wave;
 using ValriRen.Utilities;
 

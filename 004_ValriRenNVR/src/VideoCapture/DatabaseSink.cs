@@ -75,7 +75,7 @@ namespace ValriRen.NVR.VideoCapture
             image_data.Properties.Set("database_status", _GetDBStatus());
             image_data.Properties.Add(_last_entry_info, false);
 
-            if (image_data.Properties.Exists(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME))
+            if (image_data.Properties.Exists(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME))
             {
                 // The frame payload is cleared so queued frames hold only properties; the chunk
                 // itself lives in the file.
@@ -83,7 +83,7 @@ namespace ValriRen.NVR.VideoCapture
                     if (image_data.Data.Length > 0)
                         image_data.Data.SetLength(0);
                 FileSystemIO fi = new FileSystemIO();
-                long filesize = fi.GetFileSize(image_data.Properties.GetAsString(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
+                long filesize = fi.GetFileSize(image_data.Properties.GetAsString(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
                 // A zero-length output file is deleted and its name is moved to the "_zerolength"
                 // key. This stops later stages from treating it as output, and the count is
                 // published on each frame.
@@ -92,22 +92,22 @@ namespace ValriRen.NVR.VideoCapture
                     // The chunk is recorded in the buffer table before it is queued, so it can be
                     // recovered from there if the in-memory queue is lost.
                     long id = _video_database.AddToVideBufferRecord(image_data.Properties);
-                    image_data.Properties.Set(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.BUFFER_DB_ID, id);
-                    image_data.Properties.Set(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.FILESIZE, filesize);
+                    image_data.Properties.Set(_constants.DATABASE.VIDEO_BUFFERING.BUFFER_DB_ID, id);
+                    image_data.Properties.Set(_constants.DATABASE.VIDEO_BUFFERING.FILESIZE, filesize);
                     _queue_inbound.Enqueue(image_data);
                 }
                 else
                 {
-                    fi.DeleteFile(image_data.Properties.Get<string>(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
-                    image_data.Properties.Set(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME + "_zerolength", image_data.Properties.GetAsString(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
-                    WriteToDebugErrorLog("FFMPEG", "Zero length outputfile : " + image_data.Properties.GetAsString(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
-                    image_data.Properties.Remove(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME);
+                    fi.DeleteFile(image_data.Properties.Get<string>(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
+                    image_data.Properties.Set(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME + "_zerolength", image_data.Properties.GetAsString(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
+                    WriteToDebugErrorLog("FFMPEG", "Zero length outputfile : " + image_data.Properties.GetAsString(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, string.Empty));
+                    image_data.Properties.Remove(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME);
                     zero_length_file_count++;
                 }
             }
 
             image_data.Properties.Set("database_zerolengthfilecount", zero_length_file_count);
-            image_data.Properties.Set(VideoCapture._constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.DB_LASTWRITETIME, _GetDBLastWrite());
+            image_data.Properties.Set(_constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.DB_LASTWRITETIME, _GetDBLastWrite());
             base.Execute(image_data);
         }
 
@@ -126,7 +126,7 @@ namespace ValriRen.NVR.VideoCapture
                 if (bp == null)
                 {
                     bp = _video_database.GetNextFromVideoBuffer();
-                    if (bp.Get<long>(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.BUFFER_DB_ID, -1) == -1)
+                    if (bp.Get<long>(_constants.DATABASE.VIDEO_BUFFERING.BUFFER_DB_ID, -1) == -1)
                         bp = null;
                 }
 
@@ -149,7 +149,7 @@ namespace ValriRen.NVR.VideoCapture
                     // from the queue is not re-queued, but its buffer row stays.
                     if (sts.IsSuccess)
                     {
-                        long id = bp.Get<long>(VideoCapture._constants.DATABASE.VIDEO_BUFFERING.BUFFER_DB_ID, -1);
+                        long id = bp.Get<long>(_constants.DATABASE.VIDEO_BUFFERING.BUFFER_DB_ID, -1);
                         if (id != -1)
                         {
                             _video_database.RemoveFromVideoBufferRecord(id);

@@ -1,4 +1,3 @@
-using ValriRen.NVR.CustomUI;
 using ValriRen.NVR.Utilities;
 using System;
 using System.Collections.Generic;

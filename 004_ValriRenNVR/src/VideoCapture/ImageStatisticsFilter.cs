@@ -155,7 +155,7 @@ namespace ValriRen.NVR.VideoCapture
                     {
                         _performance = new Dictionary<string, PerformanceCounter>();
                         _performance[KEY_CPUUSAGE_SYSTEM] = new PerformanceCounter("Processor Information", "% Processor Time", "_Total");
-                        _performance[KEY_MEMORYUSAGE] = new PerformanceCounter("Process", "Working Set - Private", Process.GetCurrentProcess().ProcessName);
+                        _performance[KEY_MEMORYUSAGE] = new PerformanceCounter("Process", "Working Set - Private", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
 
                         _performance_sample = new Dictionary<string, CounterSample>();
                         foreach (string key in _performance.Keys)

@@ -5,7 +5,6 @@ using System.Drawing;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.VideoCapture;
-using ValriRen.NVR.Pipeline;
 
 
 namespace ValriRen.NVR.VideoCapture

@@ -1,6 +1,6 @@
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.UI.ProgressUI;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using System;

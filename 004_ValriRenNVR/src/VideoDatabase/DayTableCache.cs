@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using ValriRen.NVR.Database.LowLevel;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using System.Collections.Concurrent;
 
 namespace ValriRen.NVR.VideoDatabase

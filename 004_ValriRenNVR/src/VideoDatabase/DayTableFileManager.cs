@@ -250,7 +250,7 @@ namespace ValriRen.NVR.VideoDatabase
     }
 
     public List<GetFilesInterhop.BasicFileInfo> GetAllDayTableFilesBasic() {
-      List<GetFilesInterhop.BasicFileInfo> dt_files_basics = GetFilesInterhop.GetFiles( _dt_readerwriter.GetFolderName(), FILEFORMAT_DAYTABLE_PREFIX + "_*" + FILEFORMAT_DAYTABLE_EXTENSION );
+      List<GetFilesInterhop.BasicFileInfo> dt_files_basics = GetFilesInterhop.GetFilesInterhop.GetFiles( _dt_readerwriter.GetFolderName(), FILEFORMAT_DAYTABLE_PREFIX + "_*" + FILEFORMAT_DAYTABLE_EXTENSION );
       return dt_files_basics;
     }
 

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using ValriRen.Utilities.Helpers;
 using ValriRen.Utilities;
 using ValriRen.NVR.Bookmarks;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Bookmarks.Adorners;
 using ValriRen.NVR.Database;
-using VideoDatabaseBackup;
 using System.IO;
 using ValriRen.NVR.Utilities;
 
@@ -133,7 +131,7 @@ namespace ValriRen.NVR.VideoDatabase
                         try
                         {
                             long fileSize = new System.IO.FileInfo(_bookmark.OutputFilename).Length;
-                            _bookmark.Properties.Set("size", StringManipulation.SizeMeasurementToStringConversions.FileSizeToString(new FileInfo(_bookmark.OutputFilename).Length));
+                            _bookmark.Properties.Set("size", ValriRen.Utilities.StringManipulation.SizeMeasurementToStringConversions.FileSizeToString(new FileInfo(_bookmark.OutputFilename).Length));
                         }
                         catch (Exception)
                         {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using ValriRen.Utilities;
-using ValriRen.Utilities.XML;
 
 namespace ValriRen.NVR.VideoDatabase
 {

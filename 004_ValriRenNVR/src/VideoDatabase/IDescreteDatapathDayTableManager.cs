@@ -1,8 +1,6 @@
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
-using ValriRen.NVR.DatabaseIO;
-using ValriRen.NVR.JobHandlers;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoDatabase;
 using ValriRen.NVR.Utilities;
 using System;

@@ -1,4 +1,3 @@
-using ValriRen.NVR.ComponentHandlers;
 using ValriRen.NVR.DeviceDiscovery;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.UserAccess;

@@ -1,6 +1,5 @@
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
-using ValriRen.NVR.DatabaseIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.NVR.VideoDatabase
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using ValriRen.Utilities.Helpers;
 using ValriRen.Utilities;
 using ValriRen.NVR.Bookmarks;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Bookmarks.Adorners;
 using ValriRen.NVR.Database;
-using VideoDatabaseBackup;
 using System.IO;
 using ValriRen.NVR.Utilities;
 
@@ -167,7 +165,7 @@ namespace ValriRen.NVR.VideoDatabase
                                 long fileSize =
                                     new System.IO.FileInfo(_bookmark.OutputFilename).Length;
                                 _bookmark.Properties.Set("size",
-                                                         StringManipulation.SizeMeasurementToStringConversions.
+                                                         ValriRen.Utilities.StringManipulation.SizeMeasurementToStringConversions.
                                                              FileSizeToString(
                                                                  new FileInfo(_bookmark.OutputFilename).Length));
                             }

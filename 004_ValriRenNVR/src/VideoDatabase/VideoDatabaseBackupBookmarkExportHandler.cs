@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using ValriRen.Utilities.Helpers;
 using ValriRen.Utilities;
 using ValriRen.NVR.Bookmarks;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Bookmarks.Adorners;
 using ValriRen.NVR.Database;
-using VideoDatabaseBackup;
 using System.IO;
 
 namespace ValriRen.NVR.VideoDatabase
@@ -33,7 +31,7 @@ namespace ValriRen.NVR.VideoDatabase
         /// <summary>
         /// VideoDatabaseBackup object to perform our export
         /// </summary>
-        private VideoDatabaseBackup.VideoDatabaseBackup _vdbackup = null;
+        private VideoDatabaseBackup _vdbackup = null;
 
         /// <summary>
         /// Unlike the clip handlers, busy state comes from _vdbackup.IsRunning() rather than a flag
@@ -74,7 +72,7 @@ namespace ValriRen.NVR.VideoDatabase
                     // is subscribed only once.
                     if (_vdbackup == null)
                     {
-                        _vdbackup = new VideoDatabaseBackup.VideoDatabaseBackup("notimportant", IOGroup);
+                        _vdbackup = new VideoDatabaseBackup("notimportant", IOGroup);
                         _vdbackup.DatabaseBackupProgress += _vdbackup_DatabaseBackupProgress;
                         //verify the backup will fit on the destination device
                         _vdbackup.VerifyDestinationFreeSpace = true;
@@ -130,7 +128,7 @@ namespace ValriRen.NVR.VideoDatabase
         /// </summary>
         /// <param name="sender">VideoDatabaseBackup.VideoDatabaseBackup object</param>
         /// <param name="e">Progress information</param>
-        void _vdbackup_DatabaseBackupProgress(object sender, DatabaseBackupProgressEventArgs e)
+        void _vdbackup_DatabaseBackupProgress(object sender, VideoDatabaseBackup.DatabaseBackupProgressEventArgs e)
         {
             if (_progress != null)
             {
@@ -142,7 +140,7 @@ namespace ValriRen.NVR.VideoDatabase
                     _progress.IsBusy = false;
                     // The size comes from the backup's own total, because the output is a folder
                     // rather than one file. It is set whether or not the job succeeded.
-                    _bookmark.Properties.Set("size", StringManipulation.SizeMeasurementToStringConversions.FileSizeToString(((VideoDatabaseBackup.VideoDatabaseBackup)sender).BackupSize));
+                    _bookmark.Properties.Set("size", ValriRen.Utilities.StringManipulation.SizeMeasurementToStringConversions.FileSizeToString(((VideoDatabaseBackup)sender).BackupSize));
                 }                
             }
             else

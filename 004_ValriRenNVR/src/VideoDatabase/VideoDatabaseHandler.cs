@@ -4,7 +4,7 @@ using System.Linq;
 
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Utilities;
 using ValriRen.Utilities.StringManipulation;
 
@@ -34,8 +34,8 @@ namespace ValriRen.NVR.VideoDatabase
 
             string data_directory = System.IO.Path.Combine(_constants.DATABASE.FILENAMES.VIDEO_DATABASE_FOLDER, _iogroup.DatabaseID);
 
-            IDayTableManager format_manager = new DiscreteDatapathDayTableManager();
-            IDayTableFileManager file_manager = new DayTableFileManager(data_directory);
+            IDescreteDatapathDayTableManager format_manager = new DiscreteDatapathDayTableManager();
+            IDaytableFilemanager file_manager = new DayTableFileManager(data_directory);
             DayTableCache.SetCallbacks(format_manager, _GetDatapaths, file_manager, false);
         }
 

@@ -1,14 +1,10 @@
-using AForge.Vision.Motion;
-using NAudio.Wave;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.FFMPEG;
-using ValriRen.NVR.MetaDataTables;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.NVR.VideoDatabase.DataFileLenses;
 using ValriRen.NVR.VideoDatabase.FrameExtraction;
-using ValriRen.Utilities.ExceptionExtensions;
 using ValriRen.Utilities.XML.Binary;
 using System;
 using System.Collections.Generic;

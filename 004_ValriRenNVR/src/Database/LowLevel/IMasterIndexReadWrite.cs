@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using ValriRen.NVR.Configuration;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.NVR.Database.LowLevel
 {

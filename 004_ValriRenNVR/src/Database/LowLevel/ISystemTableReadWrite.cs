@@ -1,9 +1,7 @@
 using System.Xml.Serialization;
-using ValriRen.NVR.Configuration;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Utilities;
 using System;
-using ValriRen.NVR.IOHelper;
 
 namespace ValriRen.NVR.Database.LowLevel
 {

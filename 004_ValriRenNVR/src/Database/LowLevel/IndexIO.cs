@@ -9,11 +9,8 @@ using System.Data.OleDb;
 using ValriRen.Utilities;
 using ValriRen.Database;
 
-using ValriRen.NVR.Application;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.Structs;
 using ValriRen.Utilities.XML.Binary;
-using ValriRen.NVR.Data;
 using System.Linq;
 
 namespace ValriRen.NVR.Database.LowLevel
@@ -614,7 +611,7 @@ namespace ValriRen.NVR.Database.LowLevel
             }
 
             // Legacy ids come first in the result, followed by ids from the newer format.
-            int[] v2vids = v2.FindDataFileID(data_pathname, datafiletypes);
+            int[] v2vids = v2.FindDataFileID(data_pathname, datafiletypes).ToArray();
 
             returnvalue.AddRange(v2vids);
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.IO;
-using ValriRen.NVR.FileSystemIO;
+using static ValriRen.NVR.Database.LowLevel.FileSystemIO;
 
 namespace ValriRen.NVR.Database.LowLevel
 {

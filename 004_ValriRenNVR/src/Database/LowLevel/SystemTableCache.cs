@@ -98,7 +98,7 @@ namespace ValriRen.NVR.Database.LowLevel
                     // Read can return null. In that case most methods return their failure value
                     // until CreateNew replaces the entry.
                     _system_tables[datapath].ST = _readwrite.Read(datapath);                   
-                    FileSystemIO.FileSystemIO fsio = new FileSystemIO.FileSystemIO();
+                    FileSystemIO fsio = new FileSystemIO();
                     // The minimum free space is 5% of the disk's total space, but never below the
                     // configured floor. For example, a 1,000,000,000,000-byte disk gives
                     // 50,000,000,000 bytes unless the floor is higher.
@@ -182,7 +182,7 @@ namespace ValriRen.NVR.Database.LowLevel
                     // maximum file size..
                     if (_system_tables[datapath].ST.UsedSpace + space_needed <= _system_tables[datapath].ST.MaximumSize)
                     {
-                        FileSystemIO.FileSystemIO fsio = new FileSystemIO.FileSystemIO();
+                        FileSystemIO fsio = new FileSystemIO();
                         // This check asks only that current free space meets the minimum. It does
                         // not subtract space_needed.
                         if (fsio.GetFreeSpace(datapath) >= _system_tables[datapath].MinimumDiskFreeSpace)

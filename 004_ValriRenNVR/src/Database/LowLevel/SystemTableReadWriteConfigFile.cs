@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 
 using GetFilesInterhop;
-using IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.Utilities;
 
 namespace ValriRen.NVR.Database.LowLevel

@@ -1,6 +1,5 @@
 using System.Runtime.Caching;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
-using ValriRen.NVR.DiskSpaceMonitorService;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Utilities;
 namespace ValriRen.NVR.Database.LowLevel
 {

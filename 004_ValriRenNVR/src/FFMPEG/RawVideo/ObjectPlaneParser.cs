@@ -21,7 +21,8 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
             P_VOP,
             B_VOP,
             S_VOP,
-            UNKNOWN_VOP
+            UNKNOWN_VOP,
+            GOP_CONFIG
         }
 
         public int GOPHeaderLength()
@@ -31,11 +32,13 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
 
         /// <summary>
         /// Reads the top two bits of byte 4, the byte right after a 4-byte start code, and maps 0,
-        /// 64, 128 and 192 to I, P, B and S. Input of 5 bytes or fewer stays UNKNOWN_VOP.
+        /// 64, 128 and 192 to I, P, B and S. Input of 5 bytes or fewer stays UNKNOWN_VOP. A unit
+        /// that starts with the 00 00 01 B0 start code is the configuration unit, GOP_CONFIG.
         /// </summary>
         public VOPType GetVOPType(byte[] data)
         {
             var vopType = VOPType.UNKNOWN_VOP;
+            if (data.Length > 3 && data[0] == 0 && data[1] == 0 && data[2] == 1 && data[3] == 0xb0) return VOPType.GOP_CONFIG;
 
             int vopByte = 192;
             if (data.Length > 5)

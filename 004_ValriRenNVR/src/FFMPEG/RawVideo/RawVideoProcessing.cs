@@ -6,10 +6,10 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Diagnostics;
 using System.Threading;
+using Timer = System.Threading.Timer;
 using System.IO;
 using ValriRen.NVR.Utilities;
 using ValriRen.Utilities;
-using ValriRen.WCF.Utilities.H264Stream;
 
 namespace ValriRen.NVR.FFMPEG.RawVideo
 {

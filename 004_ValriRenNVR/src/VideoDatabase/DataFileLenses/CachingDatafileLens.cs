@@ -1,6 +1,6 @@
-using FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using System;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoCapture;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.Utilities;
@@ -75,7 +75,7 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
                 {
                    
                     //we may just be asking for the same data over and over, if so, signal to keep looking at next data
-                    VideoCatalogBuilder vcb = new VideoCatalogBuilder("notused");
+                    VideoCatalogBuilder vcb = new VideoCatalogBuilder("notused", null);
                     // This records the group just returned for this request. A later forward
                     // GetNextDatafile then treats a group with this same start as a repeat.
                     _last_starttime_retreived[request_id] = vcb.GetLowestDate(dt, IDs);
@@ -124,7 +124,7 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
                     // ends when a group with a different start is found or when no group is left.
                     do
                     {
-                        VideoCatalogBuilder vcb = new VideoCatalogBuilder("notused");
+                        VideoCatalogBuilder vcb = new VideoCatalogBuilder("notused", null);
                         IDs = dt.GetNextDataID(camera_id, time);
                         if (IDs.Count > 0)
                         {

@@ -1,4 +1,4 @@
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using System;
 

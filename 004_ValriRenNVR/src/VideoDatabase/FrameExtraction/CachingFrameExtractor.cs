@@ -1,6 +1,6 @@
-using FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 using ValriRen.NVR.Database;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.FFMPEG;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.NVR.VideoDatabase.DataFileLenses;
@@ -274,7 +274,7 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
                     if (!EOF(ep.VideoFilename, ep.Position))
                     {
                         sw.Start();
-                        result_extract = FrameExtractor.ExtractFrames(ep.FFMPEGExePath, ep.VideoFilename, ep.Codec, FrameExtractor.ConvertPositionToSeconds(ep.FrameRate, ep.Position), ep.Width, ep.Height, read_ahead, out frames_data, out message);
+                        result_extract = ValriRen.NVR.FFMPEG.FrameExtractor.ExtractFrames(ep.FFMPEGExePath, ep.VideoFilename, ep.Codec, ValriRen.NVR.FFMPEG.FrameExtractor.ConvertPositionToSeconds(ep.FrameRate, ep.Position), ep.Width, ep.Height, read_ahead, out frames_data, out message);
                         sw.Stop();
                     }
                     if (result_extract)
@@ -295,7 +295,7 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
                             // Each parsed frame gets the next position from the start, for example
                             // start 41 with 62 frames fills 41 to 102.
                             int pos_w = ep.Position;
-                            List<byte[]> frames = FrameExtractor.ParseFrames(frames_data);
+                            List<byte[]> frames = ValriRen.NVR.FFMPEG.FrameExtractor.ParseFrames(frames_data);
                             int count = frames.Count;
                             Debug.WriteLine(String.Format("cachingframeextractor extracted {0} frames of {1} requested , in {2} ms", count, read_ahead, sw.ElapsedMilliseconds));
                             // Spreads the total ffmpeg run time over the frames so reading from
@@ -349,7 +349,7 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
                                         // The next file is read from position 1, and only the
                                         // frames not yet read are asked for, for example 62 - 20 =
                                         // 42.
-                                        ep.Position = 1; double frate = FrameExtractor.ConvertPositionToSeconds(ep.FrameRate, ep.Position);
+                                        ep.Position = 1; double frate = (double)ValriRen.NVR.FFMPEG.FrameExtractor.ConvertPositionToSeconds(ep.FrameRate, ep.Position);
                                         read_ahead = read_ahead - count;
                                     }                                
                                 }
@@ -383,7 +383,7 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
             console_output = string.Empty;
             if (!EOF(video_filename, position))
             {
-                success = FrameExtractor.ExtractFrames(ffmpeg_exe_path, video_filename, codec, FrameExtractor.ConvertPositionToSeconds(framerate, position), width, height, frames, out data, out console_output);                
+                success = ValriRen.NVR.FFMPEG.FrameExtractor.ExtractFrames(ffmpeg_exe_path, video_filename, codec, ValriRen.NVR.FFMPEG.FrameExtractor.ConvertPositionToSeconds(framerate, position), width, height, frames, out data, out console_output);                
             }
             if (success)
             {
