@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using Timer = System.Threading.Timer;
 using static ValriRen.NVR.DeviceDiscovery.ManufacturerDeviceURLDatabase;
 
 namespace ValriRen.NVR.DeviceDiscovery
@@ -210,7 +211,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                             if (encoder.MustContain.Where(e => responseFromServer.Contains(e)).Count() == encoder.MustContain.Count)
                             {
                                 encoder_found = encoder;
-                                encoder_found.MACAddress = Networking.GetMacAddress(IPAddress.Parse(ipaddress)).ToString();
+                                encoder_found.MACAddress = ValriRen.Utilities.Networking.GetMacAddress(IPAddress.Parse(ipaddress)).ToString();
                                 encoder_found.IPAddress = ipaddress;
                                 break;
                             }

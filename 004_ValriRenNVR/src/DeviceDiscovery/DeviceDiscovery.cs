@@ -12,6 +12,7 @@ using ValriRen.NVR.ONVIF;
 using System.ServiceModel;
 using System.Drawing;
 using System.Threading;
+using Timer = System.Threading.Timer;
 using Microsoft.Win32;
 
 
@@ -42,7 +43,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 discovery_implementation.DeviceDiscovered += discovery_implementation_DeviceDiscovered;
                 discovery_implementation.DeviceDiscoveryCompleted += discovery_implementation_DeviceDiscoveryCompleted;
                 _discovery_implementaions.Add(discovery_implementation);
-                this._WriteToLog(ValriRen.NVR.Utilities.LoggingBase.LogActivityType.DebugData, "Discovery tool added : " + discovery_implementation.GetType().Name );
+                this._WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, "Discovery tool added : " + discovery_implementation.GetType().Name );
             }
         }
 
@@ -147,7 +148,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 if (_discovery_implementaions.Count == 0)
                 {
                     base.OnDeviceDiscoveryCompleted(e);
-                    this._WriteToLog(ValriRen.NVR.Utilities.LoggingBase.LogActivityType.Information, "All discovery tools completed");
+                    this._WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, "All discovery tools completed");
 
                 }
             }
@@ -168,7 +169,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                   if ( GetDiscoveredDevice(e.Device.DeviceURI.Host) != null &&  GetDiscoveredDevice(e.Device.DeviceURI.Host).Standard != DeviceStandard.ONVIF )
                   {
                      Debug.WriteLine("device already found : " + e.Device.DeviceURI.ToString());
-                     this._WriteToLog(ValriRen.NVR.Utilities.LoggingBase.LogActivityType.DebugData, "ONVIF discovered host matches other discovered host, ONVIF takes precedent, so removing other host : " + e.Device.DeviceURI.Host);
+                     this._WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, "ONVIF discovered host matches other discovered host, ONVIF takes precedent, so removing other host : " + e.Device.DeviceURI.Host);
                      // After removal, the check below no longer finds the device, so the ONVIF
                      // report is raised in its place.
                      RemoveDevice(e.Device.DeviceURI);
@@ -857,7 +858,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                                 IPAddress ipaddr = null;
                                 if (this.GetMACAddress && IPAddress.TryParse(device.DeviceURI.Host, out ipaddr))
                                 {
-                                    device.Properties.Set(consts.VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS, Networking.GetMacAddress(ipaddr).ToString());
+                                    device.Properties.Set(consts.VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS, ValriRen.Utilities.Networking.GetMacAddress(ipaddr).ToString());
                                 }
 
                                 foreach (Uri uri_in_scope in e.EndpointDiscoveryMetadata.Scopes)
@@ -959,7 +960,7 @@ namespace ValriRen.NVR.DeviceDiscovery
             // host the result is false.
             if (new Ping().SendPing(device.DeviceURI.Host))
             {
-                ValriRen.NVR.ONVIF.WebServices.Device dc = tools._CreateDeviceChannel(device, true);
+                WebServices.Device dc = tools._CreateDeviceChannel(device, true);
                 bRet = tools.GetDeviceCapabilities(device);
             }
             else

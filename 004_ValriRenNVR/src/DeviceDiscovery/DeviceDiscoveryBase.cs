@@ -1,6 +1,4 @@
 using ValriRen.NVR.Logging;
-using ValriRen.NVR.Persistence.CapturePersistence;
-using ValriRen.Utilities.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows;
-using ValriRen.NVR.Commands;
 using ValriRen.NVR.Networking;
 
 

@@ -5,6 +5,7 @@ using ValriRen.WCF.Utilities;
 using System;
 using System.Net;
 using System.Threading;
+using Timer = System.Threading.Timer;
 
 namespace ValriRen.NVR.DeviceDiscovery
 {

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using Timer = System.Threading.Timer;
 
 namespace ValriRen.NVR.DeviceDiscovery
 {
@@ -176,7 +177,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                         if (GetMACAddress && IPAddress.TryParse(discovered.DeviceURI.Host, out ipaddress))
                         {
                             discovered.Properties.Set(new Constants().VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS,
-                                Networking.GetMacAddress(ipaddress).ToString());
+                                ValriRen.Utilities.Networking.GetMacAddress(ipaddress).ToString());
                         }
 
                         DeviceDiscoveredEventArgs ea = new DeviceDiscoveredEventArgs();

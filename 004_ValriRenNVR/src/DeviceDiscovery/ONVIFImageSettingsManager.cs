@@ -68,7 +68,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                     b = tools.GetDeviceChannel(_device, out onvif_device, out onvif_media, out onvif_profiles);
                     if (b)
                     {
-                        ONVIF.Imaging onvif_images = new Imaging();
+                        ValriRen.NVR.ONVIF.Imaging onvif_images = new Imaging();
                         b = onvif_images.GetImagingSettings(_device, out _image_options, out _image_settings);
                         if (!b)
                             Log.WriteToDebugErrorLog(_classname, "ONVIF", "ONVIF GetImagingSettings Failed");

@@ -3,9 +3,7 @@ using System.Net;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading;
-using ValriRen.NVR.Module.LayoutControl;
 using ValriRen.Utilities.Net.IPAddress;
-using ManagedUPnP;
 
 namespace ValriRen.NVR.DeviceDiscovery
 {

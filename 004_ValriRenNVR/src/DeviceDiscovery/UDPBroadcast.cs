@@ -105,11 +105,15 @@ namespace ValriRen.NVR.DeviceDiscovery
         }
 
         /// <summary>
-        /// Get list of Host broadcast IP address
+        /// Get list of Host broadcast IP address. The appSettings key DiscoveryBroadcastAddresses
+        /// (addresses separated by commas), when set, replaces the list taken from the interfaces.
         /// </summary>
         /// <returns></returns>
         public static List<IPAddress> GetHostBroadcastIPAddresses()
         {
+            string configured = System.Configuration.ConfigurationManager.AppSettings["DiscoveryBroadcastAddresses"];
+            if (!string.IsNullOrWhiteSpace(configured))
+                return configured.Split(',').Select(address => IPAddress.Parse(address.Trim())).ToList();
             List<IPAddress> list = new List<IPAddress>();
             List<IPAddress> host_ips = GetHostIPAddresses();
             foreach (IPAddress host_ip in host_ips)

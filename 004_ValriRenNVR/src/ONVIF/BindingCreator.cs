@@ -95,11 +95,6 @@ namespace ValriRen.NVR.ONVIF
                 transport.AuthenticationScheme = System.Net.AuthenticationSchemes.Basic;
             }
 
-            var security1 = new TransportSecurityBindingElement();
-            security1.EndpointSupportingTokenParameters.SignedEncrypted.Add(new UsernameTokenParameters());
-            security1.AllowInsecureTransport = true;
-            security1.IncludeTimestamp = false;
-
             var text = new TextMessageEncodingBindingElement(MessageVersion.Soap12, System.Text.Encoding.UTF8);
             text.ReaderQuotas.MaxStringContentLength = int.MaxValue;
 
@@ -108,7 +103,7 @@ namespace ValriRen.NVR.ONVIF
             {
                 // The security element must come before the encoder and the transport in the
                 // stack.
-                binding = new CustomBinding(security1, text, transport);
+                binding = new CustomBinding(_CreateUsernameTokenSecurity(), text, transport);
             }
             else
             {
@@ -121,6 +116,19 @@ namespace ValriRen.NVR.ONVIF
 
             return binding;
 
+        }
+
+        /// <summary>
+        /// The UsernameToken element of a secured binding. Kept apart from _CreateBinding because
+        /// Mono lacks AllowInsecureTransport, and a method that sets it fails to compile there.
+        /// </summary>
+        private TransportSecurityBindingElement _CreateUsernameTokenSecurity()
+        {
+            var security1 = new TransportSecurityBindingElement();
+            security1.EndpointSupportingTokenParameters.SignedEncrypted.Add(new UsernameTokenParameters());
+            security1.AllowInsecureTransport = true;
+            security1.IncludeTimestamp = false;
+            return security1;
         }
 
         private Binding _CreateBinding2()

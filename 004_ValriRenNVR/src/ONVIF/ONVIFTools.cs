@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Net.NetworkInformation;
-using ValriRen.NVR.WebServices;
+using WebServices;
 using System.Drawing;
 using System.ServiceModel.Channels;
 using System.ServiceModel;
