@@ -77,8 +77,9 @@ namespace ValriRen.NVR.ONVIF
         }
         
         /// <summary>
-        /// The security flag chooses between a UsernameToken element over the transport and plain
-        /// Basic HTTP auth. Message sizes are raised to int.MaxValue for large camera replies.
+        /// The security flag chooses between a UsernameToken element over the transport and no
+        /// HTTP auth (unsecured channels get no user name). Message sizes are raised to
+        /// int.MaxValue for large camera replies.
         /// </summary>
         public Binding _CreateBinding(bool security)
         {
@@ -92,7 +93,7 @@ namespace ValriRen.NVR.ONVIF
                 transport.BypassProxyOnLocal = true;
                 transport.UseDefaultWebProxy = false;
                 transport.TransferMode = TransferMode.StreamedResponse;
-                transport.AuthenticationScheme = System.Net.AuthenticationSchemes.Basic;
+                transport.AuthenticationScheme = System.Net.AuthenticationSchemes.Anonymous;
             }
 
             var text = new TextMessageEncodingBindingElement(MessageVersion.Soap12, System.Text.Encoding.UTF8);

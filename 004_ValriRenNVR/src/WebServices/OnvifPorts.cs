@@ -126,6 +126,7 @@ namespace WebServices
 
         [OperationContract(Action = OnvifNamespace.PTZ + "/GetPresets", ReplyAction = "*")]
         [XmlSerializerFormat]
+        [return: MessageParameter(Name = "Preset")]
         [return: XmlElement("Preset")]
         PTZPreset[] GetPresets(string ProfileToken);
 
