@@ -77,8 +77,9 @@ namespace ValriRen.NVR.ONVIF
         }
         
         /// <summary>
-        /// The security flag chooses between a UsernameToken element over the transport and plain
-        /// Basic HTTP auth. Message sizes are raised to int.MaxValue for large camera replies.
+        /// The security flag chooses between a UsernameToken element over the transport and no
+        /// HTTP auth (unsecured channels get no user name). Message sizes are raised to
+        /// int.MaxValue for large camera replies.
         /// </summary>
         public Binding _CreateBinding(bool security)
         {
@@ -92,13 +93,8 @@ namespace ValriRen.NVR.ONVIF
                 transport.BypassProxyOnLocal = true;
                 transport.UseDefaultWebProxy = false;
                 transport.TransferMode = TransferMode.StreamedResponse;
-                transport.AuthenticationScheme = System.Net.AuthenticationSchemes.Basic;
+                transport.AuthenticationScheme = System.Net.AuthenticationSchemes.Anonymous;
             }
-
-            var security1 = new TransportSecurityBindingElement();
-            security1.EndpointSupportingTokenParameters.SignedEncrypted.Add(new UsernameTokenParameters());
-            security1.AllowInsecureTransport = true;
-            security1.IncludeTimestamp = false;
 
             var text = new TextMessageEncodingBindingElement(MessageVersion.Soap12, System.Text.Encoding.UTF8);
             text.ReaderQuotas.MaxStringContentLength = int.MaxValue;
@@ -108,7 +104,7 @@ namespace ValriRen.NVR.ONVIF
             {
                 // The security element must come before the encoder and the transport in the
                 // stack.
-                binding = new CustomBinding(security1, text, transport);
+                binding = new CustomBinding(_CreateUsernameTokenSecurity(), text, transport);
             }
             else
             {
@@ -121,6 +117,19 @@ namespace ValriRen.NVR.ONVIF
 
             return binding;
 
+        }
+
+        /// <summary>
+        /// The UsernameToken element of a secured binding. Kept apart from _CreateBinding because
+        /// Mono lacks AllowInsecureTransport, and a method that sets it fails to compile there.
+        /// </summary>
+        private TransportSecurityBindingElement _CreateUsernameTokenSecurity()
+        {
+            var security1 = new TransportSecurityBindingElement();
+            security1.EndpointSupportingTokenParameters.SignedEncrypted.Add(new UsernameTokenParameters());
+            security1.AllowInsecureTransport = true;
+            security1.IncludeTimestamp = false;
+            return security1;
         }
 
         private Binding _CreateBinding2()
