@@ -1,8 +1,6 @@
 #region
 
 using ValriRen.NVR.UI;
-using ValriRen.NVR.ViewModels;
-using ValriRen.WPF.Helpers.TracingHelpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -404,7 +404,7 @@ namespace ValriRen.NVR.UI
             return minute;
         }
 
-      public void SelectHourBlock(int camera_id, int hour, bool select_next_visible)
+      public void SelectHourBlock(int camera_id, int hour, bool select_next_visible = true)
       {
           SelectBlock(ChartType.HourChart, hour, camera_id, select_next_visible);
       }
@@ -412,7 +412,7 @@ namespace ValriRen.NVR.UI
        /// <summary>
        /// Minute selection needs an hour selection to find the camera; without one nothing happens.
        /// </summary>
-       public void SelectMinuteBlock(int minute, bool select_next_visible)
+       public void SelectMinuteBlock(int minute, bool select_next_visible = true)
         {
             BlockBarGrid.BarContentProperties bar = GetSelectedBlock(ChartType.HourChart);
             if (bar != null)

@@ -39,6 +39,8 @@ using CysaDex.Audio;
 using System.Windows.Controls;
 using System.ComponentModel;
 using ToolBar = ValriRen.NVR.UI.LiveView.ToolBar;
+using SelectionMenu = ValriRen.NVR.UI.SelectionMenu;
+using WindowConfirmBookmark = ValriRen.NVR.UI.ClientServerCommon.WindowConfirmBookmark;
 using ChannelParams = ValriRen.RemoteAccess.NVRClientMulti.ChannelParams;
 
 namespace CysaDex

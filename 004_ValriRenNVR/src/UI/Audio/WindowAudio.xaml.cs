@@ -183,7 +183,7 @@ namespace ValriRen.NVR.UI.Audio
                     }
                     else
                     {
-                        SelectionMenuHelper.ShowDialogA(this, "Audio not available for this camera type.");
+                        SelectionMenuHelper.ShowDialogOk(this, "Audio not available for this camera type.");
                     }
                 }
                 else
@@ -212,7 +212,7 @@ namespace ValriRen.NVR.UI.Audio
                     }
                     else
                     {
-                        SelectionMenuHelper.ShowDialogA(this, "Audio not available for this camera type.");
+                        SelectionMenuHelper.ShowDialogOk(this, "Audio not available for this camera type.");
                     }
                 }
                 else

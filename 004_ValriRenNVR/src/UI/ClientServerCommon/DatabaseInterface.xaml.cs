@@ -12,7 +12,7 @@ using ValriRen.Utilities.StringManipulation;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using System.IO;
 
 namespace ValriRen.NVR.UI.ClientServerCommon

@@ -1,4 +1,3 @@
-using ValriRen.NVR.CaptureDevices;
 using ValriRen.NVR.DeviceDiscovery;
 using System.Collections.Generic;
 

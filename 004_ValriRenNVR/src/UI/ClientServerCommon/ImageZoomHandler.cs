@@ -428,7 +428,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             for (int i = 0; i < 10; i++)
             {
                 SampleImageDisplay row = new SampleImageDisplay();
-                var img = gh.CreateImageSource(new Size(320, 240), Brushes.IndianRed);
+                BitmapSource img = gh.CreateImageSource(new Size(320, 240), Brushes.IndianRed);
                 img = gh.WriteOnBitmapSource(img, "Camera # " + (i + 1).ToString(), new Point(10, 10), new Typeface("Arial"), 12, Brushes.White);
                 // Freezing makes the image unmodifiable and usable from any thread.
                 img.Freeze();

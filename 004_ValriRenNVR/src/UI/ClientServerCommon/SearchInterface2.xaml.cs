@@ -19,7 +19,6 @@ using System.Windows.Media.Animation;
 using ValriRen.WPF.Utilities;
 using ValriRen.WCF.Utilities;
 using System.Windows.Controls.Primitives;
-using ValriRen.NVR.Utilities.Device;
 
 using ValriRen.NVR.UserAccess;
 

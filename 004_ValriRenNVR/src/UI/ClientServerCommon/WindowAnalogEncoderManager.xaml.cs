@@ -1,10 +1,5 @@
-using ValriRen.NVR.ComponentSupport;
-using ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
-using ValriRen.NVR.Encoder;
-using ValriRen.NVR.Settings;
-using ValriRen.UI.SupportClasses;
+using static ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
 using ValriRen.Utilities;
-using ValriRen.Utilities.StringUtilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using ValriRen.NVR.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Windows;

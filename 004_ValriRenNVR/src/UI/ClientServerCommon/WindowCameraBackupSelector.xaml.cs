@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using ValriRen.Utilities;
-using ValriRen.UI.SupportClasses;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
 {

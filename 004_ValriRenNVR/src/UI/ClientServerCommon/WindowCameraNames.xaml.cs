@@ -1,4 +1,3 @@
-using ValriRen.UI.SupportClasses;
 using ValriRen.Utilities;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

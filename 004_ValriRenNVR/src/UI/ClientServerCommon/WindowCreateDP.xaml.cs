@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
 {

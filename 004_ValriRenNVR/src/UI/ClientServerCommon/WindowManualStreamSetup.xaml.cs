@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.DeviceDiscovery.ManufacturerDeviceURLDatabase;
+using static ValriRen.NVR.DeviceDiscovery.ManufacturerDeviceURLDatabase;
 
 namespace ValriRen.NVR.UI.ClientServerCommon
 {

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
+using static ValriRen.NVR.DeviceDiscovery.AnalogEncoder;
 using ValriRen.Utilities;
 
 namespace ValriRen.NVR.UI.ClientServerCommon

@@ -10,9 +10,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     {
         public enum ServerRestartMethod
         {
-            RestartCapture,
-            RestartSoftware,
-            RestartMachine
+            RestartDevices,
+            RestartNVRSoftware,
+            RestartServer
         }
         #region PROPERTIE
         public ServerRestartMethod RestartMethod { set; get; }
@@ -44,14 +44,14 @@ namespace ValriRen.NVR.UI.ClientServerCommon
         {
             // Default result before the user chooses, so the property has a value even if the
             // dialog is closed some other way.
-            RestartMethod = ServerRestartMethod.RestartCapture;
+            RestartMethod = ServerRestartMethod.RestartDevices;
 
             ComboBoxSelection.Items.Add(TEXT_RESTART_CAPTURE);
             ComboBoxSelection.Items.Add(TEXT_RESTART_SOFTWARE);
             ComboBoxSelection.Items.Add(TEXT_RESTART_MACHINE);
             
             // The combo starts on the server software option, which differs from the
-            // RestartCapture default above until OK is pressed.
+            // RestartDevices default above until OK is pressed.
             ComboBoxSelection.SelectedItem = TEXT_RESTART_SOFTWARE;
         }
         #endregion
@@ -63,11 +63,11 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 // Matching is on the display text, so changing these strings changes which option
                 // maps to which method.
                 if ((String)ComboBoxSelection.SelectedItem == TEXT_RESTART_CAPTURE)
-                    RestartMethod = ServerRestartMethod.RestartCapture;
+                    RestartMethod = ServerRestartMethod.RestartDevices;
                 if ((String)ComboBoxSelection.SelectedItem == TEXT_RESTART_SOFTWARE)
-                    RestartMethod = ServerRestartMethod.RestartSoftware;
+                    RestartMethod = ServerRestartMethod.RestartNVRSoftware;
                 if ((String)ComboBoxSelection.SelectedItem == TEXT_RESTART_MACHINE)
-                    RestartMethod = ServerRestartMethod.RestartMachine;
+                    RestartMethod = ServerRestartMethod.RestartServer;
 
                 // With nothing selected OK does nothing and the dialog stays open.
                 this.DialogResult = true;

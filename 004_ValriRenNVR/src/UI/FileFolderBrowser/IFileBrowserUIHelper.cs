@@ -4,19 +4,24 @@ using System.Collections.Generic;
 namespace ValriRen.NVR.UI.FileFolderBrowser
 {
     /// <summary>
-    /// Values start at 2 and skip 4; each is a single bit.
+    /// Values start at 2; each is a single bit. Fixed lists only fixed drives when Drives is not set.
     /// </summary>
     [Flags]
     public enum FileBrowserDisplayItemType
     {
-        Folders = 2,
+        Folder = 2,
+        Fixed = 4,
         Files = 8,
+        /// <summary>
+        /// Files, filtered by the helper's Pattern.
+        /// </summary>
+        FilesWithExetensionPattern = Files,
         Drives = 16,
         HideNavigateBack = 32,
         /// <summary>
         /// Excludes HideNavigateBack, so All is 26 rather than 58.
         /// </summary>
-        All = Folders | Files | Drives
+        All = Folder | Files | Drives
     }
 
     public interface IFileBrowserUIHelper {

@@ -85,12 +85,14 @@ namespace ValriRen.NVR.UI.FileFolderBrowser
             // Drive Info
             if (((FileBrowserDisplayItemType)item_type).HasFlag(FileBrowserDisplayItemType.Drives))
                 items.AddRange(this.GetDrives());
+            else if (((FileBrowserDisplayItemType)item_type).HasFlag(FileBrowserDisplayItemType.Fixed))
+                items.AddRange(this.GetDrives(true));
 
             // Path
             if (!String.IsNullOrWhiteSpace(path))
             {
                 // Get SubDirectories
-                if (((FileBrowserDisplayItemType)item_type).HasFlag(FileBrowserDisplayItemType.Folders))
+                if (((FileBrowserDisplayItemType)item_type).HasFlag(FileBrowserDisplayItemType.Folder))
                     items.AddRange(this.GetFolders(path));
 
                 // Get Files
@@ -143,7 +145,7 @@ namespace ValriRen.NVR.UI.FileFolderBrowser
             return items;
         }
 
-        public List<FileBrowserDataItem> GetDrives()
+        public List<FileBrowserDataItem> GetDrives(bool fixed_only = false)
         {
             // Results
             List<FileBrowserDataItem> items = new List<FileBrowserDataItem>();
@@ -160,6 +162,8 @@ namespace ValriRen.NVR.UI.FileFolderBrowser
             // Enumerate
             foreach (DriveInfo drive_info in drive_infos)
             {
+                if (fixed_only && drive_info.DriveType != DriveType.Fixed)
+                    continue;
                 // Data
                 FileBrowserDataItem data_item = new FileBrowserDataItem();
                 data_item.Path = drive_info.Name;
@@ -253,7 +257,7 @@ namespace ValriRen.NVR.UI.FileFolderBrowser
                 data_item.ModifiedDate = directoryinfo.LastWriteTime;
                 data_item.ModifiedDate = directoryinfo.LastWriteTime;
                 data_item.AllowEdit = true;
-                data_item.ItemType = (int)FileBrowserDisplayItemType.Folders;
+                data_item.ItemType = (int)FileBrowserDisplayItemType.Folder;
                 items.Add(data_item);
             }
 

@@ -1,5 +1,4 @@
 using System;
-using ValriRen.Utilities.Extensions;
 using System.Collections.Generic;
 using System.Threading;
 

@@ -1,5 +1,4 @@
 using System;
-using ValriRen.NVR.Settings;
 using System.Windows.Forms;
 
 namespace ValriRen.NVR.UI.InternalScheduler
@@ -168,7 +167,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
         private ScheduleParameters UIConvertTo()
         {
-            var sp = new ValriRen.NVR.Settings.ScheduleParameters();
+            var sp = new ScheduleParameters();
 
             if (radioButtonStartDelay.Checked)
             {
@@ -185,7 +184,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
             if (this.checkBoxEndDate.Checked)
             {
-                sp.EndDate = new ValriRen.NVR.Settings.EndDateTime();
+                sp.EndDate = new EndDateTime();
                 // With no end time, the end date covers the whole day up to 23:59:59. The date
                 // part is only a carrier.
                 var endTime = new DateTime(2000, 1, 1, 23, 59, 59);
@@ -199,7 +198,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
             if (checkBoxRecurring.Checked)
             {
-                sp.RecurringTime = new ValriRen.NVR.Settings.Recurring();
+                sp.RecurringTime = new Recurring();
 
                 sp.RecurringTime.DayOfTheWeek[System.DayOfWeek.Friday] = this.checkBoxFriday.Checked;
                 sp.RecurringTime.DayOfTheWeek[System.DayOfWeek.Monday] = this.checkBoxMonday.Checked;

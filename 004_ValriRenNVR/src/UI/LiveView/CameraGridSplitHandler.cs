@@ -1,4 +1,3 @@
-using ValriRen.NVR.UI.CameraControls;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -4,9 +4,9 @@ using System.Linq;
 using ValriRen.Utilities;
 using ValriRen.Utilities.XML;
 using System.Web.Script.Serialization;
-using ValriRen.Utilities.Logger;
 using ValriRen.WCF.Utilities;
 using ValriRen.NVR.DeviceDiscovery;
+using PTZCommands = ValriRen.NVR.DeviceDiscovery.PTZCommands;
 using System.Threading;
 
 namespace ValriRen.NVR.UI.PTZ
@@ -15,7 +15,7 @@ namespace ValriRen.NVR.UI.PTZ
     {
         private enum MoveAction { Direction, Zoom, Focus, None };
         private WCFClientHelper<IBasicServiceContract> _client = new WCFClientHelper<IBasicServiceContract>();
-        private Utilities.XML.Binary.Serialize serialize = new Utilities.XML.Binary.Serialize();
+        private ValriRen.Utilities.XML.Binary.Serialize serialize = new ValriRen.Utilities.XML.Binary.Serialize();
         private Constants constants = new Constants();
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace ValriRen.NVR.UI.PTZ
 
             string path = "C:\\Users\\developer\\Documents\\visual studio 2013\\Projects\\ACTiOCXWrapper\\ACTiOCXWrapper\\bin\\Debug\\ACTiOCXWrapper.exe";
 
-            ValriRen.Utilities.Windows win = new Utilities.Windows();
+            ValriRen.Utilities.Windows win = new ValriRen.Utilities.Windows();
             // The helper is found by its window title. If it already has a window open, it is
             // assumed to be running, and no second copy is started.
             IntPtr ptr = win.WindowExists(WINDOW_NAME_ACTIOCX);
@@ -144,7 +144,7 @@ namespace ValriRen.NVR.UI.PTZ
             {
                 // The control port and address come from this configuration, not from the stream
                 // URL.
-                ACTiIPConfig config = device.Properties.GetPrivate<ACTiIPConfig>(new Constants().VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG);
+                ACTiIPConfig config = device.Properties.GetPrivate<ACTiIPConfig>(new Constants().VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, null);
                 result = (config != null);
                 if (result)
                 {

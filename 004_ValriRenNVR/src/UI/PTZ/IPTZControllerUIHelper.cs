@@ -1,4 +1,5 @@
 using ValriRen.NVR.DeviceDiscovery;
+using PTZCommands = ValriRen.NVR.DeviceDiscovery.PTZCommands;
 using System.Collections.Generic;
 
 namespace ValriRen.NVR.UI.PTZ

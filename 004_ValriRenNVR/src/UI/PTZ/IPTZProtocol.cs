@@ -1,4 +1,5 @@
 using ValriRen.NVR.DeviceDiscovery;
+using PTZCommands = ValriRen.NVR.DeviceDiscovery.PTZCommands;
 using ValriRen.WCF.Utilities;
 using System;
 using System.Collections.Generic;
