@@ -1,5 +1,5 @@
 using System.Windows;
-using ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters;
+using static ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters;
 using VideoClipBuilder.Common;
 
 namespace ValriRen.WPF.UI

@@ -11,7 +11,6 @@ using VideoClipBuilder.Common;
 
 using ValriRen.Server.Divis;
 using DialogResult = System.Windows.Forms.DialogResult;
-using ValriRen.Utilities.Configuration.Sections;
 
 namespace ValriRen.WPF.UI
 {

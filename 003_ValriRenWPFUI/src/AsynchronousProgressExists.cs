@@ -1,6 +1,5 @@
 using System.Windows;
-using ValriRen.Server.Divis.DivisHighLevelAPI;
-using ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters;
+using static ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters;
 using ValriRen.Utilities;
 using ValriRen.WCF.Utilities;
 using VideoClipBuilder.Common;

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ValriRen.NVR.UI;
 using ValriRen.WCF.Utilities;
 using VideoClipBuilder.Common;
 using System.Windows.Threading;

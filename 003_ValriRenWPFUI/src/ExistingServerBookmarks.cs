@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using ValriRen.Server.Divis.DivisHighLevelAPI;
+using ValriRen.Server.Divis;
+using static ValriRen.Server.Divis.DivisHighLevelAPI;
 using ValriRen.WCF.Utilities;
 
 using VideoClipBuilder.Common;

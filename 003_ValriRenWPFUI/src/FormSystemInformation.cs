@@ -147,7 +147,6 @@ namespace ValriRen.WPF.UI
 			this.ClientSize = new System.Drawing.Size(351, 337);
 			this.Controls.Add(this.dataGridView1);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
-			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "FormSystemInformation";

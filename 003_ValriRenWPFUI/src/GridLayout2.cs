@@ -13,10 +13,9 @@ using System.Windows.Input;
 using System.ComponentModel;
 
 using VideoClipBuilder.Common;
-using ValriRen.Plugin.ISplitScreenPlugin;
-using ValriRen.Remoting.Legacy.ClientRemoting;
 using ValriRen.Utilities.Logging;
 using ValriRen.WPF.Utilities;
+using ValriRen.NVR.Utilities;
 
 namespace ValriRen.WPF.UI
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using ValriRen.Utilities;
 using ValriRen.Server.Divis;
-using ValriRen.Server.Divis.DivisHighLevelAPI;
+using static ValriRen.Server.Divis.DivisHighLevelAPI;
 
 namespace ValriRen.WPF.UI
 {

@@ -20,7 +20,7 @@ namespace ValriRen.WPF.UI
         public static bool GetIPAddress(int log_mode, ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters connection, out ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters connection_copy, out System.Collections.Hashtable information)
         {
             bool ret = false;
-            ValriRen.Utilities.XML.Binary.Serialize serialize = new Utilities.XML.Binary.Serialize();
+            ValriRen.Utilities.XML.Binary.Serialize serialize = new ValriRen.Utilities.XML.Binary.Serialize();
             information = null;
             connection_copy = (ValriRen.Server.Divis.DivisHighLevelAPI.ConnectionParameters)serialize.CloneObject(connection);
             if (connection_copy != null)

@@ -9,10 +9,11 @@ namespace ValriRen.WPF.UI
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using Microsoft.Win32;
+    using ValriRen.NVR.Utilities;
     using VideoClipBuilder.Common;
     using Size = System.Drawing.Size;
     using Color = System.Drawing.Color;
-    using ImageCaptioning = ValriRen.Utilities.UI.Graphics.ImageCaptioning;
+    using GraphicsCaptioning = ValriRen.Utilities.UI.Graphics.ImageCaptioning;
 
     /// <summary>
     /// Interaction logic for WindowStillImage.xaml
@@ -267,10 +268,10 @@ namespace ValriRen.WPF.UI
 
 	    private void SetLayoutToUI( ImageLayoutParameters ilp ) 
 	    {
-		    rbBottomLeft.IsChecked = ilp.Caption.CaptionAndTextPositioning == ImageCaptioning.CaptionPosition.BottomLeft ;
-		    rbBottomRight.IsChecked = ilp.Caption.CaptionAndTextPositioning == ImageCaptioning.CaptionPosition.BottomRight ;
-		    rbTopLeft.IsChecked = ilp.Caption.CaptionAndTextPositioning == ImageCaptioning.CaptionPosition.TopLeft ;
-		    rbTopRight.IsChecked = ilp.Caption.CaptionAndTextPositioning == ImageCaptioning.CaptionPosition.TopRight ;
+		    rbBottomLeft.IsChecked = ilp.Caption.CaptionAndTextPositioning == GraphicsCaptioning.CaptionPosition.BottomLeft ;
+		    rbBottomRight.IsChecked = ilp.Caption.CaptionAndTextPositioning == GraphicsCaptioning.CaptionPosition.BottomRight ;
+		    rbTopLeft.IsChecked = ilp.Caption.CaptionAndTextPositioning == GraphicsCaptioning.CaptionPosition.TopLeft ;
+		    rbTopRight.IsChecked = ilp.Caption.CaptionAndTextPositioning == GraphicsCaptioning.CaptionPosition.TopRight ;
 		    checkBoxShowCameraName.IsChecked = ilp.ShowCameraName ;
 		    checkBoxCameraNumber.IsChecked = ilp.ShowCameraNumber ;
 		    checkBoxShowDate.IsChecked = ilp.ShowDateTime ;
@@ -394,7 +395,7 @@ namespace ValriRen.WPF.UI
 	    {
 		    if( Bookmark != null ) 
 		    {
-			    ImageCaptioning imc = new ImageCaptioning();
+			    GraphicsCaptioning imc = new GraphicsCaptioning();
 			    imc.CaptionParameters.TextPadding = ilp.Caption.TextPadding;
 			    imc.CaptionParameters.CaptionAndTextPositioning = ilp.Caption.CaptionAndTextPositioning;
 			    imc.CaptionParameters.TextBackgroundAlphaBlend = ilp.Caption.TextBackgroundAlphaBlend;
@@ -430,22 +431,22 @@ namespace ValriRen.WPF.UI
 		    }
 	    }
 
-	    private ImageCaptioning.CaptionPosition GetPositioning() 
+	    private GraphicsCaptioning.CaptionPosition GetPositioning() 
 	    {
 		    // When no radio button is checked, the position falls back to TopLeft.
-		    ImageCaptioning.CaptionPosition pos = ImageCaptioning.CaptionPosition.TopLeft ;
+		    GraphicsCaptioning.CaptionPosition pos = GraphicsCaptioning.CaptionPosition.TopLeft ;
 		    if( rbBottomLeft.IsChecked == true ) 
 		    {
-			    pos = ImageCaptioning.CaptionPosition.BottomLeft ;
+			    pos = GraphicsCaptioning.CaptionPosition.BottomLeft ;
 		    }
 		    else if( rbBottomRight.IsChecked == true ) 
 		    {
-			    pos = ImageCaptioning.CaptionPosition.BottomRight ;
+			    pos = GraphicsCaptioning.CaptionPosition.BottomRight ;
 		    }
 		    else if( rbTopLeft.IsChecked == true ) { } 
 		    else if( rbTopRight.IsChecked == true ) 
 		    {
-			    pos = ImageCaptioning.CaptionPosition.TopRight ;
+			    pos = GraphicsCaptioning.CaptionPosition.TopRight ;
 		    }
 		    return pos ;
 	    }

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using ValriRen.Server.Divis.DivisHighLevelAPI;
+using static ValriRen.Server.Divis.DivisHighLevelAPI;
 
 namespace ValriRen.WPF.UI.ClipOutput
 {
