@@ -1,0 +1,67 @@
+// Stand-in for the DVR's video clip server program: hosts ClipStatusService at
+// <port>/WCFCLIPSERVER on 127.0.0.1, over REST (WebHttpBinding, what WCFClientHelper uses by default) or
+// NetTcp (WCFServiceType.CLIP).
+// ClipServer.exe [--port 3010] [--binding rest|nettcp] [--files DIR] [--vnc 5900] [--version 3.0] [--serial S]
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.ServiceModel.Web;
+
+using VideoClipBuilder.Common;
+
+namespace ClipServer
+{
+    public static class Program
+    {
+        public const string SERVICE_NAME = "WCFCLIPSERVER";
+
+        /// <summary>
+        /// Opens a host of the service on 127.0.0.1 at the port, over REST or NetTcp.
+        /// </summary>
+        public static ServiceHost Open(ClipStatusService service, int port, bool rest)
+        {
+            ServiceHost host;
+            if (rest)
+            {
+                host = new WebServiceHost(service, new Uri("http://127.0.0.1:" + port + "/" + SERVICE_NAME));
+                host.AddServiceEndpoint(typeof(IClipStatus), new WebHttpBinding(), string.Empty);
+            }
+            else
+            {
+                host = new ServiceHost(service, new Uri("net.tcp://127.0.0.1:" + port + "/" + SERVICE_NAME));
+                host.AddServiceEndpoint(typeof(IClipStatus), new NetTcpBinding(SecurityMode.None), string.Empty);
+            }
+            host.Open();
+            return host;
+        }
+
+        public static int Main(string[] args)
+        {
+            Dictionary<string, string> options = new Dictionary<string, string>
+            {
+                { "--port", "3010" }, { "--binding", "rest" }, { "--files", Path.Combine(Path.GetTempPath(), "ClipServerFiles") },
+                { "--vnc", "5900" }, { "--version", "3.0" }, { "--serial", string.Empty }
+            };
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (!options.ContainsKey(args[i]))
+                {
+                    Console.Error.WriteLine("Unknown option " + args[i]);
+                    return 1;
+                }
+                options[args[i]] = args[i + 1];
+            }
+            string[] version = options["--version"].Split('.');
+            ClipStatusService service = new ClipStatusService(options["--files"], int.Parse(options["--vnc"]),
+                int.Parse(version[0]), version.Length > 1 ? int.Parse(version[1]) : 0, options["--serial"]);
+            using (ServiceHost host = Open(service, int.Parse(options["--port"]), options["--binding"] != "nettcp"))
+            {
+                Console.WriteLine("Clip server at " + host.BaseAddresses[0] + ", files in " + options["--files"] + ". Enter ends it.");
+                Console.ReadLine();
+            }
+            return 0;
+        }
+    }
+}
