@@ -8,7 +8,7 @@ using Microsoft.ServiceBus;
 using ValriRen.NVR;
 using ValriRen.NVR.UserAccess;
 using ValriRen.NVR.Networking;
-using ValriRen.NVR.Networking.Monitor;
+using static ValriRen.NVR.Networking.Monitor;
 using ValriRen.WCF.Utilities;
 
 namespace ValriRen.RemoteAccess

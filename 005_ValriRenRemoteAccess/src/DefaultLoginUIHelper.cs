@@ -2,11 +2,9 @@ using System;
 using System.Windows;
 using ValriRen.Utilities.File;
 using ValriRen.NVR;
-using ValriRen.NVR.UI.Utilities;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.DeviceDiscovery;
 using ValriRen.NVR.UserAccess;
-using ValriRen.NVR.Networking.Monitor;
 
 namespace ValriRen.RemoteAccess
 {

@@ -10,12 +10,8 @@ using System.ServiceModel.Configuration;
 
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.UserAccess;
-using ValriRen.NVR.Service.Status;
-using ValriRen.NVR.IPCamera;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.UI.ClientCameraView;
 using ValriRen.NVR.UI.ClientServerCommon;
-using ValriRen.NVR.WindowBase;
 using ValriRen.NVR.Utilities;
 
 using ValriRen.NVR;

@@ -10,11 +10,6 @@ using System.ServiceModel.Description;
 
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.UserAccess;
-using ValriRen.NVR.Service.Status;
-using ValriRen.NVR.IPCamera;
-using ValriRen.NVR.Messages;
-
-using ValriRen.NVR.Stream;
 
 using ValriRen.NVR.Utilities;
 
@@ -85,7 +80,7 @@ namespace ValriRen.RemoteAccess
 
 		public void ApplyClientBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.ClientRuntime clientRuntime)
 		{
-			clientRuntime.ClientMessageInspectors.Add(new NVRClientMessageInspector(_clientid, _callback));
+			clientRuntime.MessageInspectors.Add(new NVRClientMessageInspector(_clientid, _callback));
 		}
 
 		public void ApplyDispatchBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher endpointDispatcher)

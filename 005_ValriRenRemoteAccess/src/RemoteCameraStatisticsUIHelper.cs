@@ -7,8 +7,6 @@ using ValriRen.WCF.Utilities;
 using System.Windows;
 using ValriRen.NVR.UI.ProgressUI;
 using ValriRen.NVR.UI.FileFolderBrowser;
-using ValriRen.NVR.Decoder.MJPEG;
-using ValriRen.NVR.AlarmSupervisor;
 
 using Point = System.Windows.Point;
 using Rect = System.Windows.Rect;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.UI.ClientServerCommon;
 using ValriRen.NVR.UI.FileFolderBrowser;
@@ -75,7 +75,7 @@ namespace ValriRen.RemoteAccess
             browser.ShowCreateFolderButton = true;
             browser.ShowDeleteButton = true;
             browser.ShowRenameButton = true;
-            browser.DisplayMode = FileBrowserDisplayItemType.Folder | FileBrowserDisplayItemType.Fixed;
+            browser.DisplayMode = FileBrowserDisplayItemType.Folders | FileBrowserDisplayItemType.Drives;
             browser.Owner = this._owner_window;
             browser.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 

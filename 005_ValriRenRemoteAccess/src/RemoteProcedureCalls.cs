@@ -10,21 +10,21 @@ using System.Xml.XPath;
 
 
 using ValriRen.NVR;
+using LogReader = ValriRen.NVR.LogReader;
 using ValriRen.NVR.Networking;
-using ValriRen.NVR.Networking.Monitor;
+using static ValriRen.NVR.Networking.Monitor;
 using ValriRen.NVR.UI;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoDatabase;
 
 using ValriRen.NVR.DeviceDiscovery;
 using ValriRen.NVR.DeviceDiscovery.PTZCommands;
+using PTZCommands = ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
 using ValriRen.NVR.UI.ProgressUI;
 
 using ValriRen.Utilities.XML.Binary;
 
-using ValriRen.Utilities.SoftwareWatchdog;
-using ValriRen.Utilities.SoftwareWatchdog.Data;
 using Microsoft.Win32;
 using System.ServiceModel;
 using ValriRen.WCF.Utilities;
