@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
 using ValriRen.WCF.Utilities;
-using AForge;
-using AForge.Math;
-using AForge.Vision;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.Networking;
 

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 using System.ComponentModel;
 
-using LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 
 using System.Windows.Input;
 using System.Windows.Media;

@@ -9,6 +9,7 @@ using ValriRen.NVR;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.VideoDatabase;
 using ValriRen.NVR.UI.ClientServerCommon;
+using AlraNia;
 
 namespace ValriRen.RemoteAccess
 {

@@ -10,6 +10,7 @@ using System.Xml.XPath;
 
 
 using ValriRen.NVR;
+using LogReader = ValriRen.NVR.LogReader;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Networking.Monitor;
 using ValriRen.NVR.UI;

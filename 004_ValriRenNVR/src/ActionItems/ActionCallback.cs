@@ -3,6 +3,7 @@ using System.Linq;
 using ValriRen.NVR.Utilities;
 using System.Threading;
 using ValriRen.Utilities.XML;
+using Binary = ValriRen.Utilities.XML.Binary;
 using ValriRen.NVR.EventItems;
 
 namespace ValriRen.NVR.ActionItems

@@ -3,13 +3,11 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows;
-using ManagedUPnP;
 using ValriRen.NVR.ActionItems.Implementations;
-using ValriRen.NVR.Configuration;
-using ValriRen.NVR.DataBinding;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.Utilities;
 using ValriRen.Utilities.XML;
+using Binary = ValriRen.Utilities.XML.Binary;
 using ValriRen.Utilities.XML.Binary;
 
 namespace ValriRen.NVR.ActionItems

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using SQLite;
 using ValriRen.Utilities;
-using LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 using System.Data.SqlTypes;
 using System.Data;
 

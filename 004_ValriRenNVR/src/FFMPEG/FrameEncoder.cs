@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 using ValriRen.NVR.FFMPEG.RawVideo;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.Networking;

@@ -7,9 +7,7 @@ namespace ValriRen.NVR.Networking
     using System.ServiceModel;
     using System.ServiceModel.Web;
     using System.Windows;
-    using ValriRen.NVR.DeviceDiscovery.ONVIF.Cameras;
-    using ValriRen.NVR.Database.Collectors;
-    using ValriRen.NVR.Database.LowLevel.IndexIO;
+    using static ValriRen.NVR.Database.LowLevel.IndexIO;
     using ValriRen.NVR.Database.LowLevel;
     using ValriRen.NVR.UI.FileFolderBrowser;
     using ValriRen.NVR.EventItems;

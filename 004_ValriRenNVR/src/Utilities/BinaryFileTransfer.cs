@@ -5,7 +5,6 @@ using System.IO;
 using ValriRen.NVR.Networking;
 
 using ValriRen.Utilities.CustomCollections;
-using ValriRen.Utilities.Utilities;
 
 namespace ValriRen.NVR.Utilities
 {

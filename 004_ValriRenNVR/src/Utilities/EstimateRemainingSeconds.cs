@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ValriRen.Utilities.Utilities;
 
 namespace ValriRen.NVR.Utilities
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using ValriRen.Utilities.Utilities;
 
 namespace ValriRen.NVR.Utilities
 {

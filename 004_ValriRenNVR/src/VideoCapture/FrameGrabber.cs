@@ -34,7 +34,7 @@ namespace ValriRen.NVR.VideoCapture
         this._t_download_delay = new System.Threading.Timer(_t_cb);
         
 
-            _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Information, this.CaptureEngineKey.ToString(), "FrameCapture Started. arg : " + this.Device.DeviceURI.ToString());
+            _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, this.CaptureEngineKey.ToString(), "FrameCapture Started. arg : " + this.Device.DeviceURI.ToString());
 
             DeviceMediaStream stream = this.Device.GetSelectedMediaStream();
 
@@ -192,7 +192,7 @@ namespace ValriRen.NVR.VideoCapture
                 // the frame rate.
                 if (e.Error != null)
                 {
-                    _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Error, this.CaptureEngineKey.ToString(), e.Error.Message);
+                    _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Error, this.CaptureEngineKey.ToString(), e.Error.Message);
                 }
                 else
                 {
@@ -235,7 +235,7 @@ namespace ValriRen.NVR.VideoCapture
                 _StartImageDownload((WebClient)sender, _uri);
             }
             else
-                _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.DebugData, this.CaptureEngineKey.ToString(), "_webclient_DownloadDataCompleted, Cancelled.");
+                _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, this.CaptureEngineKey.ToString(), "_webclient_DownloadDataCompleted, Cancelled.");
         }
 
         private string _CalcImageResolution(byte[] data)
@@ -274,7 +274,7 @@ namespace ValriRen.NVR.VideoCapture
                     this._webclient.DownloadDataCompleted -= new DownloadDataCompletedEventHandler(_webclient_DownloadDataCompleted);
                     this._webclient.CancelAsync();
                     this._webclient.Dispose();
-                    _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Information, this.CaptureEngineKey.ToString(), "Stop(), HTTP Requests Cancelled.");
+                    _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, this.CaptureEngineKey.ToString(), "Stop(), HTTP Requests Cancelled.");
                     _webclient = null;
                 }
                 catch (Exception)

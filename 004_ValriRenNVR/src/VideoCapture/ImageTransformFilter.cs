@@ -14,6 +14,7 @@ using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Logging;
 using ValriRen.Utilities.UI;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
+using AlraNia;
 
 namespace ValriRen.NVR.VideoCapture
 {

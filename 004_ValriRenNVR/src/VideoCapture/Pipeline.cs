@@ -9,7 +9,7 @@ namespace ValriRen.NVR.VideoCapture
     /// Multithreaded, Atomised Pipeline . ImageData.Properties Dictionary used to store data for each stage in pipeline
     /// Use Pipeline for simple cross-threading
     /// </summary>
-    public class Pipeline : ValriRen.Utilities.LogManager.LoggingBase
+    public class Pipeline : ValriRen.NVR.LoggingBase
     {
         /// <summary>
         /// Static reference to event notifications
@@ -41,7 +41,7 @@ namespace ValriRen.NVR.VideoCapture
         /// <param name="operation_filter"></param>
         public void RegisterOperation(ImageOperationBase operation_filter)
         {
-            _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.DebugData, "Registering filter : " + operation_filter.FilterName);
+            _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, "Registering filter : " + operation_filter.FilterName);
             // The chain is fixed once Start runs, because the pump pushes into _operations[0] from
             // a timer thread.
             if (!_started)
@@ -55,7 +55,7 @@ namespace ValriRen.NVR.VideoCapture
                 }
             }
             else
-                _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Error, "Filter not registered, pipeline already in operation, " + operation_filter.FilterName);
+                _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Error, "Filter not registered, pipeline already in operation, " + operation_filter.FilterName);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace ValriRen.NVR.VideoCapture
         {
             if (image_capture != null)
             {
-                _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Information, "Adding new image source : " + image_capture.CaptureEngineKey);
+                _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, "Adding new image source : " + image_capture.CaptureEngineKey);
 
                 lock (_sync_imagesource)
                 {
@@ -112,11 +112,11 @@ namespace ValriRen.NVR.VideoCapture
                         _image_capture.Add(image_capture);
                     }
                     else
-                        _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Error, "Image source not added, key already exists : " + image_capture.CaptureEngineKey);
+                        _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Error, "Image source not added, key already exists : " + image_capture.CaptureEngineKey);
                 }
             }
             else
-                _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Error, "Image source not added, source was null" );
+                _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Error, "Image source not added, source was null" );
         }
 
         public void RemoveSource(int capture_key)
@@ -138,16 +138,16 @@ namespace ValriRen.NVR.VideoCapture
                 {
                     _image_capture.RemoveAt(index_removed);
 
-                    _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Information, "Image source removed, id : " + capture_key.ToString());
+                    _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, "Image source removed, id : " + capture_key.ToString());
                 }
                 else
-                    _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Error, "Failed to remove image , id : " + capture_key.ToString());
+                    _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Error, "Failed to remove image , id : " + capture_key.ToString());
             }
         }
 
         public void RemoveAllSources()
         {
-            _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Information, "Begin remove all image sources");
+            _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, "Begin remove all image sources");
 
             lock (_sync_imagesource)
             {
@@ -168,10 +168,10 @@ namespace ValriRen.NVR.VideoCapture
         /// </summary>
         public void Start()
         {
-            _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.DebugData, "PipelinePump start requested.");
+            _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, "PipelinePump start requested.");
             if (!_started)
             {
-                _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.Information, "PiplinePump Starting..");
+                _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.Information, "PiplinePump Starting..");
                 _started = true;
                 // Polls every 1 ms after a 30 ms start. The busy flag keeps ticks from stacking on
                 // slow pulls.
@@ -182,7 +182,7 @@ namespace ValriRen.NVR.VideoCapture
                 PipelineEvents.Start();
             }
             else
-                _WriteToLog(ValriRen.Utilities.LogManager.LoggingBase.LogActivityType.DebugData, "PipelinePump already running.");
+                _WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, "PipelinePump already running.");
         }
 
         public void Stop()

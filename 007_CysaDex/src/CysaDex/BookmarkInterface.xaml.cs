@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ValriRen.NVR.LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 using ValriRen.NVR.Networking;
 using ValriRen.WPF.Utilities;
 using ValriRen.WCF.Utilities;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using ValriRen.NVR.Logging;
-using ValriRen.NVR.LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 using ValriRen.NVR.LogReader;
 using ValriRen.RemoteAccess;
 using ValriRen.NVR.Networking;

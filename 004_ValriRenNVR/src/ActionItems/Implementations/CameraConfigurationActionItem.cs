@@ -1,4 +1,3 @@
-using ValriRen.NVR.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Linq;

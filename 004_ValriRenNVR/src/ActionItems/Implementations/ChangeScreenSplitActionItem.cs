@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Windows;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
+using AlraNia;
 
 namespace ValriRen.NVR.ActionItems.Implementations
 {

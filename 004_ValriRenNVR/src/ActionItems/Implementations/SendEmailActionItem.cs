@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
+using AlraNia;
 
 namespace ValriRen.NVR.ActionItems.Implementations
 {

@@ -7,6 +7,7 @@ using System.Windows.Threading;
 
 using ValriRen.NVR.UI.InternalScheduler;
 using ValriRen.Utilities.XML;
+using Binary = ValriRen.Utilities.XML.Binary;
 
 namespace ValriRen.NVR.EventItems.Implementations
 {

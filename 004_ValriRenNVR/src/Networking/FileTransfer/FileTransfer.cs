@@ -146,7 +146,7 @@ namespace ValriRen.NVR.Networking.FileTransfer
         }
 
         /// <summary>
-        /// Retries only when the call status is not CallFailed, and stops early if the client has
+        /// Retries only when the call status is not RequestFailure, and stops early if the client has
         /// lost its connection. With 10 attempts and repeated non-fatal errors, the service is
         /// called 10 times and the last error is returned.
         /// </summary>
@@ -168,8 +168,8 @@ namespace ValriRen.NVR.Networking.FileTransfer
                 }
                 else
                 {
-                    // CallFailed is treated as final, so only other failure kinds are retried.
-                    if (result.Result != ValriRen.WCF.Utilities.WCFCallStatus.CallFailed) retry = true;
+                    // RequestFailure is treated as final, so only other failure kinds are retried.
+                    if (result.Result != ServiceResultType.RequestFailure) retry = true;
                     retValue.Success = false;
                     retValue.ErrorMessage = "Remote Read ERROR : " + result.ExtendedMessage + "_client : " + _client.ErrorMessage;
                 }

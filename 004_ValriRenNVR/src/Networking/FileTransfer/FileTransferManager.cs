@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 
 using ValriRen.NVR.Networking.FileTransfer;
-using ValriRen.Utilities.ExceptionHandling;
 using System.Windows;
 using ValriRen.Utilities.Logging;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using System.Net.Sockets;
-using ValriRen.Utilities.ExceptionHandling;
 
 namespace ValriRen.NVR.Networking.FileTransfer
 {

@@ -1,4 +1,4 @@
-using LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 using System;
 using System.Collections.ObjectModel;
 

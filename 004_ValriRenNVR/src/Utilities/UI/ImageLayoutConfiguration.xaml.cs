@@ -52,7 +52,7 @@ namespace ValriRen.NVR.Utilities.UI
             rbTopLeft.IsChecked = true;
             StartWithCaptionItemsUnchecked = false;
 
-            Common.General.GetSupportedResolutions(true).ForEach(r => comboBoxResolution.Items.Add(r));
+            General.GetSupportedResolutions(true).ForEach(r => comboBoxResolution.Items.Add(r));
             // Quality takes values from 1 to 100, shade (alpha) from 1 to 255, and skipped frames
             // from 0 to 30. The Set methods rely on these exact boxed int items for their Contains
             // checks.

@@ -594,7 +594,7 @@ namespace ValriRen.RemoteAccess
                         {
                             // Users at authority level None see every camera. Other users need
                             // per-camera access.
-                            if (connection_info.User.GetCameraAccess(camera_number) || connection_info.User.AuthorityLevel == UserAccess.UserLevel.None)
+                            if (connection_info.User.GetCameraAccess(camera_number) || connection_info.User.AuthorityLevel == ValriRen.NVR.UserAccess.UserLevel.None)
                             {
                                 ++global_channel;
                                 // Multi-site channels are numbered across all sites. Single-site

@@ -92,12 +92,12 @@ namespace ValriRen.RemoteAccess
         public void AddBookmark(VideoBookmark bookmark)
         {
             if (_export_handlers.Count == 0)
-                _WriteToLog(LogActivityType.ERROR, "No Export Handlers assigned.");
+                _WriteToLog(LogActivityType.Error, "No Export Handlers assigned.");
 
             if (CurrentUser != null)
                 bookmark.CreatedbyUsername = CurrentUser.Username;
             else
-                _WriteToLog(LogActivityType.ERROR, "AddBookmark", "Current user not assigned, bookmark added without a username");
+                _WriteToLog(LogActivityType.Error, "AddBookmark", "Current user not assigned, bookmark added without a username");
 
             RPC.AddV2Bookmark(bookmark);
             _bookmark_last_added = bookmark;
@@ -532,14 +532,14 @@ namespace ValriRen.RemoteAccess
                     }
 
                     if (result == null)
-                        _WriteToLog(LogActivityType.ERROR, "GetAdorner, no matching adorner found for id : " + bookmark_id +
+                        _WriteToLog(LogActivityType.Error, "GetAdorner, no matching adorner found for id : " + bookmark_id +
                             " with handler type : " + handler_type);
                 }
                 else
-                    _WriteToLog(LogActivityType.ERROR, "GetAdorner, no handler type name assigned for id : " + bookmark_id);
+                    _WriteToLog(LogActivityType.Error, "GetAdorner, no handler type name assigned for id : " + bookmark_id);
             }
             else
-                _WriteToLog(LogActivityType.ERROR, "GetAdorner, Bookmark not found with id : " + bookmark_id);
+                _WriteToLog(LogActivityType.Error, "GetAdorner, Bookmark not found with id : " + bookmark_id);
 
             return result;
         }
