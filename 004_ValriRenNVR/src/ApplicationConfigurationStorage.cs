@@ -23,6 +23,20 @@ namespace ValriRen.NVR
             return SystemStorage.GetFolderName();
         }
 
+        public void SetFolderName(string folder)
+        {
+            SystemStorage.SetFolderName(folder);
+        }
+
+        /// <summary>
+        /// The name of the settings file in the storage folder.
+        /// </summary>
+        public string Filename
+        {
+            get { return SystemStorage.Filename; }
+            set { SystemStorage.Filename = value; }
+        }
+
         public void Set(T section, string key, object data)
         {
             string sect = section.ToString();

@@ -113,6 +113,35 @@ namespace ValriRen.NVR
             return _storage.GetFolderName();
         }
 
+        /// <summary>
+        /// Moves the storage to another folder; later loads and saves use it.
+        /// </summary>
+        public static void SetFolderName(string folder)
+        {
+            Initialize();
+            lock (_sync)
+            {
+                _storage.SetFolderName(folder);
+            }
+        }
+
+        public static string Filename
+        {
+            get
+            {
+                Initialize();
+                return _storage.Filename;
+            }
+            set
+            {
+                Initialize();
+                lock (_sync)
+                {
+                    _storage.Filename = value;
+                }
+            }
+        }
+
 
         public static bool CopyTo(string path = "")
         {

@@ -10,7 +10,7 @@ using System.Data;
 
 namespace ValriRen.NVR.Database
 {
-    public class SQLiteLoggingDataAccess
+    public class SQLiteLoggingDataAccess : ValriRen.NVR.Logging.ILogSQLReader
     {
         private string _db_path = string.Empty;
         public string DBPath
@@ -35,6 +35,8 @@ namespace ValriRen.NVR.Database
 			Constants C = new Constants();
             
 			_db_path = Path.Combine(C.APPLICATION.FOLDERS.SYSTEM_LOGS_FOLDER, C.APPLICATION.FILENAMES.SQLITE_LOGS_FILENAME);
+            // SQLite creates the file but not its folder.
+            Directory.CreateDirectory(C.APPLICATION.FOLDERS.SYSTEM_LOGS_FOLDER);
             db = new SQLiteConnection(_db_path);
 
             _InitTableIfNotExist();

@@ -12,6 +12,18 @@ namespace ValriRen.NVR.Networking {
         AttemptToReadPastEndOfSearch,
         ImageRequestTimeout,
         Error,
-        MessageImage
+        MessageImage,
+        /// <summary>
+        /// The image is still being fetched.
+        /// </summary>
+        IS_LOADING,
+        VALID = ImageData,
+        OK = ImageData,
+        Foreground = ImageData,
+        NOIMAGE = Error,
+        NODATAFOUND = AttemptToReadPastEndOfSearch,
+        NoData = AttemptToReadPastEndOfSearch,
+        IS_START = AttemptToReadPastEndOfSearch,
+        IS_EMPTY = MessageImage
     }
 }

@@ -16,6 +16,12 @@ namespace ValriRen.NVR.UserAccess
         Shutdown = 16,
         PTZControl = 32,
         RemoteAccess = 64,
-        All = 255
+        All = 255,
+        TcpAdmin = SetupCameras,
+        TcpUserManager = SetupUsers,
+        TcpSearch = SearchView,
+        TcpBookmark = ExportVideo,
+        TcpPTZ = PTZControl,
+        TcpShutdownRestart = Shutdown
     }
 }

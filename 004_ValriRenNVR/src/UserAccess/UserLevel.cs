@@ -7,6 +7,10 @@ namespace ValriRen.NVR.UserAccess
         /// <summary>
         /// Disabled is a level here, not a separate flag.
         /// </summary>
-        Disabled
+        Disabled,
+        /// <summary>
+        /// Users at this level see every camera.
+        /// </summary>
+        None
     }
 }

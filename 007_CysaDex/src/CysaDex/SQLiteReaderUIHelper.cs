@@ -13,7 +13,7 @@ namespace CysaDex
   {
     public List<LogDataModel> Find(DateTime start_time, DateTime end_time, string order_direction, string field, Dictionary<bool, List<string>> filter, string custom_query, Int32 page_index, Int32 page_size)
     {
-            return new List<LogDataModel>();
+            return new ValriRen.NVR.Database.SQLiteLoggingDataAccess().Find(start_time, end_time, order_direction, field, filter, custom_query, page_index, page_size);
     }
   }
 

@@ -157,6 +157,19 @@ namespace ValriRen.NVR.UI.ProgressUI
             return AsyncProgressDialog.ShowDialog(args);
         }
 
+        public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb)
+        {
+            return ShowDialog(owner, cb, (object)null);
+        }
+
+        /// <summary>
+        /// A null args runs with new default args.
+        /// </summary>
+        public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb, ProgressDialogInitArgs args)
+        {
+            return ShowDialog(owner, cb, args ?? new ProgressDialogInitArgs(), null);
+        }
+
         public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb,
                                       object state, string top_message, string bottom_message)
         {
