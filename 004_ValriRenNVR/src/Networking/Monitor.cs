@@ -228,7 +228,10 @@ namespace ValriRen.NVR.Networking {
 			return device_information;
 		}
 
-		static string _domain = "monitor.example";
+		/// <summary>
+		/// The host of the device monitor: the appSettings key "MonitorDomain", else "monitor.example".
+		/// </summary>
+		static string _domain { get { return System.Configuration.ConfigurationManager.AppSettings["MonitorDomain"] ?? "monitor.example"; } }
 
 		[Serializable]
 		[DataContract]
