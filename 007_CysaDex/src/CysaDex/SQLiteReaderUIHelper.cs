@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using ValriRen.NVR.Logging;
-using ValriRen.NVR.LoggingBase;
+using static ValriRen.NVR.LoggingBase;
 using ValriRen.NVR.LogReader;
 using ValriRen.RemoteAccess;
 using ValriRen.NVR.Networking;
@@ -13,7 +13,7 @@ namespace CysaDex
   {
     public List<LogDataModel> Find(DateTime start_time, DateTime end_time, string order_direction, string field, Dictionary<bool, List<string>> filter, string custom_query, Int32 page_index, Int32 page_size)
     {
-            return new List<LogDataModel>();
+            return new ValriRen.NVR.Database.SQLiteLoggingDataAccess().Find(start_time, end_time, order_direction, field, filter, custom_query, page_index, page_size);
     }
   }
 
