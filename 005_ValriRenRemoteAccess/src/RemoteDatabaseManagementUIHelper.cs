@@ -75,7 +75,7 @@ namespace ValriRen.RemoteAccess
             browser.ShowCreateFolderButton = true;
             browser.ShowDeleteButton = true;
             browser.ShowRenameButton = true;
-            browser.DisplayMode = FileBrowserDisplayItemType.Folders | FileBrowserDisplayItemType.Drives;
+            browser.DisplayMode = FileBrowserDisplayItemType.Folder | FileBrowserDisplayItemType.Fixed;
             browser.Owner = this._owner_window;
             browser.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
