@@ -89,10 +89,12 @@ namespace ValriRen.NVR.DeviceDiscovery
 
                     if (!String.IsNullOrWhiteSpace(URL))
                     {
+                        // The tags are filled into a copy, so a later login still finds them in URL.
+                        string url = URL;
                         if (URL.Contains(TAG_USERNAME) || URL.Contains(TAG_PASSWORD))
                         {
                             
-                            URL = URL.Replace(TAG_USERNAME, _user).Replace(TAG_PASSWORD, _pass).Trim();
+                            url = URL.Replace(TAG_USERNAME, _user).Replace(TAG_PASSWORD, _pass).Trim();
                         }
                         else
                         {
@@ -104,7 +106,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                         }
 
 
-                        b.Path = URL.Trim();
+                        b.Path = url.Trim();
                     }
 
                     if (b.Scheme.ToLower() == "rtsp")

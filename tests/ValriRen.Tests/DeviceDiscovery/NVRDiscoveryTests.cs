@@ -1,0 +1,42 @@
+using System;
+using System.Threading.Tasks;
+using ValriRen.NVR.DeviceDiscovery;
+using Xunit;
+using BinarySerialize = ValriRen.Utilities.XML.Binary.Serialize;
+
+namespace ValriRen.Tests.DeviceDiscovery
+{
+    public class NVRDiscoveryTests
+    {
+        /// <summary>
+        /// Uses the default signal and announce ports (51555/51556) and the loopback broadcast address of App.config.
+        /// </summary>
+        [Fact]
+        public void AnNVRAnswersTheSignalWithItsDeviceAtTheSendersAddress()
+        {
+            TestStorage.Init();
+            CaptureDevice nvr = new CaptureDevice { DeviceURI = new Uri("http://192.0.2.10:8081/"), FriendlyName = "NVR 1" };
+            nvr.Properties.Set("serialnumber", "SG1234");
+            UDPBroadcastServer server = new UDPBroadcastServer { BroadcastInterval = 200 };
+            server.GetMessageToBroadcast += (sender, e) => e.Message = new BinarySerialize().ToArray(nvr);
+            NVRDiscovery discovery = new NVRDiscovery { TimeOut = TimeSpan.FromSeconds(30) };
+            TaskCompletionSource<CaptureDevice> found = new TaskCompletionSource<CaptureDevice>();
+            discovery.DeviceDiscovered += (sender, e) => found.TrySetResult(e.Device);
+            Assert.True(server.Start());
+            try
+            {
+                Assert.True(discovery.Start());
+                Assert.True(found.Task.Wait(TimeSpan.FromSeconds(20)));
+                CaptureDevice device = found.Task.Result;
+                Assert.Equal("http://127.0.0.1:8081/", device.DeviceURI.ToString());
+                Assert.Equal("NVR 1", device.FriendlyName);
+                Assert.Equal("SG1234", device.Properties.Get<string>("serialnumber", null));
+            }
+            finally
+            {
+                discovery.Stop();
+                server.Stop();
+            }
+        }
+    }
+}
