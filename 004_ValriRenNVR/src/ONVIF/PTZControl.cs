@@ -194,7 +194,7 @@ namespace ValriRen.NVR.ONVIF
         private List<KeyValuePair<int, PTZPreset>> _NumberedPresets()
         {
             List<KeyValuePair<int, PTZPreset>> presets = new List<KeyValuePair<int, PTZPreset>>();
-            foreach (PTZPreset preset in _Channel().GetPresets(_profile_token) ?? new PTZPreset[0])
+            foreach (PTZPreset preset in _Channel().GetPresets(new GetPresetsRequest() { ProfileToken = _profile_token }).Preset ?? new PTZPreset[0])
             {
                 int number;
                 if (int.TryParse(preset.Name, out number))

@@ -126,9 +126,7 @@ namespace WebServices
 
         [OperationContract(Action = OnvifNamespace.PTZ + "/GetPresets", ReplyAction = "*")]
         [XmlSerializerFormat]
-        [return: MessageParameter(Name = "Preset")]
-        [return: XmlElement("Preset")]
-        PTZPreset[] GetPresets(string ProfileToken);
+        GetPresetsResponse GetPresets(GetPresetsRequest request);
 
         [OperationContract(Action = OnvifNamespace.PTZ + "/RemovePreset", ReplyAction = "*")]
         [XmlSerializerFormat]
@@ -208,6 +206,21 @@ namespace WebServices
         [MessageBodyMember(Namespace = OnvifNamespace.PTZ, Order = 0)]
         [XmlElement("PTZConfiguration")]
         public PTZConfiguration[] PTZConfiguration;
+    }
+
+    [MessageContract(WrapperName = "GetPresets", WrapperNamespace = OnvifNamespace.PTZ, IsWrapped = true)]
+    public class GetPresetsRequest
+    {
+        [MessageBodyMember(Namespace = OnvifNamespace.PTZ, Order = 0)]
+        public string ProfileToken;
+    }
+
+    [MessageContract(WrapperName = "GetPresetsResponse", WrapperNamespace = OnvifNamespace.PTZ, IsWrapped = true)]
+    public class GetPresetsResponse
+    {
+        [MessageBodyMember(Namespace = OnvifNamespace.PTZ, Order = 0)]
+        [XmlElement("Preset")]
+        public PTZPreset[] Preset;
     }
     #endregion
 

@@ -43,5 +43,21 @@ namespace ValriRen.Tests.DeviceDiscovery
                 camera.Stop();
             }
         }
+
+        [Fact]
+        public void AnUnreachableCameraLeavesTheDeviceAsItWas()
+        {
+            TestStorage.Init();
+            CaptureDevice device = new CaptureDevice { DeviceURI = new Uri("http://127.0.0.1/") };
+            device.Properties.Set(new Constants().VIDEOCAPTURE.DEVICE.PROPERTIES.ONVIF_URI, "http://127.0.0.1:" + ValriRen.Tests.WCF.WCFHelperTests.FreePort() + "/onvif/device_service");
+            ONVIFTools tools = new ONVIFTools();
+
+            Assert.False(tools.GetDeviceInformation(device));
+            Assert.Null(device.Properties.Get<string>("manufacturer", null));
+            Assert.False(tools.GetDeviceCapabilities(device));
+            Assert.Equal(new[] { "media" }, device.Properties.Get<List<string>>("services", null));
+            Assert.False(tools.GetDeviceMediaStreams(device));
+            Assert.Empty(device.MediaStreams);
+        }
     }
 }
