@@ -92,7 +92,6 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             UserInformation user = _edited_user != null ? _edited_user.Copy() : new UserInformation();
             user.Username = textBoxUsername.Text.Trim();
             user.Password = passwordBoxPassword.Password;
-            user.AuthorityLevel = (UserLevel)comboBoxLevel.SelectedItem;
             foreach (KeyValuePair<UserAuthority, CheckBox> authority in _authority_boxes)
                 user.SetAuthorization(authority.Key, authority.Value.IsChecked == true);
             // Rights are keyed by camera number (CAMERA_NUMBER); the rows are in that order.

@@ -126,6 +126,29 @@ namespace ValriRen.NVR.UI.LiveView
                 _selection_border.Visibility = selected ? Visibility.Visible : Visibility.Hidden;
             }
 
+            /// <summary>
+            /// Hides the image until its next frame: a new Source, or a change of the current one
+            /// (a WriteableBitmap the display filter writes each frame into). A hidden image
+            /// already waits.
+            /// </summary>
+            internal void HideUntilNextFrame()
+            {
+                if (DisplaySurface.Visibility != Visibility.Visible)
+                    return;
+                DisplaySurface.Visibility = Visibility.Hidden;
+                Freezable frame = DisplaySurface.Source as Freezable;
+                if (frame == null || frame.IsFrozen)
+                    return;
+                EventHandler shown = null;
+                shown = (sender, e) =>
+                {
+                    frame.Changed -= shown;
+                    if (DisplaySurface.Source == frame)
+                        DisplaySurface.Visibility = Visibility.Visible;
+                };
+                frame.Changed += shown;
+            }
+
             internal void SetStretch(Stretch stretch)
             {
                 ((Viewbox)DisplaySurface.Parent).Stretch = stretch;
@@ -211,7 +234,7 @@ namespace ValriRen.NVR.UI.LiveView
             foreach (ContainerElement container in _containers)
             {
                 if (!container.IsContentVisible() && !container.CacheLastImage)
-                    container.DisplaySurface.Visibility = Visibility.Hidden;
+                    container.HideUntilNextFrame();
             }
 
             if (AfterSplitChange != null)

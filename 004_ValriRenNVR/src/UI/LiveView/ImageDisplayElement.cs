@@ -66,8 +66,9 @@ namespace ValriRen.NVR.UI.LiveView
 
             #endregion
 
-            _scrollviewer.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-            _scrollviewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            // Unzoomed, the scrollbars are disabled so the image fits the element; a zoom
+            // enables them to pan the enlarged image.
+            _SetScrolling(false);
             _scrollviewer.Content = _grid_within_scrollviewer;
             this.VerticalAlignment = VerticalAlignment.Stretch;
             this.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -114,7 +115,10 @@ namespace ValriRen.NVR.UI.LiveView
             // A rectangle too small to zoom leaves the view unzoomed, so the next right press
             // starts a new selection instead of resetting.
             if (!_zoom_cancelled)
+            {
                 _in_zoom_state = true;
+                _SetScrolling(true);
+            }
             _zoom_cancelled = false;
 
         }
@@ -143,6 +147,7 @@ namespace ValriRen.NVR.UI.LiveView
                     // new rectangle.
                     RectangleZoomEx(false);
                     _in_zoom_state = false;
+                    _SetScrolling(false);
                 }
             }
         }
@@ -319,6 +324,12 @@ namespace ValriRen.NVR.UI.LiveView
             }
 
             Debug.WriteLine("image width after : " + _scrollviewer.ViewportWidth);
+        }
+
+        private void _SetScrolling(bool enabled)
+        {
+            _scrollviewer.VerticalScrollBarVisibility = enabled ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
+            _scrollviewer.HorizontalScrollBarVisibility = _scrollviewer.VerticalScrollBarVisibility;
         }
 
         #endregion

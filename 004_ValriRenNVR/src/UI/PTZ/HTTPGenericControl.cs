@@ -1,7 +1,6 @@
 using ValriRen.NVR.DeviceDiscovery;
 using ValriRen.WCF.Utilities;
 using System;
-using System.Collections.Generic;
 using System.Net;
 using PTZCommands = ValriRen.NVR.DeviceDiscovery.PTZCommands;
 
@@ -10,9 +9,10 @@ namespace ValriRen.NVR.UI.PTZ
     /// <summary>
     /// Drives a camera by the HTTP commands of its HttpGenericConfig: each command is sent as a GET,
     /// relative commands resolve against the camera's DeviceURI, and "{0}" in a command is replaced
-    /// by the current speed. The config has no preset commands, so the preset members send nothing.
+    /// by the current speed. The config has no preset commands, so the preset members are the null
+    /// protocol's: they send nothing and GetPresets returns an empty list.
     /// </summary>
-    public class HTTPGenericControl : IPTZProtocol
+    public class HTTPGenericControl : NullPTZProtocol, IPTZProtocol
     {
         #region Fields
         private Constants _constants = new Constants();
@@ -23,9 +23,9 @@ namespace ValriRen.NVR.UI.PTZ
         #endregion
 
         #region Properties
-        public int MinimumSpeed { get; set; }
-        public int MaximumSpeed { get; set; }
-        public int DefaultSpeed { get; set; }
+        public new int MinimumSpeed { get; set; }
+        public new int MaximumSpeed { get; set; }
+        public new int DefaultSpeed { get; set; }
         #endregion
 
         #region IPTZProtocol Members
@@ -33,7 +33,7 @@ namespace ValriRen.NVR.UI.PTZ
         /// Loads the device's config (false when it has none) and takes the speed bounds from it:
         /// Minimum not below Maximum gives 1 and 100, a Default outside the bounds gives Minimum.
         /// </summary>
-        public bool PTZStartSession(CaptureDevice device, float speed)
+        public new bool PTZStartSession(CaptureDevice device, float speed)
         {
             _device = device;
             _config = device.Properties.GetPrivate<HttpGenericConfig>(_constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, null);
@@ -49,7 +49,7 @@ namespace ValriRen.NVR.UI.PTZ
             return true;
         }
 
-        public void MoveContinous(CaptureDevice device, PTZCommands.PTZDirection direction, PTZCommands.PTZDirection zoom, float speed)
+        public new void MoveContinous(CaptureDevice device, PTZCommands.PTZDirection direction, PTZCommands.PTZDirection zoom, float speed)
         {
             if (_config == null)
                 throw new InvalidOperationException("No PTZ session: PTZStartSession has not loaded a configuration.");
@@ -75,28 +75,7 @@ namespace ValriRen.NVR.UI.PTZ
             }
         }
 
-        public void SetPreset(CaptureDevice device, int preset_number)
-        {
-        }
-
-        public void GotoPreset(CaptureDevice device, float speed, int preset_number)
-        {
-        }
-
-        public List<int> GetPresets(CaptureDevice device)
-        {
-            return new List<int>();
-        }
-
-        public void ClearAllPresets(CaptureDevice device)
-        {
-        }
-
-        public void RemovePreset(CaptureDevice device, int preset_number)
-        {
-        }
-
-        public void PTZStop()
+        public new void PTZStop()
         {
             if (_config != null)
                 _Send(_config.MoveStop);
@@ -105,7 +84,7 @@ namespace ValriRen.NVR.UI.PTZ
         /// <summary>
         /// Runs codeBlock on this protocol until it succeeds or attempts runs are used up.
         /// </summary>
-        public ServiceResult<TResult> CallProcedure<TResult>(Func<IPTZProtocol, TResult> codeBlock, int attempts = 1)
+        public new ServiceResult<TResult> CallProcedure<TResult>(Func<IPTZProtocol, TResult> codeBlock, int attempts = 1)
         {
             ServiceResult<TResult> result = new ServiceResult<TResult>();
             for (int attempt = 0; attempt < attempts && !result.IsSuccess; attempt++)
@@ -125,12 +104,12 @@ namespace ValriRen.NVR.UI.PTZ
             return result;
         }
 
-        public ServiceResult CallProcedure(Action<IPTZProtocol> codeBlock, int attempts = 1)
+        public new ServiceResult CallProcedure(Action<IPTZProtocol> codeBlock, int attempts = 1)
         {
             return CallProcedure<bool>(protocol => { codeBlock(protocol); return true; }, attempts);
         }
 
-        public void PTZEndSession(CaptureDevice device)
+        public new void PTZEndSession(CaptureDevice device)
         {
             _config = null;
             _device = null;
