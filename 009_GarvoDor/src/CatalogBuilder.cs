@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRen.NVR;
 using ValriRen.NVR.VideoDatabase;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
 using ValriRen.NVR.Utilities;
@@ -245,7 +245,7 @@ namespace GarvoDor
 
 
 
-            dfi.FileType = DatafileTypes.ValriRenVideo;
+            dfi.FileType = DatafileTypes.Video;
 
             return result;
         }

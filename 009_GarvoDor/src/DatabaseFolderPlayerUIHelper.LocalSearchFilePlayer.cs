@@ -5,30 +5,21 @@ using System.Windows;
 using ValriRen.NVR.Database.LowLevel;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.UI.ProgressUI;
-using ValriRen.NVR.VideoDatabase.FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 using ValriRen.NVR.VideoDatabase;
 using ValriRen.NVR.VideoCapture;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
+using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using System.Windows.Controls;
 using System.IO;
 using ValriRen.NVR.UI.ClientServerCommon;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Utilities.UI;
-using ValriRen.NVR.UI.VideoDatabase;
 using System.ComponentModel;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.DeviceDiscovery;
-using ValriRen.NVR.UI.ClientServerView;
-using ValriRen.NVR.Networking.Classes;
-using ValriRen.NVR.VideoCapture.VirtualDeviceLibrary;
-using ValriRen.NVR.Database.LowLevel.CameraSnapshopHandler;
 using ValriRen.NVR.UserAccess;
 using ValriRen.Utilities.StringManipulation;
-using ValriRen.NVR.DeviceDiscovery.DeviceManager;
-using ValriRen.NVR.VideoCapture.VirtualVideoCapture;
-using ValriRen.NVR.VideoCapture.VideoAnalytics;
-using ValriRen.NVR.Database.LowLevel.ExtendedData;
 
 namespace GarvoDor
 {

@@ -5,7 +5,7 @@ using System.Text;
 using ValriRen.NVR.VideoDatabase;
 using ValriRen.NVR.UserAccess;
 using System.Windows;
-using ValriRen.NVR.VideoDatabase.FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 using System.Windows.Media.Imaging;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.DeviceDiscovery;

@@ -4,7 +4,7 @@ using ValriRen.NVR.VideoDatabase;
 using ValriRen.NVR.Utilities.UI;
 using System.Windows.Media.Imaging;
 using ValriRen.NVR.UserAccess;
-using ValriRen.NVR.VideoDatabase.FramePlayer;
+using static ValriRen.NVR.VideoDatabase.FramePlayer;
 using System.Windows;
 using System.IO;
 using ValriRen.Utilities;
@@ -14,6 +14,8 @@ using ValriRen.NVR.Database;
 using System.Threading;
 using System.Diagnostics;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
+using ValriRen.NVR.DeviceDiscovery;
+using ValriRen.NVR.Networking;
 
 
 namespace GarvoDor

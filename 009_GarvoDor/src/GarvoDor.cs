@@ -1,4 +1,4 @@
-using LocalSearchFilePlayer;
+using static GarvoDor.LocalSearchFilePlayer;
 using ValriRen.NVR.UI.ClientServerCommon;
 using ValriRen.NVR.VideoDatabase;
 using System;

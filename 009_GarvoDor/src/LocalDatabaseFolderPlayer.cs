@@ -7,13 +7,11 @@ using System.IO;
 using ValriRen.NVR;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
-using ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.FFMPEG;
 using ValriRen.Utilities.XML.Binary;
 using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.VideoDatabase;
-using ValriRen.NVR.VideoDatabase.FloatingIndex;
 using ValriRen.NVR.VideoDatabase.FrameExtraction;
 using ValriRen.NVR.VideoDatabase.DataFileLenses;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
@@ -199,14 +197,14 @@ namespace GarvoDor
                 _player.DatafileInformation             = info;
                 _player.FrameIndextable                 = index;
 
-                if (e.Direction == FramePlayer.PlayDirection.FORWARD ||
-                    e.Direction == FramePlayer.PlayDirection.SEEKFORWARD)
+                if (e.Direction == FramePlayer.PlayDirection.Forward ||
+                    e.Direction == FramePlayer.PlayDirection.SingleForward)
                 {
                     _player.SetCurrentPosition(-1);
                 }
 
-                if (e.Direction == FramePlayer.PlayDirection.BACKWARD ||
-                    e.Direction == FramePlayer.PlayDirection.SEEKBACKWARD)
+                if (e.Direction == FramePlayer.PlayDirection.Reverse ||
+                    e.Direction == FramePlayer.PlayDirection.SingleReverse)
                 {
                     _player.SetCurrentPosition(index.TimeIndex.Count);
                 }
@@ -301,7 +299,7 @@ namespace GarvoDor
         {
             if (_current_camera_id != -1)
             {
-                if (direction != FramePlayer.PlayDirection.NOTPLAYING)
+                if (direction != FramePlayer.PlayDirection.Stop)
                 {
                     _last_image_data = null;
                 }
@@ -311,7 +309,7 @@ namespace GarvoDor
 
         public void Stop()
         {
-            _player.Play(_current_camera_id, FramePlayer.PlayDirection.NOTPLAYING);
+            _player.Play(_current_camera_id, FramePlayer.PlayDirection.Stop);
         }
 
         public SearchImage LastImage()

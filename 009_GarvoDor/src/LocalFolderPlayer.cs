@@ -15,7 +15,6 @@ using ValriRen.NVR.Networking;
 using ValriRen.NVR.FFMPEG;
 using ValriRen.Utilities.XML.Binary;
 using ValriRen.NVR.VideoDatabase;
-using ValriRen.NVR.VideoDatabase.FloatingIndex;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 
 namespace GarvoDor
@@ -330,16 +329,16 @@ namespace GarvoDor
                 _player.FrameIndextableSourceFile = datafile_name;
                 _player.FrameIndextable = index;
 
-                if (e.Direction == FramePlayer.PlayDirection.FORWARD ||
-                    e.Direction == FramePlayer.PlayDirection.SEEKFORWARD)
+                if (e.Direction == FramePlayer.PlayDirection.Forward ||
+                    e.Direction == FramePlayer.PlayDirection.SingleForward)
                 {
                     // Forward playback starts at -1 so the player's first step lands on frame 0 of
                     // the new file.
                     _player.SetCurrentPosition(-1);
                 }
 
-                if (e.Direction == FramePlayer.PlayDirection.BACKWARD ||
-                    e.Direction == FramePlayer.PlayDirection.SEEKBACKWARD)
+                if (e.Direction == FramePlayer.PlayDirection.Reverse ||
+                    e.Direction == FramePlayer.PlayDirection.SingleReverse)
                 {
                     // Backward playback starts one past the last frame so the first step back
                     // lands on the final frame.
@@ -361,16 +360,16 @@ namespace GarvoDor
             List<long> datafile_ids                                     = new List<long>();
             
             // NOTPLAYING leaves datafile_ids empty, which is reported as no data found.
-            if (direction == FramePlayer.PlayDirection.FORWARD ||
-                direction == FramePlayer.PlayDirection.SEEKFORWARD)
+            if (direction == FramePlayer.PlayDirection.Forward ||
+                direction == FramePlayer.PlayDirection.SingleForward)
             {
                 // _dt is the day table chosen by the last GetStartImage, so stepping never crosses
                 // into another day.
                 datafile_ids                                            = _dt.GetNextDataID(camera_id, time);
             }
 
-            if (direction == FramePlayer.PlayDirection.BACKWARD ||
-                direction == FramePlayer.PlayDirection.SEEKBACKWARD)
+            if (direction == FramePlayer.PlayDirection.Reverse ||
+                direction == FramePlayer.PlayDirection.SingleReverse)
             {
                 datafile_ids                                            = _dt.GetPreviousDataID(camera_id, time);
             }
@@ -507,7 +506,7 @@ namespace GarvoDor
         {
             if (_current_camera_id != -1)
             {
-                if (direction != FramePlayer.PlayDirection.NOTPLAYING)
+                if (direction != FramePlayer.PlayDirection.Stop)
                 {
                     // Clearing the last image makes LastImage report NOIMAGE until the first frame
                     // of the new playback arrives.
@@ -519,7 +518,7 @@ namespace GarvoDor
 
         public void Stop()
         {
-            _player.Play(_current_camera_id, FramePlayer.PlayDirection.NOTPLAYING);
+            _player.Play(_current_camera_id, FramePlayer.PlayDirection.Stop);
         }
 
         public SearchImage LastImage()

@@ -218,7 +218,7 @@ namespace GarvoDor
                             }
                         }
                     }
-                    if (_direction == FramePlayer.PlayDirection.Backward)
+                    if (_direction == FramePlayer.PlayDirection.Reverse)
                     {
                         ret_val = GetFirstPosition() - GetFrameCountToRead();
                     }
@@ -280,7 +280,7 @@ namespace GarvoDor
                             }
                         }
                     }
-                    if (remove_notneeded && _direction == FramePlayer.PlayDirection.Backward)
+                    if (remove_notneeded && _direction == FramePlayer.PlayDirection.Reverse)
                     {
                         foreach (int key in keys)
                         {
@@ -673,7 +673,7 @@ namespace GarvoDor
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
                 success = FrameExtractor.ExtractFrames(ffmpeg_exe, video_file, codec,
-                    video_time_offset, 0, 0, buffer_handler.GetBufferSize(), ref image_data, ref text_output);
+                    video_time_offset, 0, 0, buffer_handler.GetBufferSize(), out image_data, out text_output);
 
                 if (success)
                 {
@@ -864,7 +864,7 @@ namespace GarvoDor
                 // find the requested time within the data file (the first pts after 
                 // or equal to our requested time)
                 int position = 0;
-                if (!_vindex.GetEqualOrGreaterThanPosition(time, ref position))
+                if (!_vindex.GetEqualOrGreaterThanPosition(time, out position))
                 {
                     // if we didnt' find an equal or greater position then just use the first
                     position = 0;

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using ValriRen.NVR.UI.Helpers;
 using ValriRen.NVR.UI.ClientServerCommon;
 using System.Windows.Forms;
 using ValriRen.NVR.VideoDatabase;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
-using LocalSearchFilePlayer;
+using static GarvoDor.LocalSearchFilePlayer;
 using ValriRen.NVR.UserAccess;
 using System.Windows.Input;
 using System.IO;
@@ -19,7 +18,6 @@ using System.Reflection;
 using Microsoft.Win32;
 using ValriRen.NVR.UI;
 using ValriRen.NVR.Utilities;
-using Helpers = ValriRen.NVR.UI.Helpers;
 
 namespace GarvoDor
 {
