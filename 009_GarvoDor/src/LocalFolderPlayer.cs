@@ -359,7 +359,7 @@ namespace GarvoDor
 
             List<long> datafile_ids                                     = new List<long>();
             
-            // NOTPLAYING leaves datafile_ids empty, which is reported as no data found.
+            // Stop leaves datafile_ids empty, which is reported as no data found.
             if (direction == FramePlayer.PlayDirection.Forward ||
                 direction == FramePlayer.PlayDirection.SingleForward)
             {
