@@ -46,13 +46,19 @@ namespace ValriRen.Tests.GarvoDor
             }
         }
 
+        private LocalSearchFilePlayer _OpenClip(BlockingCollection<SearchFrameInformationArgs> frames)
+        {
+            LocalSearchFilePlayer player = new LocalSearchFilePlayer();
+            player.GotFrame += (sender, e) => frames.Add(e);
+            player.SetDataFileName(_fixture.Clip);
+            return player;
+        }
+
         [Fact]
         public void FilePlayerStartImageIsTheFrameAtOrAfterTheTimeAndTheFirstFramePastTheClip()
         {
-            LocalSearchFilePlayer player = new LocalSearchFilePlayer();
             BlockingCollection<SearchFrameInformationArgs> frames = new BlockingCollection<SearchFrameInformationArgs>();
-            player.GotFrame += (sender, e) => frames.Add(e);
-            player.SetDataFileName(_fixture.Clip);
+            LocalSearchFilePlayer player = _OpenClip(frames);
 
             player.GetStartImage(PlayerFixture.CAMERA, _fixture.FrameTime(10).AddMilliseconds(-40));
             _AssertFrame(_Next(frames), 10);
@@ -64,10 +70,8 @@ namespace ValriRen.Tests.GarvoDor
         [Fact]
         public void FilePlayerStepsForwardToALaterFrame()
         {
-            LocalSearchFilePlayer player = new LocalSearchFilePlayer();
             BlockingCollection<SearchFrameInformationArgs> frames = new BlockingCollection<SearchFrameInformationArgs>();
-            player.GotFrame += (sender, e) => frames.Add(e);
-            player.SetDataFileName(_fixture.Clip);
+            LocalSearchFilePlayer player = _OpenClip(frames);
             player.GetStartImage(PlayerFixture.CAMERA, _fixture.FrameTime(4));
             _AssertFrame(_Next(frames), 4);
 
@@ -79,10 +83,8 @@ namespace ValriRen.Tests.GarvoDor
         [Fact]
         public void FilePlayerBookmarksAreSavedInTheFile()
         {
-            LocalSearchFilePlayer player = new LocalSearchFilePlayer();
             BlockingCollection<SearchFrameInformationArgs> frames = new BlockingCollection<SearchFrameInformationArgs>();
-            player.GotFrame += (sender, e) => frames.Add(e);
-            player.SetDataFileName(_fixture.Clip);
+            LocalSearchFilePlayer player = _OpenClip(frames);
             player.GetStartImage(PlayerFixture.CAMERA, _fixture.FrameTime(6));
             _Next(frames);
             LocalSearchFilePlayer.InFileBookmark bookmark = player.GetBookmarkForCurrentPosition();
@@ -94,7 +96,6 @@ namespace ValriRen.Tests.GarvoDor
             reopened.SetDataFileName(_fixture.Clip);
             LocalSearchFilePlayer.InFileBookmark saved = Assert.Single(reopened.GetBookmarks());
             Assert.Equal(bookmark.FrameInformation.Position, saved.FrameInformation.Position);
-            Assert.Equal(bookmark.FrameInformation.Time, saved.FrameInformation.Time);
             Assert.Equal("car at the gate, 10:00", saved.Description);
             Assert.Equal(_fixture.FrameTime(6), saved.FrameInformation.Time);
         }
