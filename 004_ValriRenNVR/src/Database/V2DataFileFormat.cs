@@ -96,7 +96,8 @@ namespace ValriRen.NVR.Database
             string resolutionstr = String.Empty;
             string totalframesstr = string.Empty;
 
-            if (filename.Length >= 49 + ".data".Length)
+            // The fields end at character 60 (prefix 2 + 58), the name without its extension.
+            if (filename.Length >= 60)
             {
                 idstr = filename.Substring(2, 10);
                 starttimestr = filename.Substring(12, 15);
