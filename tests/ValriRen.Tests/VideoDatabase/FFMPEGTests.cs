@@ -1,9 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using ValriRen.NVR.FFMPEG;
+using ValriRen.NVR.FFMPEG.RawVideo;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using Xunit;
 using FrameExtractor = ValriRen.NVR.FFMPEG.FrameExtractor;
@@ -27,6 +30,22 @@ namespace ValriRen.Tests.VideoDatabase
         {
             using (Bitmap bitmap = new Bitmap(new MemoryStream(jpeg)))
                 return bitmap.Size;
+        }
+
+        /// <summary>
+        /// A frame of noise: its VOPs are larger than the 2000-byte blocks the encoder and decoder read.
+        /// </summary>
+        private static byte[] _Noise(int seed, Size size)
+        {
+            using (Bitmap bitmap = new Bitmap(size.Width, size.Height, PixelFormat.Format24bppRgb))
+            {
+                BitmapData data = bitmap.LockBits(new Rectangle(Point.Empty, size), ImageLockMode.WriteOnly, bitmap.PixelFormat);
+                byte[] pixels = new byte[data.Stride * size.Height];
+                new Random(seed).NextBytes(pixels);
+                Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
+                bitmap.UnlockBits(data);
+                return new ValriRen.Utilities.UI.Graphics().BitmapToJpegToBuffer(bitmap);
+            }
         }
 
         [Fact]
@@ -83,6 +102,30 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.True(done.WaitOne(60000));
             Assert.True(split.Success, splitter.ErrorMessage);
             Assert.Equal(20, _CountFrames(splitter.VideoOutputFile));
+        }
+
+        [Fact]
+        public void EncodedFramesDecodeToJpegsOfTheirSize()
+        {
+            Size size = new Size(320, 240);
+            FrameEncoder encoder = new FrameEncoder();
+            FrameDecoder decoder = new FrameDecoder();
+            byte[] vop, image = new byte[0];
+            int packet_id = -2;
+
+            encoder.Encode(packet_id, _Noise(0, size), size, out vop);
+            Assert.Equal(54, vop.Length);
+            Assert.Equal(ObjectPlaneParser.VOPType.GOP_CONFIG, new ObjectPlaneParser().GetVOPType(vop));
+            decoder.Decode(vop, ref packet_id, image);
+            // The decoder's ffmpeg gives its first image once it has probed a few frames.
+            for (int i = 1; i < 40 && image.Length == 0; i++)
+            {
+                encoder.Encode(i, _Noise(i, size), size, out vop);
+                if (vop.Length > 0)
+                    image = decoder.Decode(vop, ref packet_id, new byte[0]);
+            }
+
+            Assert.Equal(size, _Size(image));
         }
     }
 }
