@@ -508,7 +508,7 @@ public class FileSystemIO : LoggingBase {
                 DirectoryInfo di = new DirectoryInfo(path);
 
                 if (di.Exists) {
-                    path = di.Name;
+                    path = di.FullName;
                     // Tries folder names indexed 0 up to the maximum count and creates the first
                     // one not already present; the result is empty if all exist.
                     for (int i = 0; i < _constants.DATABASE.MAXIMUMDATAFOLDERCOUNT; i++) {

@@ -229,11 +229,13 @@ namespace ValriRen.NVR.Database.LowLevel
         {
             // The validation result is overwritten by the directory check, so its only lasting
             // effect is the log entry; an empty path gives false from Directory.Exists.
+            // The folder is checked as given: its upper-cased key names no folder on a case-sensitive file system.
+            string folder = datapath;
             bool result = this._ValidatDataPath(ref datapath);
 
             try
             {
-                result = System.IO.Directory.Exists(datapath);
+                result = System.IO.Directory.Exists(folder);
             }
             catch (Exception)
             {
