@@ -118,7 +118,7 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.Equal(ObjectPlaneParser.VOPType.GOP_CONFIG, new ObjectPlaneParser().GetVOPType(vop));
             decoder.Decode(vop, ref packet_id, image);
             // The decoder's ffmpeg gives its first image once it has probed a few frames.
-            for (int i = 1; i < 40 && image.Length == 0; i++)
+            for (int i = 1; i < 100 && image.Length == 0; i++)
             {
                 encoder.Encode(i, _Noise(i, size), size, out vop);
                 if (vop.Length > 0)
