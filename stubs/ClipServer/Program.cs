@@ -3,12 +3,11 @@
 // NetTcp (WCFServiceType.CLIP).
 // ClipServer.exe [--port 3010] [--binding rest|nettcp] [--files DIR] [--vnc 5900] [--version 3.0] [--serial S]
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 
+using ValriRen.Utilities;
 using VideoClipBuilder.Common;
 
 namespace ClipServer
@@ -39,26 +38,15 @@ namespace ClipServer
 
         public static int Main(string[] args)
         {
-            Dictionary<string, string> options = new Dictionary<string, string>
+            Commandline options = new Commandline { Identifier = "-" };
+            options.ReParse();
+            string files = options.GetArgument("-files", Path.Combine(Path.GetTempPath(), "ClipServerFiles"));
+            string[] version = options.GetArgument("-version", "3.0").Split('.');
+            ClipStatusService service = new ClipStatusService(files, options.GetArgument("-vnc", 5900),
+                int.Parse(version[0]), version.Length > 1 ? int.Parse(version[1]) : 0, options.GetArgument("-serial", string.Empty));
+            using (ServiceHost host = Open(service, options.GetArgument("-port", 3010), options.GetArgument("-binding", "rest") != "nettcp"))
             {
-                { "--port", "3010" }, { "--binding", "rest" }, { "--files", Path.Combine(Path.GetTempPath(), "ClipServerFiles") },
-                { "--vnc", "5900" }, { "--version", "3.0" }, { "--serial", string.Empty }
-            };
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (!options.ContainsKey(args[i]))
-                {
-                    Console.Error.WriteLine("Unknown option " + args[i]);
-                    return 1;
-                }
-                options[args[i]] = args[i + 1];
-            }
-            string[] version = options["--version"].Split('.');
-            ClipStatusService service = new ClipStatusService(options["--files"], int.Parse(options["--vnc"]),
-                int.Parse(version[0]), version.Length > 1 ? int.Parse(version[1]) : 0, options["--serial"]);
-            using (ServiceHost host = Open(service, int.Parse(options["--port"]), options["--binding"] != "nettcp"))
-            {
-                Console.WriteLine("Clip server at " + host.BaseAddresses[0] + ", files in " + options["--files"] + ". Enter ends it.");
+                Console.WriteLine("Clip server at " + host.BaseAddresses[0] + ", files in " + files + ". Enter ends it.");
                 Console.ReadLine();
             }
             return 0;

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.ServiceModel;
 
+using ValriRen.Utilities;
 using ValriRen.WPF.UI.SGQuickMail;
 
 namespace QuickMail
@@ -24,19 +25,10 @@ namespace QuickMail
 
         public static int Main(string[] args)
         {
-            int port = 8090;
-            string folder = Path.Combine(Path.GetTempPath(), "QuickMail");
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--port") port = int.Parse(args[i + 1]);
-                else if (args[i] == "--folder") folder = args[i + 1];
-                else
-                {
-                    Console.Error.WriteLine("Unknown option " + args[i]);
-                    return 1;
-                }
-            }
-            using (ServiceHost host = Open(new QuickMailService(folder), port))
+            Commandline options = new Commandline { Identifier = "-" };
+            options.ReParse();
+            string folder = options.GetArgument("-folder", Path.Combine(Path.GetTempPath(), "QuickMail"));
+            using (ServiceHost host = Open(new QuickMailService(folder), options.GetArgument("-port", 8090)))
             {
                 Console.WriteLine("QuickMail at " + host.BaseAddresses[0] + ", mail in " + folder + ". Enter ends it.");
                 Console.ReadLine();

@@ -8,6 +8,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+using ValriRen.Utilities;
+
 namespace SmtpSink
 {
     public class Sink
@@ -116,18 +118,10 @@ namespace SmtpSink
 
         public static int Main(string[] args)
         {
-            int port = 2525;
-            string folder = Path.Combine(Path.GetTempPath(), "SmtpSink");
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--port") port = int.Parse(args[i + 1]);
-                else if (args[i] == "--folder") folder = args[i + 1];
-                else
-                {
-                    Console.Error.WriteLine("Unknown option " + args[i]);
-                    return 1;
-                }
-            }
+            Commandline options = new Commandline { Identifier = "-" };
+            options.ReParse();
+            int port = options.GetArgument("-port", 2525);
+            string folder = options.GetArgument("-folder", Path.Combine(Path.GetTempPath(), "SmtpSink"));
             Sink sink = new Sink(port, folder);
             sink.Start();
             Console.WriteLine("SMTP sink at 127.0.0.1:" + port + ", mail in " + folder + ". Enter ends it.");

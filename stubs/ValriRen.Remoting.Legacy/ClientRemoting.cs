@@ -1,9 +1,10 @@
 // Stand-in for ValriRen.Remoting.Legacy's ClientRemoting, the client of the service that turns a DVR's
 // serial number into its address and ports. It answers from a local table instead: the text file named by
-// the environment variable VALRIREN_SERIAL_TABLE, one DVR a line, "serial;key=value;key=value", e.g.
-// "SG1234;remote ip=127.0.0.1;dvrports=3000,3001".
+// the appSettings key "SerialTable" (relative to the program's folder), one DVR a line,
+// "serial;key=value;key=value", e.g. "SG1234;remote ip=127.0.0.1;dvrports=3000,3001".
 using System;
 using System.Collections;
+using System.Configuration;
 using System.IO;
 
 namespace ValriRen.Remoting.Legacy
@@ -15,7 +16,7 @@ namespace ValriRen.Remoting.Legacy
     {
         #region Constants
 
-        public const string TABLE_SETTING = "VALRIREN_SERIAL_TABLE";
+        public const string TABLE_SETTING = "SerialTable";
 
         #endregion
 
@@ -52,8 +53,9 @@ namespace ValriRen.Remoting.Legacy
         public bool GetInformation(string serial)
         {
             Information = new Hashtable();
-            string table = Environment.GetEnvironmentVariable(TABLE_SETTING);
-            if (string.IsNullOrEmpty(serial) || string.IsNullOrEmpty(table) || !File.Exists(table))
+            string table = ConfigurationManager.AppSettings[TABLE_SETTING];
+            table = string.IsNullOrEmpty(table) ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, table);
+            if (string.IsNullOrEmpty(serial) || table == null || !File.Exists(table))
             {
                 return false;
             }

@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 
 using ValriRen.NVR.Utilities;
-using ValriRen.Utilities.File;
+using ValriRen.NVR.VideoDatabase;
 using ValriRen.Utilities.XML.Binary;
 using static ValriRen.Server.Divis.DivisHighLevelAPI;
 
@@ -100,12 +98,12 @@ namespace VideoClipBuilder.Common
         public ClipBuildParameters BuildParameters { get; set; }
 
         /// <summary>
-        /// Not a data member: encoded to and decoded from ImageData as BMP on each access.
+        /// Not a data member: encoded to and decoded from ImageData as BMP on each access, as VideoBookmark does.
         /// </summary>
         public ImageSource Snapshot
         {
-            get { return Load(ImageData); }
-            set { ImageData = Save((BitmapSource)value); }
+            get { return _AsVideoBookmark().Snapshot; }
+            set { ImageData = new VideoBookmark { Snapshot = value }.ImageData; }
         }
 
         /// <summary>
@@ -215,55 +213,19 @@ namespace VideoClipBuilder.Common
         }
 
         /// <summary>
-        /// The caption lines the layout asks for: camera number, name and site; date and time; notes.
-        /// Blank lines move to the end and at most one of them is dropped.
+        /// The caption lines the layout asks for, as VideoBookmark gives them (the site is DisplaySiteName).
         /// </summary>
         public string[] GetCaptionText()
         {
-            ImageLayoutParameters ilp = GetImageLayoutParameters();
-            List<string> result = new List<string>();
-
-            string line_1_text = ((ilp.ShowCameraName) ? CameraName : string.Empty)
-                            + ((ilp.ShowCameraName && ilp.ShowSiteName) ? ", " : string.Empty)
-                            + (ilp.ShowSiteName ? DisplaySiteName : string.Empty);
-            if (ilp.ShowCameraNumber)
-            {
-                line_1_text = "Cam#" + CameraNumber.ToString() + ((!string.IsNullOrEmpty(line_1_text)) ? ", " : string.Empty) + line_1_text;
-            }
-            result.Add(line_1_text);
-            result.Add(ilp.ShowDateTime ? DisplayStartDate : string.Empty);
-            if (!string.IsNullOrEmpty(Notes) && ilp.ShowNotes)
-            {
-                result.Add(Notes);
-            }
-
-            List<string> clean_list = result.FindAll(line => !string.IsNullOrEmpty(line));
-            while (clean_list.Count < result.Count)
-            {
-                clean_list.Add(string.Empty);
-            }
-            if (clean_list.Count > 2)
-            {
-                if (string.IsNullOrEmpty(clean_list[1]))
-                    clean_list.RemoveAt(1);
-                else if (string.IsNullOrEmpty(clean_list[2]))
-                    clean_list.RemoveAt(2);
-            }
-            return clean_list.ToArray();
+            return _AsVideoBookmark().GetCaptionText();
         }
 
         /// <summary>
-        /// "[CAMn] name date [id].mp4", the camera one-based, the name cut at 25 characters and the first
-        /// 8 characters of the ID; characters invalid in a file name are removed.
+        /// "[CAMn] name date [id].mp4", as VideoBookmark gives it.
         /// </summary>
         public string GetDefaulVideoFileName()
         {
-            string cn = CameraName;
-            string result = "[CAM" + (CameraNumber + 1).ToString() + "] " +
-                        ((string.IsNullOrEmpty(cn)) ? string.Empty : ((cn.Length > 25) ? cn.Substring(0, 25) : cn)) +
-                        " " + DisplayStartDate +
-                        " [" + ID.Substring(0, Math.Min(8, ID.Length)) + "].mp4";
-            return FileTools.RemoveInvalidFileNameChars(result);
+            return _AsVideoBookmark().GetDefaulVideoFileName();
         }
 
         #endregion
@@ -275,33 +237,16 @@ namespace VideoClipBuilder.Common
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
-        private MemoryStream Save(BitmapSource bitmap_source)
+        /// <summary>
+        /// The successor of this bookmark with the fields its snapshot, caption and file name come from.
+        /// </summary>
+        private VideoBookmark _AsVideoBookmark()
         {
-            MemoryStream result = null;
-            if (bitmap_source != null)
+            return new VideoBookmark
             {
-                result = new MemoryStream();
-                BmpBitmapEncoder encoder = new BmpBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(bitmap_source));
-                encoder.Save(result);
-                result.Flush();
-            }
-            return result;
-        }
-
-        private BitmapSource Load(MemoryStream ms)
-        {
-            BitmapImage result = null;
-            if (ms != null)
-            {
-                result = new BitmapImage();
-                result.CacheOption = BitmapCacheOption.OnLoad;
-                ms.Seek(0, SeekOrigin.Begin);
-                result.BeginInit();
-                result.StreamSource = ms;
-                result.EndInit();
-            }
-            return result;
+                ID = ID, CameraName = CameraName, CameraNumber = CameraNumber, StartDate = StartDate, Notes = Notes,
+                SiteName = DisplaySiteName, ImageData = ImageData, ImageLayoutData = _image_layout_data
+            };
         }
 
         #endregion
