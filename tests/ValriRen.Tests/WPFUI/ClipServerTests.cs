@@ -14,6 +14,9 @@ namespace ValriRen.Tests.WPFUI
     /// serves for IClipStatus. Reload is not run: GetBookmark returns a BookmarkDetails, whose WPF-typed Snapshot
     /// stops DataContractSerializer under Mono.
     /// </summary>
+    // Mono's WCF keeps its HTTP listeners in a table that is not safe for hosts opened at once: the classes that
+    // open WCF hosts over HTTP share one collection, so they run one after another.
+    [Collection("WCF HTTP hosts")]
     public class ClipServerTests
     {
         [Fact]

@@ -10,6 +10,9 @@ using Xunit;
 
 namespace ValriRen.Tests.WPFUI
 {
+    // Mono's WCF keeps its HTTP listeners in a table that is not safe for hosts opened at once: the classes that
+    // open WCF hosts over HTTP share one collection, so they run one after another.
+    [Collection("WCF HTTP hosts")]
     public class MailTests
     {
         [Fact]
