@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using NVRServer;
+using ValriRen.NVR;
+using ValriRen.NVR.Database;
+using ValriRen.NVR.Networking;
+using ValriRen.NVR.Utilities;
+using ValriRen.NVR.VideoDatabase;
+using ValriRen.Tests.WCF;
+using ValriRen.WCF.Utilities;
+using Xunit;
+
+namespace ValriRen.Tests.NVRServer
+{
+    /// <summary>
+    /// One NVR server stand-in for the tests of the collection, started in-process: NetTcp on 127.0.0.1 at a free port,
+    /// storage under the run's root, a datapath holding one clip written by the library's writers, the frames of two
+    /// cameras (cam0 three JPEGs, cam1 none) and a file area.
+    /// </summary>
+    public class NVRServerFixture : IDisposable
+    {
+        public static readonly DateTime CLIP_TIME = new DateTime(2003, 5, 17, 13, 41, 20);
+        public const int CLIP_CAMERA = 7;
+        public const string ADMIN = "chief";
+        public const string PASSWORD = "pw42";
+
+        public NVRServerHost Host { get; private set; }
+        public int Port { get; private set; }
+        public string Files { get; private set; }
+        public List<string> Cam0Frames { get; private set; }
+        private string _datapath_location;
+
+        public NVRServerFixture()
+        {
+            TestStorage.Init();
+            string folder = Path.Combine(TestStorage.Root, "NVRServer");
+            string frames = Path.Combine(folder, "frames");
+            Directory.CreateDirectory(Path.Combine(frames, "cam0"));
+            Directory.CreateDirectory(Path.Combine(frames, "cam1"));
+            Cam0Frames = new List<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                Cam0Frames.Add(Path.Combine(frames, "cam0", "f" + i + ".jpg"));
+                File.WriteAllBytes(Cam0Frames[i], Jpeg(Color.FromArgb(0, 80 * i, 200)));
+            }
+            Files = Path.Combine(folder, "files");
+            Directory.CreateDirectory(Files);
+            Port = WCFHelperTests.FreePort();
+            Host = new NVRServerHost();
+            Assert.True(Host.Start(new Dictionary<string, string>
+            {
+                { "binding", "NetTcp" }, { "port", Port.ToString() }, { "storageroot", TestStorage.Root }, { "datapath", _WriteDatapath(folder) },
+                { "frames", frames }, { "files", Files }, { "adminuser", ADMIN }, { "adminpassword", PASSWORD }
+            }), Host.ErrorMessage);
+        }
+
+        public static byte[] Jpeg(Color colour)
+        {
+            using (Bitmap bitmap = new Bitmap(64, 48))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            using (MemoryStream ms = new MemoryStream())
+            {
+                graphics.Clear(colour);
+                bitmap.Save(ms, ImageFormat.Jpeg);
+                return ms.ToArray();
+            }
+        }
+
+        public WCFClientHelper<IDataRequest> Client()
+        {
+            return new WCFClientHelper<IDataRequest> { ServiceType = WCFServiceType.NetTcp, IPAddress = "127.0.0.1", Port = Port, ServiceName = "FRAMEGRAB", MaximumMessageSize = int.MaxValue, ConnectionRetries = 0 };
+        }
+
+        public ConnectionInformation Connection(string username, string password)
+        {
+            ConnectionInformation connection = new ConnectionInformation { Host = "127.0.0.1", Port = Port };
+            connection.User.Username = username;
+            connection.User.Password = password;
+            return connection;
+        }
+
+        /// <summary>
+        /// A datapath with one clip of CLIP_CAMERA at CLIP_TIME, as a recorder writes it. The video database keeps
+        /// datapath names upper-cased, so on a case-sensitive file system the datapath lives in an upper-case folder
+        /// relative to the working directory.
+        /// </summary>
+        private string _WriteDatapath(string folder)
+        {
+            _datapath_location = "NVRSERVERTEST" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            Directory.CreateDirectory(_datapath_location);
+            IORequestGroup group = new IORequestGroup("NVRSERVERTESTWRITER");
+            SynchronousDatabaseHandler database = new SynchronousDatabaseHandler(group);
+            string datapath;
+            Assert.True(database.CreateDataPath(_datapath_location, 2000000000L, out datapath).IsSuccess);
+
+            string clips = Path.Combine(folder, "clips");
+            Directory.CreateDirectory(clips);
+            VideoBuilderAndIndexer builder = new VideoBuilderAndIndexer();
+            Assert.True(builder.Start(CLIP_CAMERA, new System.Windows.Size(64, 48), false, clips));
+            int frame_count;
+            for (int i = 0; i < 5; i++)
+                Assert.True(builder.AddFrameToVideoBuild(Jpeg(Color.FromArgb(40 * i, 0, 0)), CLIP_TIME.AddMilliseconds(100 * i), out frame_count));
+            Assert.True(builder.EndVideoBuild());
+            string clip = builder.VideoFileCreatorWorkingSet.VideoFileBuilder.VideoOutputFile;
+
+            Constants.Database.VideoBuffering keys = new Constants().DATABASE.VIDEO_BUFFERING;
+            BasicPropertyBag properties = new BasicPropertyBag();
+            properties.Set(keys.OUTPUT_FILENAME, clip);
+            properties.Set(keys.STARTTIME, CLIP_TIME);
+            properties.Set(keys.ENDTIME, CLIP_TIME.AddMilliseconds(400));
+            properties.Set(keys.TOTAL_FRAMES, 5);
+            properties.Set(keys.RESOLUTION, "64x48");
+            properties.Set(keys.CAMERAID, CLIP_CAMERA);
+            properties.Set(keys.CODEC, "MPEG4");
+            properties.Set(keys.FILESIZE, new FileInfo(clip).Length);
+            Assert.True(new VideoDatabaseHandler(group).AddToDatabase(properties).IsSuccess);
+            for (int i = 0; i < 200 && !database.GetDates().Contains(CLIP_TIME.Date); i++)
+                Thread.Sleep(100);
+            return datapath;
+        }
+
+        public void Dispose()
+        {
+            Host.Stop();
+            Directory.Delete(_datapath_location, true);
+        }
+    }
+
+    [CollectionDefinition("NVR server")]
+    public class NVRServerCollection : ICollectionFixture<NVRServerFixture>
+    {
+    }
+}
