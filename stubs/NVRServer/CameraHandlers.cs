@@ -72,9 +72,9 @@ namespace NVRServer
             r.SetMotionHighlightingEvent += _SetMotionHighlighting;
             r.GetHighlightedMotionFrameEvent += _GetHighlightedMotionFrame;
 
-            r.GetNextFrameEvent += (mode, resolution, camera_id, last_packet_id) => _LiveFrame(mode, resolution, camera_id, last_packet_id, true);
+            r.GetNextFrameEvent += (mode, resolution, camera_id, last_packet_id) => _LiveFrame(mode, resolution, camera_id, served => served == last_packet_id);
             r.GetNextFramesEvent += _GetNextFrames;
-            r.GetSampleImageEvent += (camera_id, resolution) => _LiveFrame(1, resolution, camera_id, -1, false);
+            r.GetSampleImageEvent += (camera_id, resolution) => _LiveFrame(1, resolution, camera_id, served => false);
             r.GetHeaderEvent += (camera_id, resolution) => new byte[0];
 
             r.PTZStartSessionEvent += _PTZStartSession;
@@ -108,11 +108,13 @@ namespace NVRServer
         }
 
         /// <summary>
-        /// The device with the id; an unknown id fails the call.
+        /// The device with the id, to read; an unknown id fails the call.
         /// </summary>
         public CaptureDevice Device(int device_id)
         {
-            CaptureDevice device = GetDevices().FirstOrDefault(d => d.ID == device_id);
+            CaptureDevice device;
+            lock (_sync)
+                device = _devices.FirstOrDefault(d => d.ID == device_id);
             if (device == null)
                 throw new ArgumentException("No camera with id " + device_id);
             return device;
@@ -229,10 +231,10 @@ namespace NVRServer
         }
 
         /// <summary>
-        /// The camera's current image; with next, the following one when the client already holds the current one
-        /// (or none was served yet). PacketID counts the images served; video loss when the camera has none.
+        /// The camera's current image, or the following one when none was served yet or next says so for the number
+        /// served. PacketID counts the images served; video loss when the camera has none.
         /// </summary>
-        private FrameData _LiveFrame(int mode, int resolution, int camera_id, int last_packet_id, bool next)
+        private FrameData _LiveFrame(int mode, int resolution, int camera_id, Func<int, bool> next)
         {
             CaptureDevice device = Device(camera_id);
             string[] frames = _Frames(device);
@@ -242,7 +244,7 @@ namespace NVRServer
                 if (_HasVideoLoss(device, frames))
                     return new FrameData { VideoLoss = true };
                 _frames_served.TryGetValue(camera_id, out served);
-                if (next && (served == 0 || served == last_packet_id))
+                if (served == 0 || next(served))
                     _frames_served[camera_id] = ++served;
             }
             Log.WriteToTableLog(camera_id.ToString(), "frames_served", served);
@@ -267,24 +269,30 @@ namespace NVRServer
         }
 
         /// <summary>
-        /// One camera: its next image. Several with a split: one grid image of their next images, with the rectangle
-        /// of each camera in MetaData (what ImageGrabFilter crops).
+        /// One camera: its next image. Several with a split: one grid image of their images (the next ones when the
+        /// client holds the current grid), with the rectangle of each camera in MetaData (what ImageGrabFilter crops).
         /// </summary>
         private FrameData _GetNextFrames(int mode, int split, int resolution, List<int> camera_ids, int last_packet_id)
         {
             if (camera_ids == null || camera_ids.Count == 0)
                 return new FrameData();
             if (split <= 1 || camera_ids.Count == 1)
-                return _LiveFrame(mode, resolution, camera_ids[0], last_packet_id, true);
+                return _LiveFrame(mode, resolution, camera_ids[0], served => served == last_packet_id);
+            bool next;
+            int packet_id;
+            lock (_sync)
+            {
+                next = last_packet_id == _grid_packet_id;
+                packet_id = next ? ++_grid_packet_id : _grid_packet_id;
+            }
             ImageGridMaker.ImageGridSource source = new ImageGridMaker.ImageGridSource();
             foreach (int camera_id in camera_ids)
             {
-                FrameData frame = _LiveFrame(mode, 0, camera_id, -1, true);
+                FrameData frame = _LiveFrame(mode, 0, camera_id, served => next);
                 source.AddImage(camera_id, frame.VideoLoss ? General.CreateVideoLossImage() : frame.Data[0], CameraName(Device(camera_id)));
             }
             FrameData grid = new ImageGridMaker(source).BuildGrid(split, camera_ids, new List<int>());
-            lock (_sync)
-                grid.PacketID = ++_grid_packet_id;
+            grid.PacketID = packet_id;
             return grid;
         }
         #endregion
@@ -325,7 +333,7 @@ namespace NVRServer
             lock (_sync)
                 if (!_highlighting.TryGetValue(camera_id, out sensor))
                     return new byte[0];
-            FrameData frame = _LiveFrame(1, 0, camera_id, -1, true);
+            FrameData frame = _LiveFrame(1, 0, camera_id, served => true);
             if (frame.VideoLoss)
                 return new byte[0];
             using (MemoryStream ms = new MemoryStream(frame.Data[0]))

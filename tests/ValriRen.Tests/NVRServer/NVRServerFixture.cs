@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using NVRServer;
 using ValriRen.NVR;
@@ -18,8 +19,8 @@ namespace ValriRen.Tests.NVRServer
 {
     /// <summary>
     /// One NVR server stand-in for the tests of the collection, started in-process: NetTcp on 127.0.0.1 at a free port,
-    /// storage under the run's root, a datapath holding one clip written by the library's writers, the frames of two
-    /// cameras (cam0 three JPEGs, cam1 none) and a file area.
+    /// storage under the run's root, a datapath holding one clip written by the library's writers, the frames of three
+    /// cameras (cam0 and cam2 three JPEGs each, cam1 none) and a file area.
     /// </summary>
     public class NVRServerFixture : IDisposable
     {
@@ -31,7 +32,10 @@ namespace ValriRen.Tests.NVRServer
         public NVRServerHost Host { get; private set; }
         public int Port { get; private set; }
         public string Files { get; private set; }
-        public List<string> Cam0Frames { get; private set; }
+        /// <summary>
+        /// The JPEG files of each camera by device id (cam0, cam1 without any, cam2).
+        /// </summary>
+        public List<List<string>> CameraFrames { get; private set; }
         private string _datapath_location;
 
         public NVRServerFixture()
@@ -39,13 +43,17 @@ namespace ValriRen.Tests.NVRServer
             TestStorage.Init();
             string folder = Path.Combine(TestStorage.Root, "NVRServer");
             string frames = Path.Combine(folder, "frames");
-            Directory.CreateDirectory(Path.Combine(frames, "cam0"));
             Directory.CreateDirectory(Path.Combine(frames, "cam1"));
-            Cam0Frames = new List<string>();
-            for (int i = 0; i < 3; i++)
+            CameraFrames = new List<List<string>>();
+            foreach (string camera in new[] { "cam0", "cam1", "cam2" })
             {
-                Cam0Frames.Add(Path.Combine(frames, "cam0", "f" + i + ".jpg"));
-                File.WriteAllBytes(Cam0Frames[i], Jpeg(Color.FromArgb(0, 80 * i, 200)));
+                Directory.CreateDirectory(Path.Combine(frames, camera));
+                CameraFrames.Add(new List<string>());
+                for (int i = 0; camera != "cam1" && i < 3; i++)
+                {
+                    CameraFrames.Last().Add(Path.Combine(frames, camera, "f" + i + ".jpg"));
+                    File.WriteAllBytes(CameraFrames.Last()[i], Jpeg(Color.FromArgb(camera == "cam0" ? 0 : 150, 80 * i, 200)));
+                }
             }
             Files = Path.Combine(folder, "files");
             Directory.CreateDirectory(Files);

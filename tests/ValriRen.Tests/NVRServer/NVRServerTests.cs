@@ -121,28 +121,46 @@ namespace ValriRen.Tests.NVRServer
         [Fact]
         public void LiveViewShowsTheCamerasFirstJpegAndVideoLossForACameraWithoutFrames()
         {
-            Assert.Equal(File.ReadAllBytes(_server.Cam0Frames[0]), _FirstLiveImage(0));
-            Assert.Equal(General.CreateVideoLossImage(), _FirstLiveImage(1));
+            Assert.Equal(File.ReadAllBytes(_server.CameraFrames[0][0]), _FirstLiveImage(new ImageGrabber(), 0, null));
+            Assert.Equal(General.CreateVideoLossImage(), _FirstLiveImage(new ImageGrabber(), 1, null));
+            ImageGrabFilter filter = new ImageGrabFilter();
+            Assert.Equal(File.ReadAllBytes(_server.CameraFrames[2][0]), _FirstLiveImage(new ImageGrabberNotifier { ImageGrabFilterLoopback = filter }, 2, filter));
         }
 
         /// <summary>
-        /// The first image (not a connection message) an ImageGrabber gets of the stand-in's camera.
+        /// The first image (not a connection message) a grabber gets of the stand-in's camera. With a filter, the
+        /// grabber is a notifier, and its grab signals go to the filter as the pipeline passes them.
         /// </summary>
-        private byte[] _FirstLiveImage(int camera_id)
+        private byte[] _FirstLiveImage(ImageCaptureBase grabber, int camera_id, ImageGrabFilter filter)
         {
             WCFClientHelper<IDataRequest> client = ClientBuilder.Build(_server.Connection(NVRServerFixture.ADMIN, NVRServerFixture.PASSWORD));
             client.ServiceType = WCFServiceType.NetTcp;
             List<CaptureDevice> devices = (List<CaptureDevice>)new Serialize().FromArray(client.CallProcedure(s => s.LoadDevices()).ResultData);
-            ImageGrabber grabber = new ImageGrabber { Client = client, Device = devices.Single(d => d.ID == camera_id), RemoteDeviceID = camera_id, InitialReconnectTimeoutSeconds = 60, ReconnectTimeoutSeconds = 60 };
+            grabber.Device = devices.Single(d => d.ID == camera_id);
+            grabber.InitialReconnectTimeoutSeconds = grabber.ReconnectTimeoutSeconds = 60;
+            if (filter == null)
+            {
+                ((ImageGrabber)grabber).Client = client;
+                ((ImageGrabber)grabber).RemoteDeviceID = camera_id;
+            }
+            else
+            {
+                ((ImageGrabberNotifier)grabber).Client = client;
+                ((ImageGrabberNotifier)grabber).RemoteDeviceID = camera_id;
+                filter.ActiveDeviceIDs[client.IPAddress + client.Port] = new List<int> { camera_id };
+            }
             grabber.Start();
             try
             {
-                for (int i = 0; i < 300; i++)
+                for (int i = 0; i < 600; i++)
                 {
                     ImageData image = grabber.GetImageThreadSafe();
-                    if (image != null && image.Data != null)
+                    if (image != null && image.Properties.Exists("signalimagegrab"))
+                        filter.Process(image);
+                    else if (image != null && image.Data != null)
                         return ((MemoryStream)image.Data).ToArray();
-                    Thread.Sleep(100);
+                    else
+                        Thread.Sleep(50);
                 }
                 return null;
             }
