@@ -1,8 +1,10 @@
 // Stand-in for the NVR recording server program: starts NVRServerHost with the settings of NVRServer.exe.config
-// (appSettings), each of which the command line overrides as "/name value", and serves until Enter is pressed.
+// (appSettings), each of which the command line overrides as "/name value", and serves until Enter is pressed (without
+// a console input, until the process is ended).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Threading;
 using ValriRen.Utilities;
 
 namespace NVRServer
@@ -22,7 +24,8 @@ namespace NVRServer
                 return 1;
             }
             Console.WriteLine("NVR server " + host.SerialNumber + " serves " + settings["binding"] + " on port " + settings["port"] + ". Enter ends it.");
-            Console.ReadLine();
+            if (Console.ReadLine() == null)
+                Thread.Sleep(Timeout.Infinite);
             host.Stop();
             return 0;
         }
