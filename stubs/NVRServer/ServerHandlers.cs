@@ -1,6 +1,6 @@
-// Stand-in for the NVR server's users, settings, system information, log files, restart and VNC requests and audio:
-// users in memory (one administrator from the settings at start), settings where the library keeps them, log files
-// through the library's log folder reader; no audio device, nothing restarts.
+// Stand-in for the NVR server's users, settings, system information, bookmark version, log files, restart and VNC
+// requests and audio: users in memory (one administrator from the settings at start), settings where the library
+// keeps them, log files through the library's log folder reader; no audio device, nothing restarts.
 using System;
 using System.Collections.Generic;
 using System.IO;
