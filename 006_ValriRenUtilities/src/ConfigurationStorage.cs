@@ -206,6 +206,8 @@ namespace ValriRen.Utilities
             // lock the thread
             lock ( this )
             {
+                // Initialise if first use
+                if ( this._settings == null ) this._settings = new Hashtable();
                 // Both tables are updated. _settings serves reads at once, and _settings_not_saved
                 // is what survives the merge into the disk copy on save.
                 this._settings[setting_name] = setting_value;

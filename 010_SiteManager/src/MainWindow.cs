@@ -22,7 +22,6 @@ using ValriRen.NVR;
 using ValriRen.NVR.UI;
 using ValriRen.Utilities;
 using ValriRen.WCF.Utilities;
-using ValriRen.WCF.IServiceContractBase;
 using ValriRen.Server.Divis;
 using ValriRen.WPF.UI;
 using Forms = System.Windows.Forms;
@@ -148,7 +147,7 @@ namespace SiteManager
         private SolidColorBrush STATUS_DEGRADED = Brushes.Gray;
         private SolidColorBrush STATUS_NOTOK = Brushes.Red;
         private object _sync = new object();
-        private Timer _bt;
+        private System.Threading.Timer _bt;
 
         public MainWindow()
         {
@@ -990,7 +989,7 @@ namespace SiteManager
         {
             switch (e.Action)
             {
-                case WindowSiteOptions.SiteUpdatedEventArgs.UpdateAction.Rename:
+                case WindowSiteOptions.SiteUpdatedEventArgs.UpdateAction.Edit:
                     string name = e.Site.Name;
                     // The site is given a throwaway GUID name first so that _NameExists does not
                     // match the site against its own new name.

@@ -8,7 +8,6 @@ using ValriRen.NVR.UI;
 using ValriRen.NVR.UI.ProgressUI;
 using ValriRen.NVR.Utilities;
 using ValriRen.RemoteAccess;
-using ValriRen.Server.Divis.ClientLib;
 using Client = ValriRen.RemoteAccess.UserManager;
 using Monitor = ValriRen.NVR.Networking.Monitor;
 

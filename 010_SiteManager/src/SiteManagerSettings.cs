@@ -8,6 +8,15 @@ using System.Runtime.Serialization;
 namespace SiteManager
 {
     /// <summary>
+    /// The sections of SiteManager's application storage.
+    /// </summary>
+    public enum ConfigurationStorage
+    {
+        Sites,
+        ApplicationSettings
+    }
+
+    /// <summary>
     /// Loads and saves the settings under the ApplicationSettings key. A new instance with defaults
     /// is passed as the value to fall back on when nothing is stored.
     /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using ValriRen.Utilities.Processes;
 using ValriRen.Utilities.SystemTools;
 
 namespace SiteManager.Utility
