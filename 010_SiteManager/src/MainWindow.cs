@@ -207,7 +207,7 @@ namespace SiteManager
 
         private void _site_check_OneWorkItemDone(object sender, Utility.ConcurrentWork<SiteDataItem>.OneWorkItemDoneEventArgs e)
         {
-            _UpdateStatus();
+            Dispatcher.BeginInvoke(new Action(_UpdateStatus));
         }
 
         /// <summary>
@@ -1477,9 +1477,8 @@ namespace SiteManager
             _SaveSites();
             _site_check.Stop();
             _site_check = null;
-            // The new checker does not get the OneWorkItemDone handler that the constructor
-            // attached, so overview counts stop updating from checks after this point.
             _site_check = new Utility.ConcurrentWork<SiteDataItem>();
+            _site_check.OneWorkItemDone += _site_check_OneWorkItemDone;
             _site_check.Start(((ObservableCollection<SiteDataItem>)listBoxSites.DataContext).ToList(), _CheckSite);
             _UpdateStatus();
         }
