@@ -400,7 +400,7 @@ namespace GarleZa
             }
         }
 
-        private static bool _IsInsideFolder(string folder, string path)
+        internal static bool _IsInsideFolder(string folder, string path)
         {
             try
             {
@@ -413,7 +413,7 @@ namespace GarleZa
             }
         }
 
-        private void _OpenPlayer(string filename)
+        internal static void _OpenPlayer(string filename)
         {
             new Process
             {
@@ -425,7 +425,7 @@ namespace GarleZa
             }.Start();
         }
 
-        private void _OpenFolderAndSelectFileIfExists(string filename)
+        internal static void _OpenFolderAndSelectFileIfExists(string filename)
         {
             try
             {
@@ -447,7 +447,7 @@ namespace GarleZa
             }
         }
 
-        private void _OpenAssociatedProgram(string filename)
+        internal static void _OpenAssociatedProgram(string filename)
         {
             try
             {
