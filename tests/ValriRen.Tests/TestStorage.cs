@@ -1,6 +1,16 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using ValriRen.NVR;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
 
 namespace ValriRen.Tests
 {
@@ -23,6 +33,17 @@ namespace ValriRen.Tests
 
         public static void Init()
         {
+        }
+
+        /// <summary>
+        /// Runs when the test assembly loads: the storage root is set before any test runs, and the thread pool
+        /// starts with enough threads that tests blocking on servers in parallel do not starve each other.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            ThreadPool.SetMinThreads(32, 32);
+            Init();
         }
     }
 }

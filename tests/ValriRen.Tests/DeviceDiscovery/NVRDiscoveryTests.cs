@@ -6,6 +6,8 @@ using BinarySerialize = ValriRen.Utilities.XML.Binary.Serialize;
 
 namespace ValriRen.Tests.DeviceDiscovery
 {
+    // NVRDiscovery uses fixed UDP ports.
+    [Collection("NVR server")]
     public class NVRDiscoveryTests
     {
         /// <summary>

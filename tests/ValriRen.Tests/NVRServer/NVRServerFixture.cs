@@ -138,8 +138,12 @@ namespace ValriRen.Tests.NVRServer
         }
     }
 
+    /// <summary>
+    /// The classes that run a video database (one a process: its caches are static) or use the fixed discovery
+    /// ports run one after the other; each class that needs the stand-in starts its own (IClassFixture).
+    /// </summary>
     [CollectionDefinition("NVR server")]
-    public class NVRServerCollection : ICollectionFixture<NVRServerFixture>
+    public class NVRServerCollection
     {
     }
 }

@@ -22,7 +22,7 @@ namespace ValriRen.Tests.NVRServer
     /// The remote clients' jobs against the NVR server stand-in, through the project's client-side classes.
     /// </summary>
     [Collection("NVR server")]
-    public class NVRServerTests
+    public class NVRServerTests : IClassFixture<NVRServerFixture>
     {
         private NVRServerFixture _server;
 

@@ -114,11 +114,7 @@ namespace ValriRen.Tests.SiteManager
         [Fact]
         public void SerialNumberLookUpGivesAddressAndPortsAndAnUnknownSerialNothing()
         {
-            TestStorage.Init();
-            string table = Path.Combine(TestStorage.Root, "serials.txt");
-            File.WriteAllText(table, "SG1234;remote ip=127.0.0.1;dvrports=3000,3001" + Environment.NewLine);
-            Environment.SetEnvironmentVariable(ClientRemoting.TABLE_SETTING, table);
-
+            // App.config's SerialTable names SerialTable.txt: SG1234;remote ip=127.0.0.1;dvrports=3000,3001
             Hashtable information;
             Assert.True(RPC.GetIPAddress(0, "SG1234", out information));
             Assert.Equal("127.0.0.1", information["remoteip"]);

@@ -61,6 +61,8 @@ namespace ValriRen.Tests.VideoDatabase
         }
     }
 
+    // The video database keeps its datapaths in static caches (one database a process).
+    [Collection("NVR server")]
     public class VideoDatabaseTests : IClassFixture<StoredClips>
     {
         private readonly StoredClips _db;
