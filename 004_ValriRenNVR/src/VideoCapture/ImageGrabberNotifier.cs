@@ -69,6 +69,15 @@ namespace ValriRen.NVR.VideoCapture
         /// </summary>
         private FIFOLock _SyncObject = new FIFOLock();
 
+        /// <summary>
+        /// Values of <see cref="Mode"/>, sent to the server's GetNextFrames as the frame request mode.
+        /// </summary>
+        public enum ImageNotifierMode
+        {
+            ClientRequestsUrls = 0,
+            ServerProvidesUrls = 1
+        }
+
         private int _Mode = 1;
 
         public int Mode

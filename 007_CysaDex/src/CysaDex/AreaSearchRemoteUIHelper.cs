@@ -14,6 +14,7 @@ using System.Threading;
 using System.IO;
 using ValriRen.Utilities;
 using RemoteAccess = ValriRen.RemoteAccess;
+using Timer = System.Threading.Timer;
 
 namespace CysaDex
 {

@@ -29,7 +29,6 @@ using ValriRen.NVR.Utilities;
 using ValriRen.NVR.Utilities.UI;
 using ValriRen.NVR.VideoDatabase;
 using ValriRen.RemoteAccess;
-using ValriRen.RemoteAccess.MultiSite;
 using ValriRen.Utilities;
 using ValriRen.Utilities.XML.Binary;
 using ValriRen.WCF.Utilities;
@@ -42,6 +41,7 @@ using ToolBar = ValriRen.NVR.UI.LiveView.ToolBar;
 using SelectionMenu = ValriRen.NVR.UI.SelectionMenu;
 using WindowConfirmBookmark = ValriRen.NVR.UI.ClientServerCommon.WindowConfirmBookmark;
 using ChannelParams = ValriRen.RemoteAccess.NVRClientMulti.ChannelParams;
+using Timer = System.Threading.Timer;
 
 namespace CysaDex
 {
@@ -1088,11 +1088,11 @@ namespace CysaDex
 			ChannelParams channel = _nvrclient.GetSelectedChannelInformation();
 			if (channel != null)
 			{
-				var multi = new WindowMultiSiteMgrGrps();
+				var multi = new ValriRen.WPF.UI.WindowMultiSiteMgrGrps();
 				// The sample image is taken by local channel, while the ID passed on is the server
 				// device ID.
 				multi.SnapShot = new ImageSource[] { _nvrclient.DisplayFilter.SampleImages.GetSample(channel.Channel) };
-				multi.CameraID = new int[] { channel.DeviceID };
+				multi.CameraNumber = new int[] { channel.DeviceID };
 				multi.CameraName = new string[] { channel.CameraName };
 				multi.SiteName = channel.Connection.SiteName;
 				multi.Owner = this;
@@ -2062,7 +2062,7 @@ namespace CysaDex
 				window_positions.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 				if (window_positions.ShowDialog().Value == true)
 				{
-					if (window_positions.PositionSelection == WindowServerCameraPositions.CameraPositionSelection.Swap)
+					if (window_positions.PositionSelection == WindowServerCameraPositions.CameraPositionSelection.MatchClient)
 					{
 						_SwapServerCameraPositions();
 					}

@@ -1,4 +1,3 @@
-using ValriRen.NVR.FFMPEG.WaveCapturePlayer;
 using ValriRen.NVR.Utilities;
 using ValriRen.RemoteAccess;
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-using ValriRen.NVR.FFMPEG.WaveCapturePlayer;
+using static ValriRen.NVR.FFMPEG.WaveCapturePlayer;
 using ValriRen.RemoteAccess;
 using System;
 using System.Threading;

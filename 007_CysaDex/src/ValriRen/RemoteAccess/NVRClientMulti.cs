@@ -125,7 +125,7 @@ namespace ValriRen.RemoteAccess
         private System.Threading.Timer _t;
         private Constants _constants = new Constants();
         private Pipeline _pipeline = new Pipeline();
-        private DisplayImageDataSourceFilter _filter_display = new DisplayImageDataSourceFilter();
+        private DisplayImageFilter2 _filter_display = new DisplayImageFilter2();
         private ImageStatisticsFilter _filter_stats = new ImageStatisticsFilter();
         private FPSFilter _filter_fps = new FPSFilter();
         private VideoLossFilter _filter_videoloss = new VideoLossFilter();
@@ -312,7 +312,7 @@ namespace ValriRen.RemoteAccess
             }
         }
         public bool UseM4VStreaming { get; set; }
-        public DisplayImageDataSourceFilter DisplayFilter {
+        public DisplayImageFilter2 DisplayFilter {
             get
             {
                 return _filter_display;
@@ -1025,7 +1025,7 @@ namespace ValriRen.RemoteAccess
                 ((ImageGrabberNotifier)_device_handler.GetCaptureEngine(channel_params.ClientChannelDevice.ID)).TransmitResolution = 1;
                 ((ImageGrabberNotifier)_device_handler.GetCaptureEngine(channel_params.ClientChannelDevice.ID)).RemoteDeviceID = channel_params.DeviceID;
                 ((ImageGrabberNotifier)_device_handler.GetCaptureEngine(channel_params.ClientChannelDevice.ID)).SyncObject = _ImageGrabberSyncObject;
-                ((ImageGrabberNotifier)_device_handler.GetCaptureEngine(channel_params.ClientChannelDevice.ID)).Mode = UseM4VStreaming ? ImageGrabberNotifier.ImageNotifierMode.ClientRequestsUrls : ImageGrabberNotifier.ImageNotifierMode.ServerProvidesUrls;
+                ((ImageGrabberNotifier)_device_handler.GetCaptureEngine(channel_params.ClientChannelDevice.ID)).Mode = (int)(UseM4VStreaming ? ImageGrabberNotifier.ImageNotifierMode.ClientRequestsUrls : ImageGrabberNotifier.ImageNotifierMode.ServerProvidesUrls);
             }
 
             // The source is added to the pipeline before the device starts, so its first frames

@@ -96,8 +96,8 @@ namespace ValriRen.RemoteAccess
         {
             // Set at once on the caller's thread, so a stop takes effect on frames in flight
             // before the queued work runs.
-            _SetStopRequested(direction == FramePlayer.PlayDirection.PD_STOP);
-            if (direction != FramePlayer.PlayDirection.PD_STOP)
+            _SetStopRequested(direction == FramePlayer.PlayDirection.Stop);
+            if (direction != FramePlayer.PlayDirection.Stop)
             {
                 // Any direction except stop clears the last frame, so LastImage reports empty
                 // until a new frame arrives.
@@ -146,14 +146,14 @@ namespace ValriRen.RemoteAccess
 
             Dictionary<string, object> state = new Dictionary<string, object>();
 
-            if (direction != FramePlayer.PlayDirection.PD_STOP)
+            if (direction != FramePlayer.PlayDirection.Stop)
             {
                 this._SetStopRequested(false);
             }
 
             switch (direction)
             {
-                case FramePlayer.PlayDirection.PD_FORWARD:
+                case FramePlayer.PlayDirection.Forward:
                     state["direction"] = direction;
                     _continous_play_state = state;
                     _SetIsPlayingContinously(true);
@@ -162,23 +162,23 @@ namespace ValriRen.RemoteAccess
                     _timer_continous_play.Change(1, _continous_play_timer_interval);
                     break;
 
-                case FramePlayer.PlayDirection.PD_REVERSE:
+                case FramePlayer.PlayDirection.Reverse:
                     state["direction"] = direction;
                     _continous_play_state = state;
                     _SetIsPlayingContinously(true);
                     _timer_continous_play.Change(1, _continous_play_timer_interval);
                     break;
 
-                case FramePlayer.PlayDirection.PD_FORWARD_SINGLE:
+                case FramePlayer.PlayDirection.SingleForward:
                     _DoPlaySingleStep(direction);
                     break;
 
-                case FramePlayer.PlayDirection.PD_REVERSE_SINGLE:
+                case FramePlayer.PlayDirection.SingleReverse:
                     _DoPlaySingleStep(direction);
 
                     break;
 
-                case FramePlayer.PlayDirection.PD_STOP:
+                case FramePlayer.PlayDirection.Stop:
 
                     _StopPlay(false);
 
@@ -330,7 +330,7 @@ namespace ValriRen.RemoteAccess
                 this._DoBeforeGotFrame(this);
 
             
-                if (direction == FramePlayer.PlayDirection.PD_FORWARD_SINGLE)
+                if (direction == FramePlayer.PlayDirection.SingleForward)
                 {
                    image_data = this.EncodeMode ? this.Client.TheService.PlaySingleForwardEncode(this._connection_id, speed, this._last_packetid) : this.Client.TheService.PlaySingleForward(this._connection_id, speed);
                 }
@@ -495,13 +495,13 @@ namespace ValriRen.RemoteAccess
             // direction to read.
             ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection direction = (ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection)((Dictionary<string, object>)_continous_play_state)["direction"];
             
-            if (direction == ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.PD_FORWARD)
+            if (direction == ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.Forward)
             {
-                this._DoPlaySingleStep(ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.PD_FORWARD_SINGLE);
+                this._DoPlaySingleStep(ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.SingleForward);
             }
-            if (direction == ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.PD_REVERSE)
+            if (direction == ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.Reverse)
             {
-                this._DoPlaySingleStep(ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.PD_REVERSE_SINGLE);
+                this._DoPlaySingleStep(ValriRen.NVR.VideoDatabase.FramePlayer.PlayDirection.SingleReverse);
             }
             
         }
