@@ -10,7 +10,7 @@ using System.Data;
 
 namespace ValriRen.NVR.Database
 {
-    public class SQLiteLoggingDataAccess : ValriRen.NVR.Logging.ILogSQLReader
+    public class SQLiteLoggingDataAccess : ValriRen.NVR.Logging.ILogSQLReader, ValriRen.NVR.Logging.ILogWriter
     {
         private string _db_path = string.Empty;
         public string DBPath
@@ -218,5 +218,45 @@ namespace ValriRen.NVR.Database
             {
             }
         }
+
+        #region ILogWriter
+
+        public string GetName()
+        {
+            return "SQLiteLogging";
+        }
+
+        /// <summary>
+        /// Adds the activities given for the folder of this database. The log hub gives application entries a
+        /// second time for the application log folder; they are already among those of this folder.
+        /// </summary>
+        public void Write(string folder, Queue<LogActivity> activity)
+        {
+            if (folder == Path.GetDirectoryName(_db_path))
+            {
+                while (activity.Count > 0)
+                {
+                    AddNew(activity.Dequeue());
+                }
+            }
+        }
+
+        public void Delete(string folder, TimeSpan older_than, out string error)
+        {
+            error = string.Empty;
+            if (folder == Path.GetDirectoryName(_db_path))
+            {
+                try
+                {
+                    DeleteOlderThan(DateTime.Now.Subtract(older_than));
+                }
+                catch (Exception ex)
+                {
+                    error = ex.Message;
+                }
+            }
+        }
+
+        #endregion
     }
 }

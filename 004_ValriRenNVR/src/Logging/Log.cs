@@ -114,13 +114,12 @@ namespace ValriRen.NVR.Logging
                     {
                         try
                         {
-                            // Application entries are picked out before the first Write, because
-                            // Write empties the queue it is given.
+                            // Write empties the queue it is given: each writer gets its own copy.
                             Queue<LoggingBase.LogActivity> queue_to_save_app = new Queue<LoggingBase.LogActivity>(queue_to_save.Where(a => a.ActivityType == LoggingBase.LogActivityType.Application.ToString()));
                             
                             // Every entry, including Application ones, goes into the debug folder.
                             // Application entries also go into the app folder.
-                            writer.Write(_folder_debug_logs,queue_to_save);
+                            writer.Write(_folder_debug_logs, new Queue<LoggingBase.LogActivity>(queue_to_save));
                             if (queue_to_save_app.Count > 0)
                                 writer.Write(_folder_app_logs, queue_to_save_app);
                         }

@@ -519,6 +519,7 @@ namespace CysaDex
             _t_clock = new Timer(new TimerCallback(_t_clock_cb), null, 1000, 1000);
 
 			Log.EnableLog(true);
+			Log.AddWriter(new ValriRen.NVR.Database.SQLiteLoggingDataAccess());
 
 			// set up the grid
 			_camera_grid = new CameraGrid(LiveViewGrid);
