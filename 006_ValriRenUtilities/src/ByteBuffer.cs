@@ -92,8 +92,8 @@ namespace ValriRen.Utilities
             _MinimumFlushSize = DEFAULT_MINIMUMFLUSHSIZE;
             _NoActivityFlushTimeOut = DEFAULT_NOACTIVITYFLUSHTIMEOUT;
             _timer_flush = new System.Threading.Timer(FlushProc);
-	        // The timer fires every 1 ms on thread-pool threads. Ticks can overlap, and the queues
-	        // are shared without locks.
+	        // The timer fires every 1 ms on thread-pool threads; a tick that comes while another
+	        // still runs is skipped.
 	        _timer_flush.Change(0, 1);
         }
 
@@ -121,7 +121,23 @@ namespace ValriRen.Utilities
             return is_timeout;
         }
 
+        private int _is_flushing = 0;
+
         private void FlushProc(object state)
+        {
+            if (Interlocked.CompareExchange(ref _is_flushing, 1, 0) != 0)
+                return;
+            try
+            {
+                _FlushProc();
+            }
+            finally
+            {
+                _is_flushing = 0;
+            }
+        }
+
+        private void _FlushProc()
         {
             // Only one queued string is moved into the byte list per tick, so a backlog drains at
             // about one entry per millisecond.
@@ -145,8 +161,8 @@ namespace ValriRen.Utilities
                 {
                     try
                     {
-                        // The count is taken once, so bytes added by an overlapping tick after
-                        // this point stay for the next flush.
+                        // The count is taken once, so bytes queued after this point stay for the
+                        // next flush.
                         int count = _byte_q.Count;
                         byte[] all_data = new byte[0];
                         string all_chars = string.Empty;

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace ValriRen.Tests.Core
 {
+    [Collection("Shared state")]
     public class ConnectionAndStorageTests
     {
         public enum TestSection

@@ -7,7 +7,7 @@ using BinarySerialize = ValriRen.Utilities.XML.Binary.Serialize;
 namespace ValriRen.Tests.DeviceDiscovery
 {
     // NVRDiscovery uses fixed UDP ports.
-    [Collection("NVR server")]
+    [Collection("Shared state")]
     public class NVRDiscoveryTests
     {
         /// <summary>

@@ -139,10 +139,11 @@ namespace ValriRen.Tests.NVRServer
     }
 
     /// <summary>
-    /// The classes that run a video database (one a process: its caches are static) or use the fixed discovery
-    /// ports run one after the other; each class that needs the stand-in starts its own (IClassFixture).
+    /// The classes that use process-wide state run one after the other: a video database (one a process, its caches
+    /// are static), the fixed discovery ports, the system settings file. Each class that needs the stand-in starts
+    /// its own (IClassFixture).
     /// </summary>
-    [CollectionDefinition("NVR server")]
+    [CollectionDefinition("Shared state")]
     public class NVRServerCollection
     {
     }

@@ -21,7 +21,7 @@ namespace ValriRen.Tests.NVRServer
     /// <summary>
     /// The remote clients' jobs against the NVR server stand-in, through the project's client-side classes.
     /// </summary>
-    [Collection("NVR server")]
+    [Collection("Shared state")]
     public class NVRServerTests : IClassFixture<NVRServerFixture>
     {
         private NVRServerFixture _server;

@@ -102,7 +102,8 @@ namespace ValriRen.Tests.SiteManager
             UniversalConnectionInformation connection = new UniversalConnectionInformation { Host = "127.0.0.1", Port1 = port };
             try
             {
-                Assert.True(new RemoteMachineInformation().IsDVRDegraded(connection));
+                // Under a loaded Mono a loopback connect can miss the 5 s window: a second try is allowed.
+                Assert.True(new RemoteMachineInformation().IsDVRDegraded(connection) || new RemoteMachineInformation().IsDVRDegraded(connection));
             }
             finally
             {

@@ -13,6 +13,7 @@ namespace ValriRen.Tests.SiteManager
     /// <summary>
     /// The site list's storage: export and import of v10 lists, the v7 reader and the options.
     /// </summary>
+    [Collection("Shared state")]
     public class SiteListTests
     {
         [Fact]

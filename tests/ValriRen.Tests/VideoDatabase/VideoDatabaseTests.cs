@@ -58,11 +58,16 @@ namespace ValriRen.Tests.VideoDatabase
                 properties.Set(keys.FILESIZE, new FileInfo(clip).Length);
                 Added.Add(handler.AddToDatabase(properties));
             }
+            // The day tables reach the disk on DayTableCache's timer: wait until both clips are catalogued.
+            Dictionary<long, CameraRecordCatalog> catalog;
+            wait_until = DateTime.Now.AddSeconds(60);
+            while (!(new VideoCatalogBuilder("wait", Group).CreateCatalogIndex(CAMERA, Start, Start.AddSeconds(4), out catalog) && catalog.Count == 2) && DateTime.Now < wait_until)
+                Thread.Sleep(100);
         }
     }
 
     // The video database keeps its datapaths in static caches (one database a process).
-    [Collection("NVR server")]
+    [Collection("Shared state")]
     public class VideoDatabaseTests : IClassFixture<StoredClips>
     {
         private readonly StoredClips _db;
