@@ -107,10 +107,10 @@ namespace ValriRen.NVR.UserAccess
 
         #region String Length Constraints
         /// <summary>
-        /// Instance fields with no DataMember, so they are not part of the serialized data.
+        /// Constants, so a user deserialized over WCF (no constructor or field initializers run) keeps them.
         /// </summary>
-        private int MAX_LENGTH_USERNAME = 20;
-        private int MAX_LENGTH_PASSWORD = 20;
+        private const int MAX_LENGTH_USERNAME = 20;
+        private const int MAX_LENGTH_PASSWORD = 20;
         #endregion
 
         #region Constructor
