@@ -23,7 +23,12 @@ namespace ValriRen.Tests.DeviceDiscovery
             server.GetMessageToBroadcast += (sender, e) => e.Message = new BinarySerialize().ToArray(nvr);
             NVRDiscovery discovery = new NVRDiscovery { TimeOut = TimeSpan.FromSeconds(30) };
             TaskCompletionSource<CaptureDevice> found = new TaskCompletionSource<CaptureDevice>();
-            discovery.DeviceDiscovered += (sender, e) => found.TrySetResult(e.Device);
+            discovery.DeviceDiscovered += (sender, e) =>
+            {
+                // Another NVR of this machine may answer too: this test waits for its own.
+                if (e.Device.Properties.Get<string>("serialnumber", null) == "SG1234")
+                    found.TrySetResult(e.Device);
+            };
             Assert.True(server.Start());
             try
             {
@@ -32,7 +37,6 @@ namespace ValriRen.Tests.DeviceDiscovery
                 CaptureDevice device = found.Task.Result;
                 Assert.Equal("http://127.0.0.1:8081/", device.DeviceURI.ToString());
                 Assert.Equal("NVR 1", device.FriendlyName);
-                Assert.Equal("SG1234", device.Properties.Get<string>("serialnumber", null));
             }
             finally
             {

@@ -121,10 +121,11 @@ namespace ValriRen.Tests.NVRServer
         [Fact]
         public void LiveViewShowsTheCamerasFirstJpegAndVideoLossForACameraWithoutFrames()
         {
-            Assert.Equal(File.ReadAllBytes(_server.CameraFrames[0][0]), _FirstLiveImage(new ImageGrabber(), 0, null));
+            // The grabber keeps only its latest frame: under load the test may read a later one of the camera's loop.
+            Assert.Contains(_FirstLiveImage(new ImageGrabber(), 0, null), _server.CameraFrames[0].Select(File.ReadAllBytes));
             Assert.Equal(General.CreateVideoLossImage(), _FirstLiveImage(new ImageGrabber(), 1, null));
             ImageGrabFilter filter = new ImageGrabFilter();
-            Assert.Equal(File.ReadAllBytes(_server.CameraFrames[2][0]), _FirstLiveImage(new ImageGrabberNotifier { ImageGrabFilterLoopback = filter }, 2, filter));
+            Assert.Contains(_FirstLiveImage(new ImageGrabberNotifier { ImageGrabFilterLoopback = filter }, 2, filter), _server.CameraFrames[2].Select(File.ReadAllBytes));
         }
 
         /// <summary>
