@@ -26,7 +26,7 @@ namespace ValriRen.Tests.Core
         /// <summary>
         /// The NVR server's file events served from one BinaryFileTransfer, as the server wires them.
         /// </summary>
-        internal static DataRequest _FileServer(BinaryFileTransfer files)
+        private static DataRequest _FileServer(BinaryFileTransfer files)
         {
             DataRequest service = new DataRequest();
             service.ReadFileFirstEvent += files.ReadFirst;

@@ -11,6 +11,7 @@ using Xunit;
 
 namespace ValriRen.Tests.Core
 {
+    [Collection("Shared state")]
     public class LoggingTests
     {
         private static IEnumerable<FileItem> _Files(IEnumerable<FolderInfo> folders)

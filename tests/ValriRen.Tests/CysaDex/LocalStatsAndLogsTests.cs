@@ -14,6 +14,7 @@ namespace ValriRen.Tests.CysaDexClient
     /// <summary>
     /// The configuration menu's local jobs of CysaDex: "Local Channel Stats" and "View Client Debug Logs".
     /// </summary>
+    [Collection("Shared state")]
     public class LocalStatsAndLogsTests
     {
         [Fact]

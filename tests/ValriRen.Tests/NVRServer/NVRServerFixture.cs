@@ -140,7 +140,7 @@ namespace ValriRen.Tests.NVRServer
 
     /// <summary>
     /// The classes that use process-wide state run one after the other: a video database (one a process, its caches
-    /// are static), the fixed discovery ports, the system settings file. Each class that needs the stand-in starts
+    /// are static), the fixed discovery ports, the system settings file, the log hub. Each class that needs the stand-in starts
     /// its own (IClassFixture).
     /// </summary>
     [CollectionDefinition("Shared state")]

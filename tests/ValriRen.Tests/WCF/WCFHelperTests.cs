@@ -9,13 +9,25 @@ namespace ValriRen.Tests.WCF
 {
     public class WCFHelperTests
     {
+        private static readonly HashSet<int> _ports_given = new HashSet<int>();
+
+        /// <summary>
+        /// A port free now and not given to another test of this run, so that two servers never share one.
+        /// </summary>
         internal static int FreePort()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            lock (_ports_given)
+            {
+                while (true)
+                {
+                    TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                    listener.Stop();
+                    if (_ports_given.Add(port))
+                        return port;
+                }
+            }
         }
 
         [Fact]
