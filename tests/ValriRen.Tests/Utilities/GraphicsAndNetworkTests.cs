@@ -79,11 +79,13 @@ namespace ValriRen.Tests.Utilities
         [Fact]
         public void FreeSpaceOfATempFolderIsReal()
         {
-            long free = 0, total = 0, total_free = 0;
+            TestStorage.Init();
+            ValriRen.NVR.Database.LowLevel.FileSystemIO file_system = new ValriRen.NVR.Database.LowLevel.FileSystemIO();
 
-            Assert.True(new Networking().GetUNCFreeSpace(Path.GetTempPath(), ref free, ref total, ref total_free));
+            long free = file_system.GetFreeSpace(Path.GetTempPath());
+            long total = file_system.GetTotalSpace(Path.GetTempPath());
 
-            Assert.True(free > 0 && free <= total && total_free <= total, free + " " + total);
+            Assert.True(free > 0 && free <= total, free + " " + total);
         }
 
         [Fact]
