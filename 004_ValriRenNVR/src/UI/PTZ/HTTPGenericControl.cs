@@ -51,8 +51,6 @@ namespace ValriRen.NVR.UI.PTZ
 
         public new void MoveContinous(CaptureDevice device, PTZCommands.PTZDirection direction, PTZCommands.PTZDirection zoom, float speed)
         {
-            if (_config == null)
-                throw new InvalidOperationException("No PTZ session: PTZStartSession has not loaded a configuration.");
             _device = device;
             _SetSpeed(speed);
             switch (direction)

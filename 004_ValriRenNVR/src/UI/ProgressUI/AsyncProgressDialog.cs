@@ -162,12 +162,9 @@ namespace ValriRen.NVR.UI.ProgressUI
             return ShowDialog(owner, cb, (object)null);
         }
 
-        /// <summary>
-        /// A null args runs with new default args.
-        /// </summary>
         public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb, ProgressDialogInitArgs args)
         {
-            return ShowDialog(owner, cb, args ?? new ProgressDialogInitArgs(), null);
+            return ShowDialog(owner, cb, args, null);
         }
 
         public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb,
