@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using ValriRen.WCF.Utilities;
+using AForge;
+using AForge.Vision;
 using ValriRen.NVR.Logging;
 using ValriRen.NVR.Networking;
 

@@ -85,6 +85,8 @@ namespace ValriRen.Utilities
         private ArrayList _byte_q = new ArrayList();
 
         private Stopwatch _stop_watch = new Stopwatch();
+
+        private int _is_flushing = 0;
         #endregion
 
         public ByteBuffer()
@@ -120,8 +122,6 @@ namespace ValriRen.Utilities
             }            
             return is_timeout;
         }
-
-        private int _is_flushing = 0;
 
         private void FlushProc(object state)
         {

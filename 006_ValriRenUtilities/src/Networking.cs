@@ -17,8 +17,8 @@ namespace ValriRen.Utilities
             ComputerNamePhysicalDnsFullyQualified
         }
         /// <summary>
-        /// GetDiskFreeSpaceEx returns a nonzero value on success. A failure or an exception leaves
-        /// all three outputs at 0.
+        /// GetDiskFreeSpaceEx returns a nonzero value on success; where it is missing or fails, the
+        /// drive that holds the path gives the figures. When both fail, all three outputs stay 0.
         /// </summary>
         public bool GetUNCFreeSpace(string uncpath, ref long bytes_free, ref long total_bytes, ref long total_bytes_free)
         {
@@ -37,7 +37,7 @@ namespace ValriRen.Utilities
                 }
                 catch (Exception)
                 {
-                    // kernel32 is missing (Mono on Linux) or failed: the drive that holds the path gives the figures.
+                    // kernel32 is missing (Mono on Linux).
                     Result = false;
                 }
                 if (!Result)

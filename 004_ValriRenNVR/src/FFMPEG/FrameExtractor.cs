@@ -28,16 +28,7 @@ namespace ValriRen.NVR.FFMPEG
         /// </summary>
         public static bool ExtractOneFrame(string ffmpeg_exe, string video_file, string codec, decimal seconds, int width, int height, out byte[] image_data, out string message)
         {
-            return _Extract(ffmpeg_exe, video_file, codec, seconds, width, height, 1, out image_data, out message);
-        }
-
-        /// <summary>
-        /// Seeks to seconds and returns up to frame_count frames as back-to-back JPEGs; ParseFrames
-        /// splits them.
-        /// </summary>
-        public static bool ExtractFrames(string ffmpeg_exe, string video_file, string codec, decimal seconds, int width, int height, int frame_count, out byte[] data, out string console_output)
-        {
-            return _Extract(ffmpeg_exe, video_file, codec, seconds, width, height, frame_count, out data, out console_output);
+            return ExtractFrames(ffmpeg_exe, video_file, codec, seconds, width, height, 1, out image_data, out message);
         }
 
         /// <summary>
@@ -66,14 +57,13 @@ namespace ValriRen.NVR.FFMPEG
 
             return frames;
         }
-        #endregion
 
-        #region Private Methods
         /// <summary>
-        /// Runs ffmpeg with the frames written as JPEGs to stdout. True when it ends without error
-        /// and gave at least one byte.
+        /// Seeks to seconds and returns up to frame_count frames as back-to-back JPEGs that ffmpeg
+        /// writes to stdout; ParseFrames splits them. True when ffmpeg ends without error and gave
+        /// at least one byte.
         /// </summary>
-        private static bool _Extract(string ffmpeg_exe, string video_file, string codec, decimal seconds, int width, int height, int frame_count, out byte[] data, out string console_output)
+        public static bool ExtractFrames(string ffmpeg_exe, string video_file, string codec, decimal seconds, int width, int height, int frame_count, out byte[] data, out string console_output)
         {
             data = new byte[0];
             string arguments = " -ss " + seconds.ToString(CultureInfo.InvariantCulture)

@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading;
+using ValriRen.Database;
 using Microsoft.Win32;
 using System.IO.Compression;
 using System.ServiceModel.Channels;

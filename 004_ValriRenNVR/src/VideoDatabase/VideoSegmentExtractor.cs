@@ -1,3 +1,5 @@
+using AForge.Vision.Motion;
+using NAudio.Wave;
 using ValriRen.NVR.Database;
 using static ValriRen.NVR.Database.LowLevel.IndexIO;
 using ValriRen.NVR.FFMPEG;

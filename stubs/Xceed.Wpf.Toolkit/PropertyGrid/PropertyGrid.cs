@@ -62,11 +62,6 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
             }
         }
 
-        public PropertyDescriptor PropertyDescriptor
-        {
-            get { return _descriptor; }
-        }
-
         public object Value
         {
             get { return GetValue(ValueProperty); }
