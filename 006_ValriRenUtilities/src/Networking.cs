@@ -36,10 +36,7 @@ namespace ValriRen.Utilities
                         Result = true;
                 }
                 catch (Exception)
-                {
-                    // kernel32 is missing (Mono on Linux).
-                    Result = false;
-                }
+                { }
                 if (!Result)
                     Result = _GetDriveFreeSpace(uncpath, ref bytes_free, ref total_bytes, ref total_bytes_free);
             }

@@ -85,8 +85,9 @@ namespace ValriRen.WPF.UI.ClipOutput
 
         private void AddDateTime(String tag, String sub_tag)
         {
-            // Every format is offered except the MMMM ones in May, the one month whose MMM and MMMM read the same.
-            bool show_item = !(sub_tag.Contains("MMMM") && DateTime.Now.Month == 5);
+            bool show_item = true;
+            if ((sub_tag.Contains("MMMM") == true) && (DateTime.Now.Month == 5))
+                show_item = false;
             if (show_item == true)
                 _attribute.Add(new String[] { tag, DateTime.Now.ToString(ExtractDateTimeFormat(sub_tag)), sub_tag });
         }
