@@ -162,9 +162,12 @@ namespace ValriRen.NVR.UI.ProgressUI
             return ShowDialog(owner, cb, (object)null);
         }
 
+        /// <summary>
+        /// A literal null state (WindowPopupSearch, UserManager) binds here: it runs with new default args.
+        /// </summary>
         public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb, ProgressDialogInitArgs args)
         {
-            return ShowDialog(owner, cb, args, null);
+            return ShowDialog(owner, cb, args ?? new ProgressDialogInitArgs(), null);
         }
 
         public static bool ShowDialog(Window owner, ProgressCallbackDelegate cb,
