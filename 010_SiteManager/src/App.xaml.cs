@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ValriRen.Server.Divis;
 using System.Windows.Threading;
 using System.IO;
 using ValriRen.NVR;
