@@ -114,7 +114,8 @@ namespace ValriRen.NVR.Logging
                     {
                         try
                         {
-                            // Write empties the queue it is given: each writer gets its own copy.
+                            // Application entries are picked out before the first Write, because
+                            // Write empties the queue it is given.
                             Queue<LoggingBase.LogActivity> queue_to_save_app = new Queue<LoggingBase.LogActivity>(queue_to_save.Where(a => a.ActivityType == LoggingBase.LogActivityType.Application.ToString()));
                             
                             // Every entry, including Application ones, goes into the debug folder.
