@@ -119,7 +119,9 @@ namespace ValriRen.RemoteAccess
         public List<ManufacturerDeviceURLDatabase.ManufacturerDevice> GetManufacturerURLDatabase()
         {
             var constants = new Constants();
-            return ManufacturerDeviceURLDatabase.LoadManufacturerCameraData(System.IO.Path.Combine(constants.APPLICATION.FOLDERS.SYSTEM_CONFIG_FOLDER, constants.APPLICATION.FILENAMES.MANUFACTURER_URLS));
+            var file = System.IO.Path.Combine(constants.APPLICATION.FOLDERS.SYSTEM_CONFIG_FOLDER, constants.APPLICATION.FILENAMES.MANUFACTURER_URLS);
+            if (!System.IO.File.Exists(file)) { file = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, constants.APPLICATION.FILENAMES.MANUFACTURER_URLS); }
+            return ManufacturerDeviceURLDatabase.LoadManufacturerCameraData(file);
         }
 
         public List<CaptureDevice> GetNVRDevices(ConnectionInformation connection)

@@ -208,6 +208,13 @@ namespace GarvoDor
                 {
                     _player.SetCurrentPosition(index.TimeIndex.Count);
                 }
+
+                if (e.Direction == FramePlayer.PlayDirection.SingleForward ||
+                    e.Direction == FramePlayer.PlayDirection.SingleReverse)
+                {
+                    e.Cancel = true;
+                    _player.GetFrame(e.Direction == FramePlayer.PlayDirection.SingleForward ? 0 : index.TimeIndex.Count - 1);
+                }
             }
             else
             {

@@ -344,6 +344,14 @@ namespace GarvoDor
                     // lands on the final frame.
                     _player.SetCurrentPosition(index.TimeIndex.Count);
                 }
+
+                if (e.Direction == FramePlayer.PlayDirection.SingleForward ||
+                    e.Direction == FramePlayer.PlayDirection.SingleReverse)
+                {
+                    // A single step shows the new file's first or last frame at once.
+                    e.Cancel = true;
+                    _player.GetFrame(e.Direction == FramePlayer.PlayDirection.SingleForward ? 0 : index.TimeIndex.Count - 1);
+                }
             }
             else
             {

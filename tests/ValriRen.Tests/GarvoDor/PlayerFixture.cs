@@ -14,8 +14,8 @@ namespace ValriRen.Tests.GarvoDor
 {
     /// <summary>
     /// One short clip recorded with VideoBuilderAndIndexer (ffmpeg), kept as a plain clip for the file player and
-    /// as the data file of a database backup folder: its day table and folder index laid out as VideoDatabaseBackup
-    /// writes them.
+    /// as the first data file of a database backup folder, with a second, later one: their day table and folder
+    /// index laid out as VideoDatabaseBackup writes them.
     /// </summary>
     public class PlayerFixture
     {
@@ -27,6 +27,15 @@ namespace ValriRen.Tests.GarvoDor
         public string Folder { get; private set; }
         public string DataFile { get; private set; }
         public string Clip { get; private set; }
+        /// <summary>
+        /// The backup folder's second data file of the camera: three frames, a second after the first file ends.
+        /// </summary>
+        public string NextDataFile { get; private set; }
+
+        public DateTime NextStart
+        {
+            get { return FrameTime(FRAMES + 10); }
+        }
 
         public DateTime End
         {
@@ -40,17 +49,7 @@ namespace ValriRen.Tests.GarvoDor
             Folder = Path.Combine(root, "backup");
             Directory.CreateDirectory(Folder);
 
-            VideoBuilderAndIndexer builder = new VideoBuilderAndIndexer();
-            if (!builder.Start(CAMERA, new System.Windows.Size(160, 120), false, root, "recorded"))
-                throw new InvalidOperationException("ffmpeg did not start: " + builder.VideoFileCreatorWorkingSet.VideoFileBuilder.ErrorMessage);
-            for (int i = 0; i < FRAMES; i++)
-            {
-                int frame_count;
-                builder.AddFrameToVideoBuild(_Jpeg(i), FrameTime(i), out frame_count);
-            }
-            if (!builder.EndVideoBuild())
-                throw new InvalidOperationException("clip not built: " + builder.VideoFileCreatorWorkingSet.VideoFileBuilder.ErrorMessage);
-            string recorded = builder.VideoFileCreatorWorkingSet.VideoFileBuilder.VideoOutputFile;
+            string recorded = _Record(root, "recorded", 0, FRAMES);
 
             Clip = Path.Combine(root, "clip.mp4");
             File.Copy(recorded, Clip);
@@ -59,19 +58,42 @@ namespace ValriRen.Tests.GarvoDor
             DataFile = Path.Combine(Folder, new V2DataFileFormat().CreateDatafilename(dfi));
             File.Copy(recorded, DataFile);
 
+            DatafileInfo next = new DatafileInfo { DBRecordID = RECORD_ID + 1, StartTime = NextStart, EndTime = FrameTime(FRAMES + 12), CameraNumber = CAMERA, FileType = DatafileTypes.Video, FrameSize = "160x120", TotalFrames = 3 };
+            NextDataFile = Path.Combine(Folder, new V2DataFileFormat().CreateDatafilename(next));
+            File.Copy(_Record(root, "next", FRAMES + 10, 3), NextDataFile);
+
             DayTable day = new DayTable();
             List<DayTable> other_days;
             day.Add(CAMERA, Start, End, DataID, out other_days);
+            day.Add(CAMERA, NextStart, next.EndTime, General.ConvertToDataID(1, RECORD_ID + 1), out other_days);
             day.DataID = 1;
             new DayTableFileManager(Folder).SaveDayTable(new List<DayTable> { day });
 
             Constants constants = new Constants();
             BasicPropertyBag index = new BasicPropertyBag();
             index.Set(constants.PLAYER.FOLDERPLAYER.START_DATE, Start);
-            index.Set(constants.PLAYER.FOLDERPLAYER.END_DATE, End);
-            index.Set(constants.PLAYER.FOLDERPLAYER.FILE_COUNT, 1);
+            index.Set(constants.PLAYER.FOLDERPLAYER.END_DATE, FrameTime(FRAMES + 12));
+            index.Set(constants.PLAYER.FOLDERPLAYER.FILE_COUNT, 2);
             index.Set(constants.PLAYER.EXTENDEDDATAKEYS.CAMERANAMES, new Dictionary<int, string> { { CAMERA, "Gate" } });
             new Serialize().ToDisk(Path.Combine(Folder, constants.PLAYER.FOLDERPLAYER.FILENAME_INDEX), index, true);
+        }
+
+        /// <summary>
+        /// Records frames first to first + count - 1 of the camera's timeline into a clip of its own.
+        /// </summary>
+        private string _Record(string root, string name, int first, int count)
+        {
+            VideoBuilderAndIndexer builder = new VideoBuilderAndIndexer();
+            if (!builder.Start(CAMERA, new System.Windows.Size(160, 120), false, root, name))
+                throw new InvalidOperationException("ffmpeg did not start: " + builder.VideoFileCreatorWorkingSet.VideoFileBuilder.ErrorMessage);
+            for (int i = first; i < first + count; i++)
+            {
+                int frame_count;
+                builder.AddFrameToVideoBuild(_Jpeg(i % FRAMES), FrameTime(i), out frame_count);
+            }
+            if (!builder.EndVideoBuild())
+                throw new InvalidOperationException("clip not built: " + builder.VideoFileCreatorWorkingSet.VideoFileBuilder.ErrorMessage);
+            return builder.VideoFileCreatorWorkingSet.VideoFileBuilder.VideoOutputFile;
         }
 
         public DateTime FrameTime(int frame)

@@ -118,6 +118,23 @@ namespace ValriRen.Tests.GarvoDor
         }
 
         [Fact]
+        public void DatabaseFolderPlayerStepsFromTheLastFrameOfAFileToTheFirstOfTheNext()
+        {
+            LocalDatabaseFolderPlayer player = new LocalDatabaseFolderPlayer(_fixture.Folder);
+            BlockingCollection<SearchFrameInformationArgs> frames = new BlockingCollection<SearchFrameInformationArgs>();
+            player.GotFrame += (sender, e) => frames.Add(e);
+            player.GetStartImage(PlayerFixture.CAMERA, _fixture.End);
+            _AssertFrame(_Next(frames), PlayerFixture.FRAMES - 1);
+
+            player.Play(FramePlayer.PlayDirection.SingleForward);
+
+            SearchFrameInformationArgs frame = _Next(frames);
+            Assert.Equal(ImageState.OK, frame.ImageData.State);
+            Assert.Equal(_fixture.NextStart, frame.ImageData.Time);
+            Assert.Equal(_fixture.NextDataFile, frame.DataFilename);
+        }
+
+        [Fact]
         public void DatabaseFolderNotesAreKeptInTheFolder()
         {
             LocalDatabaseFolderPlayer player = new LocalDatabaseFolderPlayer(_fixture.Folder);

@@ -77,9 +77,9 @@ namespace ValriRen.NVR.UI.PTZ
         public void MoveContinous(ValriRen.NVR.DeviceDiscovery.CaptureDevice device, ValriRen.NVR.DeviceDiscovery.PTZCommands.PTZDirection direction, ValriRen.NVR.DeviceDiscovery.PTZCommands.PTZDirection zoom, float speed)
         {
             _Open();
-            // The address is read from the device properties and defaults to 1. It is kept in the
+            // The address is read from the PTZ configuration and defaults to 1. It is kept in the
             // field so that PTZStop can reuse it.
-            addr = Convert.ToUInt32(device.Properties.Get<int>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_ADDRESS, 1));
+            addr = Convert.ToUInt32(device.Properties.GetPrivate<RS485Config>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, new RS485Config()).Address);
             // An empty frame means nothing is sent when neither switch matches.
             byte[] data = new byte[0];
             switch (direction)
@@ -133,7 +133,7 @@ namespace ValriRen.NVR.UI.PTZ
         public void SetPreset(ValriRen.NVR.DeviceDiscovery.CaptureDevice device, int preset_number)
         {
             _Open();
-            addr = Convert.ToUInt32(device.Properties.Get<int>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_ADDRESS, 1));
+            addr = Convert.ToUInt32(device.Properties.GetPrivate<RS485Config>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, new RS485Config()).Address);
             // Convert.ToByte throws for preset numbers outside 0 to 255, and nothing here catches
             // it.
             byte[] data = pelco.Preset(addr, Convert.ToByte(preset_number), PelcoD.PresetAction.Set);
@@ -142,7 +142,7 @@ namespace ValriRen.NVR.UI.PTZ
         public void GotoPreset(ValriRen.NVR.DeviceDiscovery.CaptureDevice device, float speed, int preset_number)
         {
             _Open();
-            addr = Convert.ToUInt32(device.Properties.Get<int>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_ADDRESS, 1));
+            addr = Convert.ToUInt32(device.Properties.GetPrivate<RS485Config>(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.PTZ_PROTOCOL_CONFIG, new RS485Config()).Address);
             byte[] data = pelco.Preset(addr, Convert.ToByte(preset_number), PelcoD.PresetAction.Goto);
             _SendData(data);
         }
