@@ -1479,6 +1479,7 @@ namespace SiteManager
             _site_check = null;
             _site_check = new Utility.ConcurrentWork<SiteDataItem>();
             _site_check.OneWorkItemDone += _site_check_OneWorkItemDone;
+            _site_check.WorkRunInterval = new TimeSpan(0, ApplicationSettings.Load().SiteCheckInterval, 0);
             _site_check.Start(((ObservableCollection<SiteDataItem>)listBoxSites.DataContext).ToList(), _CheckSite);
             _UpdateStatus();
         }

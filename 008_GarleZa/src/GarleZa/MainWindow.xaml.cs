@@ -541,23 +541,7 @@ namespace GarleZa
                         string question = display.IsScheduled ? "Cancel Scheduled Video Clip" : _transfer_manager.IsTransferring(display.ID) ? "Cancel the Transfer ?" : "Cancel Video Clip In Progress ?";
                         if (System.Windows.Forms.MessageBox.Show(question, "Confirm", System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
                         {
-                            if (_transfer_manager.IsTransferring(display.ID))
-                            {
-                                _transfer_manager.Cancel(display.ID);
-                                display.Bookmark.Properties.Remove(KEY_DOWNLOAD_LOCALPATH);
-                                if (display.Bookmark.Properties.Get<bool>("uploadonly", false))
-                                {
-                                    display.Bookmark.Properties.Set(KEY_UPLOAD_LOCALFILE_CANCELLED, display.Bookmark.Properties.Get<string>(KEY_UPLOAD_LOCALFILE, string.Empty));
-                                    display.Bookmark.Properties.Remove(KEY_UPLOAD_LOCALFILE);
-                                }
-                                _tranfers.Remove(display.ID);
-                                display.CreateStatus = "Transfer Cancelled By User.";
-                                display.CreateProgress = 0;
-                            }
-                            else
-                            {
-                                rpc.CancelClipCreate(display.ID);
-                            }
+                            _CancelClip(display, rpc);
                         }
                     }
                 }
@@ -567,6 +551,8 @@ namespace GarleZa
                     if (!confirmed)
                     {
                         confirmed = System.Windows.Forms.MessageBox.Show(display.IsScheduled ? "Cancel Scheduled Video Clip" : "Cancel Video Clip In Progress ?", "Confirm", System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes;
+                        if (confirmed)
+                            _CancelClip(display, rpc);
                     }
                     if (confirmed && System.Windows.Forms.MessageBox.Show("Delete the selected Bookmark ?", "Confirm", System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
                     {
@@ -574,6 +560,30 @@ namespace GarleZa
                         _UpdateCountLabel();
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Cancels the row's transfer, or asks the server to cancel the clip it creates or has scheduled.
+        /// </summary>
+        private void _CancelClip(TransferBookmarkDisplay display, RemoteProcedureCalls rpc)
+        {
+            if (_transfer_manager.IsTransferring(display.ID))
+            {
+                _transfer_manager.Cancel(display.ID);
+                display.Bookmark.Properties.Remove(KEY_DOWNLOAD_LOCALPATH);
+                if (display.Bookmark.Properties.Get<bool>("uploadonly", false))
+                {
+                    display.Bookmark.Properties.Set(KEY_UPLOAD_LOCALFILE_CANCELLED, display.Bookmark.Properties.Get<string>(KEY_UPLOAD_LOCALFILE, string.Empty));
+                    display.Bookmark.Properties.Remove(KEY_UPLOAD_LOCALFILE);
+                }
+                _tranfers.Remove(display.ID);
+                display.CreateStatus = "Transfer Cancelled By User.";
+                display.CreateProgress = 0;
+            }
+            else
+            {
+                rpc.CancelClipCreate(display.ID);
             }
         }
 

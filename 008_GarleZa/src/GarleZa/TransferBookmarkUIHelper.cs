@@ -63,13 +63,18 @@ namespace GarleZa
         #region Bookmarks
         /// <summary>
         /// Keeps the bookmark by ID; a repeat replaces it, and is downloaded again unless its download is still busy.
-        /// A bookmark without the sender's connection is not kept: nothing can be transferred for it.
+        /// A bookmark without the sender's connection is not kept: nothing can be transferred for it. Its menu shows
+        /// only the entries that CommandOptions handles.
         /// </summary>
         public void AddBookmark(VideoBookmark bookmark)
         {
             ConnectionInformation connection = bookmark.Properties.GetPrivate<ConnectionInformation>(_constants.BOOKMARKING.CONNECTION_INFO, null);
             if (connection == null)
                 return;
+            bookmark.Properties.Set(_constants.BOOKMARKING.INTERFACE.ALLOW_GOTO_INCIDENT, false);
+            bookmark.Properties.Set(_constants.BOOKMARKING.INTERFACE.CAN_BE_DOWNLOADED, false);
+            foreach (string handled in new[] { _constants.BOOKMARKING.INTERFACE.ALLOW_VIEW_SGPLAYER, _constants.BOOKMARKING.INTERFACE.ALLOW_VIEW_DEFAULTPLAYER, _constants.BOOKMARKING.INTERFACE.ALLOW_VIEW_CONTAININGFOLDER, _constants.BOOKMARKING.INTERFACE.ALLOW_COPY_TO })
+                bookmark.Properties.Set(handled, true);
 
             lock (_sync)
             {

@@ -211,9 +211,9 @@ namespace ValriRen.NVR.UI.FileFolderBrowser
             foreach (string file in files)
             {
                 FileInfo fileinfo = new FileInfo(file);
-                // File rows get no DisplayName, so the Name column is blank for them.
                 FileBrowserDataItem data_item = new FileBrowserDataItem();
                 data_item.Path = fileinfo.FullName;
+                data_item.DisplayName = fileinfo.Name;
                 data_item.ItemIcon = ICON_FILE;
                 data_item.IsFile = true;
                 data_item.FileSize = fileinfo.Length;

@@ -46,6 +46,15 @@ namespace ValriRen.NVR.UI.LiveView
         #endregion
 
         #region Public Methods
+        /// <summary>
+        /// Shows every button again, so a new connection hides only the splits it cannot fill.
+        /// </summary>
+        public void ShowAll()
+        {
+            foreach (Button button in _buttons.Values)
+                button.Visibility = Visibility.Visible;
+        }
+
         public void Hide(string action)
         {
             Button button;

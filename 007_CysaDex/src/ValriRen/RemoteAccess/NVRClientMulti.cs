@@ -653,6 +653,7 @@ namespace ValriRen.RemoteAccess
         /// </summary>
         private void _SetupToolBar(int total_cameras)
         {
+            Toolbar.ShowAll();
             if (total_cameras == 1)
             {
                 Toolbar.Hide("4");
