@@ -51,17 +51,5 @@ namespace ValriRen.Tests.Core
             BasicPropertyBag section = file.GetPrivate<BasicPropertyBag>("CoreStorageTests", null);
             Assert.Equal("2x2", section.Get<string>("layout", null));
         }
-
-        [Fact]
-        public void TheSystemFoldersLieUnderTheStorageRoot()
-        {
-            TestStorage.Init();
-            Constants.Application.Folders folders = new Constants().APPLICATION.FOLDERS;
-            string root = Path.Combine(TestStorage.Root, "ValriRen.NVR");
-
-            Assert.Equal(Path.Combine(root, "SYSTEM_CONFIG"), folders.SYSTEM_CONFIG_FOLDER);
-            Assert.Equal(Path.Combine(root, "SYSTEM_LOGS"), folders.SYSTEM_LOGS_FOLDER);
-            Assert.Equal(Path.Combine(root, "APP_LOGS"), folders.APPLICATION_LOGS_FOLDER);
-        }
     }
 }

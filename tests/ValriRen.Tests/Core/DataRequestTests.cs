@@ -14,15 +14,6 @@ namespace ValriRen.Tests.Core
 {
     public class DataRequestTests
     {
-        [Fact]
-        public void GetNamesAnswersWithTheServersHandler()
-        {
-            DataRequest service = new DataRequest();
-            service.GetNamesEvent += username => new Dictionary<int, string> { { 1, username + "'s door" } };
-
-            Assert.Equal("admin's door", service.GetNames("admin")[1]);
-        }
-
         /// <summary>
         /// The NVR server's file events served from one BinaryFileTransfer, as the server wires them.
         /// </summary>

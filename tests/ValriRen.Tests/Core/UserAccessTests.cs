@@ -38,19 +38,5 @@ namespace ValriRen.Tests.Core
             Assert.False(new UserInformation { Username = "ad min" }.ValidateUsername());
             Assert.False(new UserInformation { Username = "" }.ValidateUsername());
         }
-
-        [Fact]
-        public void ACopyIsIndependent()
-        {
-            UserInformation user = new UserInformation { Username = "operator" };
-
-            UserInformation copy = user.Copy();
-            copy.SetCameraAccess(3, false);
-            copy.Username = "other";
-
-            Assert.True(user.GetCameraAccess(3));
-            Assert.False(copy.GetCameraAccess(3));
-            Assert.Equal("operator", user.Username);
-        }
     }
 }

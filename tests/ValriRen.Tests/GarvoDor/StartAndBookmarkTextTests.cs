@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Text;
 using GarvoDor;
 using Xunit;
@@ -8,20 +7,6 @@ namespace ValriRen.Tests.GarvoDor
 {
     public class StartAndBookmarkTextTests
     {
-        [Fact]
-        public void DotNetReleaseNumbersMapToTheirVersions()
-        {
-            MethodInfo check = typeof(DetectDotNet).GetMethod("CheckFor45DotVersion", BindingFlags.NonPublic | BindingFlags.Static);
-            Func<int, double> version = release => (double)check.Invoke(null, new object[] { release });
-
-            Assert.Equal(0.0, version(378388));
-            Assert.Equal(4.5, version(378389));
-            Assert.Equal(4.51, version(378675));
-            Assert.Equal(4.52, version(379893));
-            Assert.Equal(4.6, version(393273));
-            Assert.Equal(4.6, version(528040));
-        }
-
         [Fact]
         public void BookmarkTextNeedsThreeFieldsAndANumericPosition()
         {

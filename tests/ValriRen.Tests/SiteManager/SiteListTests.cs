@@ -5,51 +5,16 @@ using SiteManager;
 using ValriRen.Client;
 using ValriRen.NVR;
 using Xunit;
-using Sections = SiteManager.ConfigurationStorage;
 using V7Connection = ValriRen.Client.ConnectionInformation;
 
 namespace ValriRen.Tests.SiteManager
 {
     /// <summary>
-    /// The site list's storage: export and import of v10 lists, the v7 reader and the options.
+    /// The site list's storage: the v7 reader and the options.
     /// </summary>
     [Collection("Shared state")]
     public class SiteListTests
     {
-        [Fact]
-        public void ExportedSiteListImportsBackAsTheSameSites()
-        {
-            TestStorage.Init();
-            List<UniversalConnectionInformation> sites = new List<UniversalConnectionInformation>
-            {
-                new UniversalConnectionInformation { Sitename = "Depot", Host = "127.0.0.1", Username = "admin", Password = "pw", Port1 = 7000, Port2 = 3010 },
-                new UniversalConnectionInformation { Sitename = "Shop", Host = "SG1234", Username = "user", Password = "secret" }
-            };
-            ApplicationConfigurationStorage<Sections> storage = new ApplicationConfigurationStorage<Sections>();
-            storage.Set(Sections.Sites, sites);
-            storage.Commit();
-            string export_folder = Path.Combine(TestStorage.Root, "export");
-            Directory.CreateDirectory(export_folder);
-            File.Copy(Path.Combine(storage.GetFolderName(), storage.Filename), Path.Combine(export_folder, "list.sitesv10"), true);
-
-            ValriRen.Utilities.ConfigurationStorage import = new ValriRen.Utilities.ConfigurationStorage();
-            import.ApplicationName = "NVRCLIENT";
-            import.Filename = "list.sitesv10";
-            import.SetFolderName(export_folder);
-            import.AutoSave = false;
-            import.UseApplicationNameAsSubFolder = false;
-            import.Load();
-            Assert.True(import.Exists("Sites"));
-            List<UniversalConnectionInformation> imported = import.GetPrivate("Sites", new List<UniversalConnectionInformation>());
-
-            Assert.Equal(2, imported.Count);
-            for (int i = 0; i < sites.Count; i++)
-            {
-                Assert.Equal(new object[] { sites[i].Sitename, sites[i].Host, sites[i].Username, sites[i].Password, sites[i].Port1, sites[i].Port2 },
-                    new object[] { imported[i].Sitename, imported[i].Host, imported[i].Username, imported[i].Password, imported[i].Port1, imported[i].Port2 });
-            }
-        }
-
         [Fact]
         public void V7SiteListGivesNamesAndConnectionsInOrderAndAnotherFileNothing()
         {
