@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using System.Threading;
 
 using ValriRen.Utilities;
 using VideoClipBuilder.Common;
@@ -47,7 +48,8 @@ namespace ClipServer
             using (ServiceHost host = Open(service, options.GetArgument("-port", 3010), options.GetArgument("-binding", "rest") != "nettcp"))
             {
                 Console.WriteLine("Clip server at " + host.BaseAddresses[0] + ", files in " + files + ". Enter ends it.");
-                Console.ReadLine();
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }

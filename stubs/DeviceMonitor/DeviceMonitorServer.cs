@@ -171,7 +171,8 @@ namespace DeviceMonitor
             DeviceMonitorServer server = new DeviceMonitorServer(prefix);
             server.Start();
             Console.WriteLine("Device monitor stand-in listening on " + prefix + "; press Enter to stop.");
-            Console.ReadLine();
+            if (Console.ReadLine() == null)
+                Thread.Sleep(Timeout.Infinite);
             server.Stop();
         }
     }

@@ -1,5 +1,6 @@
 // Stands in for an ONVIF camera: starts the loopback SOAP responder (Camera) from command-line arguments.
 using System;
+using System.Threading;
 
 namespace OnvifCamera
 {
@@ -36,7 +37,8 @@ namespace OnvifCamera
             }
             camera.Start(port);
             Console.WriteLine("ONVIF camera stand-in at " + camera.DeviceServiceUri + ", press Enter to stop.");
-            Console.ReadLine();
+            if (Console.ReadLine() == null)
+                Thread.Sleep(Timeout.Infinite);
             camera.Stop();
             return 0;
         }

@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.ServiceModel;
+using System.Threading;
 
 using ValriRen.Utilities;
 using ValriRen.WPF.UI.SGQuickMail;
@@ -31,7 +32,8 @@ namespace QuickMail
             using (ServiceHost host = Open(new QuickMailService(folder), options.GetArgument("-port", 8090)))
             {
                 Console.WriteLine("QuickMail at " + host.BaseAddresses[0] + ", mail in " + folder + ". Enter ends it.");
-                Console.ReadLine();
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }

@@ -125,7 +125,8 @@ namespace SmtpSink
             Sink sink = new Sink(port, folder);
             sink.Start();
             Console.WriteLine("SMTP sink at 127.0.0.1:" + port + ", mail in " + folder + ". Enter ends it.");
-            Console.ReadLine();
+            if (Console.ReadLine() == null)
+                Thread.Sleep(Timeout.Infinite);
             sink.Stop();
             return 0;
         }
