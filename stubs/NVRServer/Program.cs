@@ -13,6 +13,7 @@ namespace NVRServer
     {
         public static int Main()
         {
+            ThreadPool.SetMinThreads(32, 32);
             Commandline commandline = new Commandline();
             Dictionary<string, string> settings = new Dictionary<string, string>();
             foreach (string name in NVRServerHost.DEFAULTS.Keys)
