@@ -122,7 +122,7 @@ namespace NVRServer
 
         public string CameraName(CaptureDevice device)
         {
-            return device.Properties.Get(_properties.CAMERA_NAME, device.FriendlyName);
+            return device.FriendlyName;
         }
 
         /// <summary>
