@@ -26,11 +26,11 @@ namespace NVRServer
         {
             _host = host;
             DataRequest r = host.Request;
-            r.ReadFileFirstEvent += (filename, fileid) => _transfer.ReadFirst(filename, fileid);
+            r.ReadFileFirstEvent += (filename, fileid) => _transfer.ReadFirst(_InFiles(filename), fileid);
             r.ReadFileNextByChunkEvent += (chunk_position, fileid) => _transfer.ReadNext(chunk_position, fileid);
             r.SetFileTransferBufferSizeEvent += _transfer.SetFileTransferBufferSize;
             r.CloseReadEvent += _transfer.CloseRead;
-            r.WriteFileFirstEvent += (filename, data, overwrite, fileid, file_size) => _transfer.WriteFirst(filename, data, overwrite, fileid, file_size);
+            r.WriteFileFirstEvent += (filename, data, overwrite, fileid, file_size) => _transfer.WriteFirst(_InFiles(filename), data, overwrite, fileid, file_size);
             r.WriteFileNextEvent += _transfer.WriteNext;
             r.IsWriteCompleteEvent += _transfer.IsWriteComplete;
             r.CloseWriteEvent += (fileid, delete) => _transfer.CloseWrite(fileid, delete);
@@ -61,9 +61,18 @@ namespace NVRServer
         /// </summary>
         private string _ExecuteFile(string filename)
         {
+            filename = _InFiles(filename);
             string reason = File.Exists(filename) ? string.Empty : "File not found: " + filename;
             _host.Record("ExecuteFile", filename + (reason.Length == 0 ? ": not run, the stand-in executes nothing" : ": " + reason));
             return reason;
+        }
+
+        /// <summary>
+        /// A name that is not rooted (GarleZa's upload sends only the file name) is taken in the files area.
+        /// </summary>
+        private string _InFiles(string filename)
+        {
+            return Path.Combine(_host.Setting("files"), filename);
         }
         #endregion
 
