@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ValriRen.NVR;
 using ValriRen.NVR.ActionItems;
 using ValriRen.NVR.Bookmarks;
@@ -80,7 +81,8 @@ namespace NVRServer
         private Dictionary<string, VideoBookmark> _bookmarks = new Dictionary<string, VideoBookmark>();
         private Dictionary<string, IBookmarkExportHandler> _exports = new Dictionary<string, IBookmarkExportHandler>();
         private Dictionary<string, BookmarkProgress> _progress = new Dictionary<string, BookmarkProgress>();
-        private VideoBookmark _caption_layout = new VideoBookmark();
+        private Dictionary<string, Timer> _schedules = new Dictionary<string, Timer>();
+        private VideoBookmark _caption_layout;
         private Dictionary<string, EventItem> _jobs = new Dictionary<string, EventItem>();
         private ServerSettingsAccessor _accessor;
         private object _sync = new object();
@@ -101,7 +103,7 @@ namespace NVRServer
             r.CancelClipCreateEvent += _StopExport;
             r.GetBookmarkOutputFolderEvent += private_folder => private_folder ? General.GetServerPrivateClipsFolder() : General.GetServerMyDocumentsFolder();
             r.GetBookmarkFilenameOnDiskEvent += bookmark_id => _Bookmark(bookmark_id).OutputFilename;
-            r.GetLiveViewCaptionLayoutEvent += () => { lock (_sync) return _caption_layout; };
+            r.GetLiveViewCaptionLayoutEvent += () => { lock (_sync) return _caption_layout ?? (_caption_layout = new VideoBookmark()); };
             r.SetLiveViewCaptionLayoutEvent += bookmark => { lock (_sync) _caption_layout = bookmark; };
 
             r.GetV2BookmarkIDsEvent += username => _Visible(username).Select(b => b.ID).ToList();
@@ -109,9 +111,9 @@ namespace NVRServer
             r.GetV2BookmarkEvent += _Bookmark;
             r.AddV2BookmarkEvent += _Save;
             r.UpdateV2BookmarkEndTimeEvent += (target_bookmark_id, bookmark) => _Bookmark(target_bookmark_id).EndDate = bookmark.EndDate;
-            r.UpdateV2BookmarkPropertiesEvent += (bookmark_id, properties) => _Bookmark(bookmark_id).Properties = properties;
+            r.UpdateV2BookmarkPropertiesEvent += (bookmark_id, properties) => _Bookmark(bookmark_id).Properties.Add(properties);
             r.StartV2BookmarkEvent += _StartExport;
-            r.StopV2BookmarkEvent += _StopExport;
+            r.StopV2BookmarkEvent += bookmark_id => { if (!_StartScheduled(bookmark_id)) _StopExport(bookmark_id); };
             r.CloneV2BookmarkEvent += _Clone;
             r.RemoveV2BookmarkEvent += _Remove;
             r.UpdateV2BookmarkHandlerTypeEvent += (bookmark_id, handler_type) => _Bookmark(bookmark_id).Properties.Set(_handler_type_key, handler_type);
@@ -209,7 +211,8 @@ namespace NVRServer
         }
 
         /// <summary>
-        /// Starts the bookmark's export; empty when started, else the reason.
+        /// Starts the bookmark's export, at its create time when that is still to come; empty when started or
+        /// scheduled, else the reason.
         /// </summary>
         private string _Export(string bookmark_id)
         {
@@ -217,15 +220,54 @@ namespace NVRServer
             IBookmarkExportHandler handler = _Handler(bookmark);
             if (handler == null)
                 return "No export handler for the type " + bookmark.GetHandlerType();
-            BookmarkProgress progress = new BookmarkProgress { ID = bookmark_id, IsScheduled = true };
+            DateTime? create_time = bookmark.IsScheduled();
+            BookmarkProgress progress = new BookmarkProgress { ID = bookmark_id, IsScheduled = create_time.HasValue };
             lock (_sync)
             {
                 _exports[bookmark_id] = handler;
                 _progress[bookmark_id] = progress;
+                if (create_time.HasValue)
+                    _schedules[bookmark_id] = new Timer(state => _StartScheduled(bookmark_id), null, Math.Max(0, (long)(create_time.Value - DateTime.Now).TotalMilliseconds), Timeout.Infinite);
             }
-            handler.Start(bookmark, progress);
-            _host.Record("Export", "Bookmark " + bookmark_id + " (" + bookmark.GetHandlerType() + ") to " + bookmark.OutputFilename);
+            if (!create_time.HasValue)
+                handler.Start(bookmark, progress);
+            _host.Record("Export", "Bookmark " + bookmark_id + " (" + bookmark.GetHandlerType() + ") to " + bookmark.OutputFilename + (create_time.HasValue ? " at " + create_time.Value : string.Empty));
             return string.Empty;
+        }
+
+        /// <summary>
+        /// Starts a scheduled export now (its create time has come, or a V2 client stops it); false when none waits.
+        /// </summary>
+        private bool _StartScheduled(string bookmark_id)
+        {
+            if (!_Unschedule(bookmark_id))
+                return false;
+            VideoBookmark bookmark = _Bookmark(bookmark_id);
+            IBookmarkExportHandler handler;
+            BookmarkProgress progress;
+            lock (_sync)
+            {
+                handler = _exports[bookmark_id];
+                progress = _progress[bookmark_id];
+            }
+            bookmark.ClearSchedule();
+            handler.Start(bookmark, progress);
+            progress.IsScheduled = false;
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the bookmark's export off its wait for the create time; false when it was not waiting.
+        /// </summary>
+        private bool _Unschedule(string bookmark_id)
+        {
+            Timer schedule;
+            lock (_sync)
+                if (_schedules.TryGetValue(bookmark_id, out schedule))
+                    _schedules.Remove(bookmark_id);
+            if (schedule != null)
+                schedule.Dispose();
+            return schedule != null;
         }
 
         private void _StartExport(string bookmark_id)
@@ -240,6 +282,9 @@ namespace NVRServer
             IBookmarkExportHandler handler;
             lock (_sync)
                 _exports.TryGetValue(bookmark_id, out handler);
+            if (_Unschedule(bookmark_id))
+                lock (_sync)
+                    _progress.Remove(bookmark_id);
             if (handler != null)
                 handler.Stop(bookmark_id);
         }

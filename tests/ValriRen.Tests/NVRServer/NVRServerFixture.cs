@@ -37,6 +37,8 @@ namespace ValriRen.Tests.NVRServer
         /// </summary>
         public List<List<string>> CameraFrames { get; private set; }
         private string _datapath_location;
+        private IORequestGroup _group;
+        private string _clips;
 
         public NVRServerFixture()
         {
@@ -100,35 +102,44 @@ namespace ValriRen.Tests.NVRServer
         {
             _datapath_location = "NVRSERVERTEST" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
             Directory.CreateDirectory(_datapath_location);
-            IORequestGroup group = new IORequestGroup("NVRSERVERTESTWRITER");
-            SynchronousDatabaseHandler database = new SynchronousDatabaseHandler(group);
+            _group = new IORequestGroup("NVRSERVERTESTWRITER");
             string datapath;
-            Assert.True(database.CreateDataPath(_datapath_location, 2000000000L, out datapath).IsSuccess);
+            Assert.True(new SynchronousDatabaseHandler(_group).CreateDataPath(_datapath_location, 2000000000L, out datapath).IsSuccess);
 
-            string clips = Path.Combine(folder, "clips");
-            Directory.CreateDirectory(clips);
+            _clips = Path.Combine(folder, "clips");
+            Directory.CreateDirectory(_clips);
+            WriteClip(CLIP_TIME);
+            return datapath;
+        }
+
+        /// <summary>
+        /// Records a clip of CLIP_CAMERA at the time (five frames in 400 ms) into the datapath. The day tables are
+        /// process-wide and keep the clips of every earlier fixture's datapath, so a test that exports a clip records
+        /// one at a time of its own.
+        /// </summary>
+        public void WriteClip(DateTime time)
+        {
             VideoBuilderAndIndexer builder = new VideoBuilderAndIndexer();
-            Assert.True(builder.Start(CLIP_CAMERA, new System.Windows.Size(64, 48), false, clips));
+            Assert.True(builder.Start(CLIP_CAMERA, new System.Windows.Size(64, 48), false, _clips));
             int frame_count;
             for (int i = 0; i < 5; i++)
-                Assert.True(builder.AddFrameToVideoBuild(Jpeg(Color.FromArgb(40 * i, 0, 0)), CLIP_TIME.AddMilliseconds(100 * i), out frame_count));
+                Assert.True(builder.AddFrameToVideoBuild(Jpeg(Color.FromArgb(40 * i, 0, 0)), time.AddMilliseconds(100 * i), out frame_count));
             Assert.True(builder.EndVideoBuild());
             string clip = builder.VideoFileCreatorWorkingSet.VideoFileBuilder.VideoOutputFile;
 
             Constants.Database.VideoBuffering keys = new Constants().DATABASE.VIDEO_BUFFERING;
             BasicPropertyBag properties = new BasicPropertyBag();
             properties.Set(keys.OUTPUT_FILENAME, clip);
-            properties.Set(keys.STARTTIME, CLIP_TIME);
-            properties.Set(keys.ENDTIME, CLIP_TIME.AddMilliseconds(400));
+            properties.Set(keys.STARTTIME, time);
+            properties.Set(keys.ENDTIME, time.AddMilliseconds(400));
             properties.Set(keys.TOTAL_FRAMES, 5);
             properties.Set(keys.RESOLUTION, "64x48");
             properties.Set(keys.CAMERAID, CLIP_CAMERA);
             properties.Set(keys.CODEC, "MPEG4");
             properties.Set(keys.FILESIZE, new FileInfo(clip).Length);
-            Assert.True(new VideoDatabaseHandler(group).AddToDatabase(properties).IsSuccess);
-            for (int i = 0; i < 200 && !database.GetDates().Contains(CLIP_TIME.Date); i++)
+            Assert.True(new VideoDatabaseHandler(_group).AddToDatabase(properties).IsSuccess);
+            for (int i = 0; i < 200 && !new SynchronousDatabaseHandler(_group).GetDates().Contains(time.Date); i++)
                 Thread.Sleep(100);
-            return datapath;
         }
 
         public void Dispose()

@@ -3,8 +3,11 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
 using GarleZa;
+using NVRServer;
+using ValriRen.NVR;
 using ValriRen.NVR.Networking;
 using ValriRen.NVR.Networking.FileTransfer;
+using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoDatabase;
 using ValriRen.Tests.NVRServer;
 using ValriRen.WCF.Utilities;
@@ -139,6 +142,58 @@ namespace ValriRen.Tests.TransferManager
             GC.KeepAlive(manager);
             Assert.True(File.Exists(Path.Combine(TestStorage.Root, "kept.mp4")));
             Assert.False(File.Exists(Path.Combine(TestStorage.Root, "cancelled.mp4")));
+        }
+
+        /// <summary>
+        /// A V2 bookmark created "later" from CysaDex's create dialog is exported on the stand-in at that time, then
+        /// downloaded as GarleZa's V2 steps do once the export is neither scheduled nor busy. The host attaches the
+        /// bookmark handlers where WPF exists, so the test attaches them; a VideoBookmark does not cross WCF under
+        /// Mono, so it is added on the server's side and the rest goes through the client.
+        /// </summary>
+        [Fact]
+        public void AClipCreatedLaterOnTheServerIsDownloadedOnceItsExportEnds()
+        {
+            new WindowsHandlers(_server.Host);
+            DateTime clip_time = NVRServerFixture.CLIP_TIME.AddDays(1);
+            _server.WriteClip(clip_time);
+            VideoBookmark bookmark = (VideoBookmark)FormatterServices.GetUninitializedObject(typeof(VideoBookmark));
+            bookmark.Properties = new BasicPropertyBag();
+            bookmark.ImageLayoutData = new byte[0];
+            bookmark.ID = Guid.NewGuid().ToString();
+            bookmark.StartDate = clip_time;
+            bookmark.EndDate = clip_time.AddSeconds(1);
+            bookmark.CameraID = NVRServerFixture.CLIP_CAMERA;
+            bookmark.OutputFilename = "later.mp4";
+            bookmark.SetHandlerType(new FastVideoClipBookmarkHandler().Adorner);
+            _server.Host.Request.AddV2Bookmark(bookmark);
+            WCFClientHelper<IDataRequest> client = _server.Client();
+            DateTime create_time = DateTime.Now.AddSeconds(2);
+            BasicPropertyBag dialog = new BasicPropertyBag();
+            dialog.Set(new Constants().BOOKMARKING.CREATE_DELAY, create_time);
+
+            Assert.True(client.CallProcedure(s => s.UpdateV2BookmarkProperties(bookmark.ID, dialog)).IsSuccess);
+            Assert.Equal(new FastVideoClipBookmarkHandler().Adorner.HandlerType, bookmark.GetHandlerType());
+            Assert.True(client.CallProcedure(s => s.StartV2Bookmark(bookmark.ID)).IsSuccess);
+            BookmarkProgress export = client.CallProcedure(s => s.GetV2BookmarkProgress(bookmark.ID)).ResultData;
+            Assert.True(export.IsScheduled && !export.IsBusy);
+            for (DateTime give_up = DateTime.Now.AddSeconds(60); (export.IsScheduled || export.IsBusy) && DateTime.Now < give_up; Thread.Sleep(100))
+                export = client.CallProcedure(s => s.GetV2BookmarkProgress(bookmark.ID)).ResultData;
+            Assert.True(export.IsCompleted, export.StatusMessage);
+
+            string remote = client.CallProcedure(s => s.GetBookmarkFilenameOnDisk(bookmark.ID)).ResultData;
+            Assert.True(File.GetLastWriteTime(remote) >= create_time, "the clip was written before its create time");
+            string local = Path.Combine(TestStorage.Root, "later.mp4");
+            FileDownload download = new FileDownload();
+            TransferCompleteEventArgs result = null;
+            ManualResetEvent completed = _Completed(download, e => result = e);
+            download.Start(_Details(bookmark.ID, remote, local), 128000, false);
+            FileTransferManager manager = new FileTransferManager();
+            manager.Add(download, DateTime.Now);
+
+            Assert.True(completed.WaitOne(60000), "the download ends");
+            GC.KeepAlive(manager);
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(File.ReadAllBytes(remote), File.ReadAllBytes(local));
         }
     }
 }
