@@ -1,6 +1,6 @@
 // Stand-in for the DVR's video clip server: the IClipStatus service over an in-memory set of bookmarks, a
 // files folder with a "debug" subfolder of logs, a debug flag, and the VNC port and version it is given.
-// The machine has no cameras: no video loss, no recordings.
+// The machine has no cameras: no video loss; it records when a file of the files folder was written lately.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -174,19 +174,19 @@ namespace ClipServer
         }
 
         /// <summary>
-        /// This machine's facts, the version and the serial number given, as a binary Hashtable.
+        /// This machine's facts, the version and the serial number given, as a binary Hashtable of texts.
         /// </summary>
         public byte[] GetSystemInformation()
         {
             Hashtable information = new Hashtable();
-            information["ValriRen Clip Server Version"] = double.Parse(_version_major + "." + _version_minor, System.Globalization.CultureInfo.InvariantCulture);
+            information["ValriRen Clip Server Version"] = double.Parse(_version_major + "." + _version_minor, System.Globalization.CultureInfo.InvariantCulture).ToString();
             if (!string.IsNullOrEmpty(_serial_number))
             {
                 information["Serial Number"] = _serial_number;
             }
             information["Machine Name"] = Environment.MachineName;
             information["Operating System"] = Environment.OSVersion.ToString();
-            information["Processors"] = Environment.ProcessorCount;
+            information["Processors"] = Environment.ProcessorCount.ToString();
             information["Runtime"] = Environment.Version.ToString();
             information["Up Time"] = TimeSpan.FromMilliseconds(Environment.TickCount & int.MaxValue).ToString();
             return new Serialize().ToArray(information);
@@ -202,9 +202,12 @@ namespace ClipServer
             return new int[0];
         }
 
+        /// <summary>
+        /// True when a file of the files folder was written within the last hour_offset hours.
+        /// </summary>
         public bool RecordingExistsFromOffset(int hour_offset)
         {
-            return false;
+            return Directory.GetFiles(_files_folder).Any(file => File.GetLastWriteTime(file) >= DateTime.Now.AddHours(-hour_offset));
         }
 
         #endregion
