@@ -1,6 +1,7 @@
 // Stand-in for the Nini INI configuration library (Nini.Config): an INI file read as a list of configs, one
 // a section, through ini-parser-netstandard.
 using System.Collections.Generic;
+using System.Text;
 using IniParser;
 using IniParser.Model;
 
@@ -59,7 +60,7 @@ namespace Nini.Config
         public IniConfigSource(string file)
         {
             Configs = new List<IConfig>();
-            foreach (SectionData section in new FileIniDataParser().ReadFile(file).Sections)
+            foreach (SectionData section in new FileIniDataParser().ReadFile(file, Encoding.UTF8).Sections)
             {
                 Configs.Add(new IniConfig(section));
             }
