@@ -1,7 +1,7 @@
 // Stand-in for ValriRen.Remoting.Legacy's ClientRemoting, the client of the service that turns a DVR's
 // serial number into its address and ports. It answers from a local table instead: the text file named by
-// the appSettings key "SerialTable" (relative to the program's folder), one DVR a line,
-// "serial;key=value;key=value", e.g. "SG1234;remote ip=127.0.0.1;dvrports=3000,3001".
+// the appSettings key "SerialTable" (relative to the program's folder; without the key, SerialTable.txt there),
+// one DVR a line, "serial;key=value;key=value", e.g. "SG1234;remote ip=127.0.0.1;dvrports=3000,3001".
 using System;
 using System.Collections;
 using System.Configuration;
@@ -54,8 +54,8 @@ namespace ValriRen.Remoting.Legacy
         {
             Information = new Hashtable();
             string table = ConfigurationManager.AppSettings[TABLE_SETTING];
-            table = string.IsNullOrEmpty(table) ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, table);
-            if (string.IsNullOrEmpty(serial) || table == null || !File.Exists(table))
+            table = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.IsNullOrEmpty(table) ? "SerialTable.txt" : table);
+            if (string.IsNullOrEmpty(serial) || !File.Exists(table))
             {
                 return false;
             }
