@@ -232,19 +232,14 @@ namespace ValriRen.WPF.Utilities
         /// <param name="highlight"></param>
         private void _SetDayUIHighlight(DateTime date,bool highlight)
         {
-            // The date and highlight arguments are not used. Every highlighted day in the
-            // displayed month is redrawn as highlighted, so calling this to clear a highlight only
-            // repaints the ones that remain.
-            for (int i=0;i<this._highlighted_days.Count;++i)
+            // Only the day element for the given date is redrawn, and only if it is displayed.
+            if (this.IsDisplayed(date))
             {
-                if (this.IsDisplayed(this._highlighted_days[i]))
-                {
-                    ContentControl element = this._GetDayElement(this._highlighted_days[i]);
+                ContentControl element = this._GetDayElement(date);
 
-                    if (element != null)
-                    {
-                        this._ApplyHighightDecoration(element,true);
-                    }
+                if (element != null)
+                {
+                    this._ApplyHighightDecoration(element,highlight);
                 }
             }
 
@@ -444,11 +439,11 @@ namespace ValriRen.WPF.Utilities
         }
         private void _SelectDateWithoutEventTrigger(DateTime date)
         {
-            // The flag is turned off and back on around the call, so a caller's earlier false
-            // setting is lost and becomes true again afterwards.
+            // The flag is turned off around the call and its earlier value is restored afterwards.
+            bool trigger = this.TriggerDateSelectedEvent;
             this.TriggerDateSelectedEvent = false;
             this._SelectDate(date,true);
-            this.TriggerDateSelectedEvent = true;
+            this.TriggerDateSelectedEvent = trigger;
         }
         /// <summary>
         /// Select the specifiec date 
