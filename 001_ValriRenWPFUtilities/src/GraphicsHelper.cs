@@ -180,13 +180,17 @@ namespace ValriRen.WPF.Utilities
         {
             System.Drawing.Bitmap bitmap;
             // The encoder writes BMP into the stream before the stream is disposed, and the
-            // returned Bitmap is built from that stream.
+            // returned Bitmap is a copy of the one decoded from that stream, so it does not
+            // depend on the stream.
             using (MemoryStream outStream = new MemoryStream())
             {
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(outStream))
+                {
+                    bitmap = new System.Drawing.Bitmap(decoded);
+                }
             }
             return bitmap;
         }
