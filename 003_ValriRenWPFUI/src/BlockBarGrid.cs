@@ -391,10 +391,11 @@ namespace ValriRen.WPF.UI
             if (_GetRowLabel(row, out row_l))
             {
                 row_l.Content = title;
-                // Assumes that the label still has its ToolTip. _AddRowNames removes the ToolTip
+                // The label may have no ToolTip. _AddRowNames removes the ToolTip
                 // when the configured title is an empty string.
                 ToolTip tt = (ToolTip)row_l.ToolTip;
-                tt.Content = title;
+                if (tt != null)
+                    tt.Content = title;
             }
         }
         public void SetRowTitleToolTip(int row, object wpf_content)
@@ -403,6 +404,11 @@ namespace ValriRen.WPF.UI
             if (_GetRowLabel(row, out row_l))
             {
                 ToolTip tt = (ToolTip)row_l.ToolTip;
+                if (tt == null)
+                {
+                    tt = new ToolTip();
+                    row_l.ToolTip = tt;
+                }
                 tt.Content = wpf_content;
                 if(wpf_content != null)
                     ToolTipService.SetInitialShowDelay(row_l, 10);
@@ -514,12 +520,16 @@ namespace ValriRen.WPF.UI
                     row_label.Background = GridLinesStyle.HighLightSelectedRowColour;
                     // Looks up the row background registered by _DrawRows under the "BKR" name.
                     Rectangle r = (Rectangle)_grid.FindName(_GetNamePrefix() + "BKR" + props.Row.ToString());
-                    r.Fill = GridLinesStyle.HighLightSelectedRowColour;
+                    if (r != null)
+                        r.Fill = GridLinesStyle.HighLightSelectedRowColour;
                     _last_selected_row_label = row_label;
                     _last_selected_row_r = r;
                     // Scrolls an enclosing ScrollViewer, if there is one, so that the highlighted
                     // row is visible.
-                    r.BringIntoView();
+                    if (r != null)
+                        r.BringIntoView();
+                    else
+                        row_label.BringIntoView();
                 }
             }
         }
@@ -547,8 +557,9 @@ namespace ValriRen.WPF.UI
         {
             if (row < _grid.RowDefinitions.Count)
             {
-                // Returns the row to automatic sizing. MaxHeight is not touched here.
+                // Returns the row to automatic sizing and clears the height limit set by HideRow.
                 _grid.RowDefinitions[row].Height = new GridLength(1, GridUnitType.Auto);
+                _grid.RowDefinitions[row].MaxHeight = double.PositiveInfinity;
             }
         }
         private void _DrawRows(int columns, int rows)
