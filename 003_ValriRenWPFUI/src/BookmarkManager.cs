@@ -234,6 +234,8 @@ namespace ValriRen.WPF.UI
 			if(bmd_exit!=null && AllowOverwrite)
 			{
 				_data.Remove(bmd_exit);
+				_data.Add(bookmark);
+				this.Refresh();
 				return;
 			}
 			else if(bmd_exit!=null && !AllowOverwrite)
@@ -342,15 +344,23 @@ namespace ValriRen.WPF.UI
 					foreach (BookmarkDetails bmd in bmds.Values)
 					{
 						// Adding without a prompt and then clearing the open marker after each
-						// item keeps server bookmarks from closing one another. If this runs off
-						// the UI thread, the queued adds run after the marker is cleared.
-						AddBookmark(bmd,false);
-						ClearAddEndTimeIndicator();
+						// item keeps server bookmarks from closing one another. Off the UI thread,
+						// each add and its marker clear are queued together to the UI thread.
+						if(_listbox.Dispatcher.CheckAccess())
+							AddServerBookmark(bmd);
+						else
+							_listbox.Dispatcher.BeginInvoke(new Action<BookmarkDetails>(AddServerBookmark),new object[]{bmd});
 					}
 				}
 				bookmarks_exist.BookmarkRetreivedFromSever-=new ExistingServerBookmarks.BookmarkRetreivedFromSeverDelegate(bookmarks_exist_BookmarkRetreivedFromSever);
 			}
 			return result;
+		}
+
+		private void AddServerBookmark(BookmarkDetails bookmark)
+		{
+			AddBookmark(bookmark,false);
+			ClearAddEndTimeIndicator();
 		}
 
 		public event ExistingServerBookmarks.BookmarkRetreivedFromSeverDelegate BookmarkRetreivedFromSever;
