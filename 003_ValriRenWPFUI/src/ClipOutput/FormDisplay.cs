@@ -310,6 +310,9 @@ namespace ValriRen.WPF.UI.ClipOutput
         {
             int r = GetSelectedRow(dataGridView1);
 
+            if ((r < 0) || (((System.Windows.Forms.DataGridViewComboBoxEditingControl)sender).SelectedIndex < 0))
+                return;
+
             RowDetails rd = ((RowDetails)dataGridView1.Rows[r].Tag);
 
             rd.Tag = rd.ExpandedItems[(String)((System.Windows.Forms.DataGridViewComboBoxEditingControl)sender).Items[((System.Windows.Forms.DataGridViewComboBoxEditingControl)sender).SelectedIndex]];
