@@ -212,10 +212,13 @@ namespace ValriRen.WPF.UI
                                 bookmark_detail.ConnectionInformation.VideoClipServer.Port = wcc.Port;
                                 bookmark_detail.ConnectionInformation.VideoClipServer.ServiceName = wcc.ServiceName;
                             }
-                            // These writes are not under _sync, and Add throws on a duplicate ID,
+                            // These writes are under _sync, and Add throws on a duplicate ID,
                             // which aborts the rest of the load.
-                            _existing_bookmarks.Add(bookmark_detail.ID, bookmark_detail);
-                            _existing_progress.Add(progress.ID, progress);
+                            lock (_sync)
+                            {
+                                _existing_bookmarks.Add(bookmark_detail.ID, bookmark_detail);
+                                _existing_progress.Add(progress.ID, progress);
+                            }
                         }
                     }
 
