@@ -105,7 +105,7 @@ namespace ValriRen.WPF.UI
                 _EnableImageCaptioning = value;
                 for (int i = 0; i < _caption.Length; i++)
                 {
-                    _SetCaptionProperties(i, true);
+                    _SetCaptionProperties(i, !_EnableImageCaptioning || (IsVisible(i) && ((ImageParameters)_images[i].Tag).HasImage));
                 }
             }
         }
@@ -428,7 +428,7 @@ namespace ValriRen.WPF.UI
             {
                 first = true;
             }
-            else if (_writable_bm[index].Width != bi.Width || _writable_bm[index].Height != bi.Height)
+            else if (_writable_bm[index].Width != bi.Width || _writable_bm[index].Height != bi.Height || _writable_bm[index].Format != bi.Format)
             {
                 first = true;
             }
@@ -865,7 +865,7 @@ namespace ValriRen.WPF.UI
             }
             _caption[index].Content = multi_line_message;
             _FormatCaption(index, multi_line_message);
-            if ((((ImageParameters)_images[index].Tag).HasImage) && (_images[index].Visibility == System.Windows.Visibility.Visible))
+            if ((_EnableImageCaptioning) && (((ImageParameters)_images[index].Tag).HasImage) && (_images[index].Visibility == System.Windows.Visibility.Visible))
             {
                 if (_caption[index].Visibility != System.Windows.Visibility.Visible)
                     _caption[index].Visibility = Visibility.Visible;
@@ -990,6 +990,7 @@ namespace ValriRen.WPF.UI
                 // split. A second double-click restores that split through _SetSplitPlugin.
                 if (_current_split_p != "1")
                 {
+                    string prev_last = _last_split_p;
                     _last_split_p = _current_split_p;
                     _current_split_p = "1";
                     _debug_log.WriteToLog("DBL Click, prev:" + _last_split_p + ", curr:" + _current_split_p);
@@ -1006,13 +1007,18 @@ namespace ValriRen.WPF.UI
                     {
                         int pos = ((ImageParameters)((Image)sender).Tag).Index;
                         // Unlike _SetSplitPlugin, this path fires the events itself. It records
-                        // "1" as current before BeforeSplitChange, and that value stays even if
-                        // the change is cancelled.
+                        // "1" as current before BeforeSplitChange, and the previous values are
+                        // restored if the change is cancelled.
                         SetPositionFullScreen(pos);
                         if (AfterSplitChange != null)
                         {
                             AfterSplitChange(this, as_e);
                         }
+                    }
+                    else
+                    {
+                        _current_split_p = _last_split_p;
+                        _last_split_p = prev_last;
                     }
                 }
                 else
@@ -1222,7 +1228,7 @@ namespace ValriRen.WPF.UI
             _DrawColumns(3);
             _DrawRows(3);
             // The six-split uses a 3x3 grid with position 0 spanning 2x2. The spans of the other
-            // five are left as they were, which assumes they are already 1.
+            // five are reset to 1.
             Grid.SetColumn(_images[0], 0);
             Grid.SetRow(_images[0], 0);
             Grid.SetColumnSpan(_images[0], 2);
@@ -1237,6 +1243,11 @@ namespace ValriRen.WPF.UI
             Grid.SetRow(_images[4], 2);
             Grid.SetColumn(_images[5], 2);
             Grid.SetRow(_images[5], 2);
+            for (int i = 1; i < 6; i++)
+            {
+                Grid.SetColumnSpan(_images[i], 1);
+                Grid.SetRowSpan(_images[i], 1);
+            }
         }
 
         private void _DoCustomSplit(int rows, int columns, ImagePosition[] image_positions)
@@ -1257,7 +1268,7 @@ namespace ValriRen.WPF.UI
             _DrawColumns(4);
             _DrawRows(4);
             // The ten-split uses a 4x4 grid with two 2x2 images on top and eight single cells
-            // below. As in the six-split, the spans of the single cells are not reset.
+            // below. The spans of the single cells are not reset.
             Grid.SetColumn(_images[0], 0);
             Grid.SetRow(_images[0], 0);
             Grid.SetColumnSpan(_images[0], 2);
