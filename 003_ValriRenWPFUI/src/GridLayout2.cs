@@ -260,7 +260,7 @@ namespace ValriRen.WPF.UI
         _EnableImageCaptioning = value;
         for(var ctr=0;ctr<_caption.Length;ctr++)
         {
-          _SetCaptionProperties(ctr,true);
+          _SetCaptionProperties(ctr, !_EnableImageCaptioning || ((_images[ctr].Visibility == Visibility.Visible) && ((ImageParameters)_images[ctr].Tag).HasImage));
         }
       }
     }
@@ -544,10 +544,13 @@ namespace ValriRen.WPF.UI
       {
         ImageParameters ip = new ImageParameters();
         ip.Selected = Selected;
-        // Clone requires OriginalImage to be set. Selected and Camera are copied, but other fields
-        // get constructor defaults.
+        // Clone requires OriginalImage to be set. Index is not copied and gets the constructor
+        // default.
         ip.OriginalImage = OriginalImage.Clone();
         ip.Camera = new CameraPositioning2.GRID_CAMERA(Camera);
+        ip.HasImage = HasImage;
+        ip.VideoLoss = VideoLoss;
+        ip.CameraCaptionHelper = CameraCaptionHelper;
         return ip;
       }
     }
@@ -892,9 +895,9 @@ namespace ValriRen.WPF.UI
       }
       else
       {
-        // Compares DIP sizes (Width/Height), but the new bitmap is built from pixel sizes. A frame
-        // with the same DIP size but a different pixel size or format reuses the old bitmap.
-        if ((_writable_bm[index].Width != bi.Width) || (_writable_bm[index].Height != bi.Height))
+        // Compares pixel sizes, format and DPI, which are what the new bitmap is built from.
+        if ((_writable_bm[index].PixelWidth != bi.PixelWidth) || (_writable_bm[index].PixelHeight != bi.PixelHeight) ||
+            (_writable_bm[index].Format != bi.Format) || (_writable_bm[index].DpiX != bi.DpiX) || (_writable_bm[index].DpiY != bi.DpiY))
         {
           flag = true;
         }
@@ -1136,8 +1139,8 @@ namespace ValriRen.WPF.UI
     {
       lock (_images_sync)
       {
-        // CopyData loses HasImage, VideoLoss and the caption helper, and Index is set again just
-        // below. It calls OriginalImage.Clone(), so OriginalImage must not be null.
+        // CopyData does not copy Index, which is set again just below. It calls
+        // OriginalImage.Clone(), so OriginalImage must not be null.
         ImageParameters ip1 = ((ImageParameters)_images[index1].Tag).CopyData();
         ImageParameters ip2 = ((ImageParameters)_images[index2].Tag).CopyData();
         ip1.Index = index2;
