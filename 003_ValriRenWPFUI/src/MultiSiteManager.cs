@@ -189,9 +189,8 @@ namespace ValriRen.WPF.UI
         }
 
         /// <summary>
-        /// Only old_name's existence is checked. A new_name that clashes with another group makes
-        /// Dictionary.Add throw. The stored key must match old_name after trimming, including case,
-        /// or the indexer throws.
+        /// old_name is matched after trimming, ignoring case. A new_name that clashes with another
+        /// group returns false.
         /// </summary>
         public bool RenameGroup(string old_name, string new_name)
         {
@@ -205,6 +204,11 @@ namespace ValriRen.WPF.UI
                 new_name = new_name.Trim();
 
                 Dictionary<string, string> internal_site_names = _GetGroups();
+                old_name = internal_site_names.Keys.First(k => k.ToLower() == old_name.ToLower());
+                if (GroupExists(new_name) && new_name.ToLower() != old_name.ToLower())
+                {
+                    return false;
+                }
                 string unique_key = internal_site_names[old_name];
                 internal_site_names.Remove(old_name);
                 internal_site_names.Add(new_name, unique_key);
@@ -394,9 +398,9 @@ namespace ValriRen.WPF.UI
             {
                 Dictionary<string, string> site_group = _GetGroups();
 
-                // Each group's GUID is looked up from its name, because _GetSites expects the
+                // Each group's GUID is taken from the map values, because _GetSites expects the
                 // storage key, not the group name.
-                foreach (string storage_key in site_group.Keys)
+                foreach (string storage_key in site_group.Values)
                 {
                     Dictionary<string, List<int>> sitenames = new Dictionary<string, List<int>>();
                     sitenames = _GetSites(storage_key);
@@ -555,9 +559,8 @@ namespace ValriRen.WPF.UI
             if(GroupExists(name))
             {
                 Dictionary<string, string> site_group = _GetGroups();
-                // GroupExists ignores case but this indexer does not, so a case-only mismatch
-                // throws KeyNotFoundException.
-                key = site_group[name.Trim()];
+                // GroupExists ignores case, so the stored name is matched the same way.
+                key = site_group[site_group.Keys.First(k => k.ToLower() == name.Trim().ToLower())];
             }
 
             return key;
