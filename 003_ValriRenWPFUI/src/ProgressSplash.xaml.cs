@@ -95,6 +95,7 @@ namespace ValriRen.WPF.UI
         private object _state = null;
         private DebugLogging _debug_log = new DebugLogging();
         private ProgressCallbackDelegate _callback = null;
+        private Timer _t_delay = null;
 
         #endregion
 
@@ -172,10 +173,10 @@ namespace ValriRen.WPF.UI
             else
             {
                 //connect in 200 ms time because winform problem
-                Timer t_delay = new Timer(new TimerCallback(_t_delay_cb));
-                // One-shot after 200 ms. The timer is held only in a local, so the callback runs
+                _t_delay = new Timer(new TimerCallback(_t_delay_cb));
+                // One-shot after 200 ms. The timer is held in a field, and the callback runs
                 // on a pool thread without touching the UI directly.
-                t_delay.Change(200, Timeout.Infinite);
+                _t_delay.Change(200, Timeout.Infinite);
             }
         }
 
@@ -204,6 +205,8 @@ namespace ValriRen.WPF.UI
             }
             else
             {
+                if (!IsVisible || (string)buttonCancel.Content == BUTTON_TEXT_CLOSE)
+                    return;
                 if (success)
                 {
                     CircularProgress1.ChangeOpacity(1.0);
