@@ -52,6 +52,7 @@ namespace ValriRen.WPF.UI
             else
             {
                 buttonCreateNew.IsEnabled = false;
+                buttonSetEndTime.IsEnabled = false;
             }
         }
 
@@ -62,8 +63,7 @@ namespace ValriRen.WPF.UI
         private void buttonSetEndTime_Click(object sender, RoutedEventArgs e)
         {
             CreateNewBookmark = false;
-            // The button stays enabled without a bookmark unless EnableEndTimeButton was false, so
-            // Bookmark can be null here.
+            // The button is disabled without a bookmark, so Bookmark is set here.
             Bookmark.Notes = textBoxNotes.Text;
            
             DialogResult = true;
