@@ -140,15 +140,17 @@ namespace ValriRen.WPF.UI
                 if (fileDlg.ShowDialog(this) == true)
 			    {
 				    JpegBitmapEncoder jpgen = new JpegBitmapEncoder() ;
-				    // The file is re-encoded from the preview, which is already JPEG-compressed at
-				    // the chosen quality. Saving therefore compresses the image a second time with
-				    // the encoder defaults.
+				    // The file is written from the preview's JPEG bytes, which are already compressed
+				    // at the chosen quality. The encoder is used only when those bytes are not
+				    // available.
 				    jpgen.Frames.Add(BitmapFrame.Create( (BitmapImage)imageStill.Source )) ;
 				    try
 				    {
 					    using( System.IO.FileStream fileStream = new System.IO.FileStream(fileDlg.FileName, FileMode.Create) )
 					    {
-						    jpgen.Save( fileStream ) ;
+						    MemoryStream jpegStream = ((BitmapImage)imageStill.Source).StreamSource as MemoryStream ;
+						    if( jpegStream != null ) jpegStream.WriteTo( fileStream ) ;
+						    else jpgen.Save( fileStream ) ;
 					    }
 					    // The dialog closes only when the write succeeds. If the user cancels the
 					    // file dialog or the write fails, the window stays open.
