@@ -678,10 +678,10 @@ namespace ValriRen.NVR.Bookmarks
                 Bookmark.Properties.Set(_constants.VIDEOCAPTURE.DEVICE.PROPERTIES.CAMERA_NUMBER, camera_numbers);
                 
                 // For a single selection, the single-camera fields are only updated when a device
-                // matching the bookmark's current CameraID is in devices.
+                // matching the selected ID is in devices.
                 if (selected_ids.Count == 1 && camera_numbers.Count == 1)
                 {
-                    CaptureDevice dev = devices.FirstOrDefault(d => d.ID == Bookmark.CameraID);
+                    CaptureDevice dev = devices.FirstOrDefault(d => d.ID == selected_ids[0]);
                     if (dev != null)
                     {
                         Bookmark.CameraID = selected_ids[0];
@@ -706,9 +706,9 @@ namespace ValriRen.NVR.Bookmarks
             Bookmark.Properties.Remove(_constants.PLAYER.FOLDERPLAYER.BACKUP_CAMERAID_LIST);
             Bookmark.Properties.Remove(_constants.VIDEOCAPTURE.DEVICE.PROPERTIES.CAMERA_NUMBER);
 
-            // Resets the handler type to that of the default adorner. If several adorners are
+            // When requested, resets the handler type to that of the default adorner. If several adorners are
             // default, the last one in the list wins.
-            foreach (Adorners.BookmarkAdorner a in _adorners)
+            if (reset_adorner_to_default) foreach (Adorners.BookmarkAdorner a in _adorners)
             {
                 if (a.IsDefault) Bookmark.Properties.Set(_constants.BOOKMARKING.HANDLER_TYPE, a.HandlerType.ToLower());                
             }
