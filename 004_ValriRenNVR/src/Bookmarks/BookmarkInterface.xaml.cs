@@ -69,6 +69,8 @@ namespace ValriRen.NVR.Bookmarks
             // the flag set is dropped, not queued.
             if (Interlocked.CompareExchange(ref _is_busy, 1, 0) == 0)
             {
+                try
+                {
                 lock (_sync_bookmarks)
                 {
                     List<string> ids_ui = new List<string>();
@@ -172,9 +174,17 @@ namespace ValriRen.NVR.Bookmarks
                     _first_query = false;
                 }
 
+                }
+                catch (Exception)
+                {
+                    // A failed pass is dropped; the next tick tries again.
+                }
+                finally
+                {
                 // Reset only after the whole pass, including the Dispatcher.Invoke calls, so the
                 // next tick starts only once the UI updates of this one are done.
                 _is_busy = 0;
+                }
             }
         }
 
