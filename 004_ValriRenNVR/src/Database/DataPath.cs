@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Threading;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 using ValriRen.NVR.Database.LowLevel;
 using static ValriRen.NVR.Database.LowLevel.IndexIO;
@@ -206,6 +207,7 @@ namespace ValriRen.NVR.Database
         //used for adding data
         private AutoResetEvent _add_autoreset;
         private IOResult _add_result = new IOResult();
+        private ConditionalWeakTable<IOResult, AutoResetEvent> _add_waits = new ConditionalWeakTable<IOResult, AutoResetEvent>();
         public event EventHandler<AddCompletedEventArgs> AddCompleted;
         public class AddCompletedEventArgs : EventArgs
         {
@@ -670,15 +672,24 @@ namespace ValriRen.NVR.Database
             IOResult result = new IOResult();
 
             // With wait the event is created per call and the completion path signals it. Without
-            // wait it is null and the AddCompleted event fires instead. Because the field is
-            // shared, overlapping adds on one writer can take each other's mode.
-            _add_autoreset = wait ? new AutoResetEvent(false) : null;
+            // wait it is null and the AddCompleted event fires instead. Each call keeps its own
+            // event and result, tied to the result object of its request.
+            AutoResetEvent add_autoreset = wait ? new AutoResetEvent(false) : null;
+            IOResult add_result = null;
 
             IndexIORequest request = new IndexIORequest();
             request.DataPath = data_pathname;
             request.Action = RequestAction.BeginAddDataFile;
             request.State = dfileinfo;
-            request.RequestCompleted += _BeginAddADataFile_Request_RequestCompleted;
+            request.RequestCompleted += (s, ev) =>
+            {
+                if (add_autoreset != null)
+                {
+                    add_result = ev.Result;
+                    _add_waits.Add(ev.Result, add_autoreset);
+                }
+                _BeginAddADataFile_Request_RequestCompleted(s, ev);
+            };
             _index_io_request.AddRequest(request);
 
             if (wait)
@@ -686,12 +697,12 @@ namespace ValriRen.NVR.Database
                 // The wait is a fixed 120 seconds for the whole begin, copy and end-add chain.
                 // RequestTimeout does not apply to it. A timeout is reported as a "copyerror" of
                 // "timeout".
-                if (_add_autoreset.WaitOne(new TimeSpan(0, 0, 120)))
+                if (add_autoreset.WaitOne(new TimeSpan(0, 0, 120)))
                 {
-                    // A fresh IOResult is built from the shared _add_result so the caller does not
-                    // hold the object a later add will replace.
-                    result = new IOResult(_add_result.Result, _add_result.Message);
-                    result.Properties.Add(_add_result.Properties);
+                    // A fresh IOResult is built from this call's completed result so the caller
+                    // does not hold the object used by the completion path.
+                    result = new IOResult(add_result.Result, add_result.Message);
+                    result.Properties.Add(add_result.Properties);
                 }
                 else
                 {
@@ -707,10 +718,11 @@ namespace ValriRen.NVR.Database
 
         private void _SetAutoResetResult(string source_filename, IOResult result)
         {
-            if (_add_autoreset != null)
+            AutoResetEvent add_autoreset;
+            if (_add_waits.TryGetValue(result, out add_autoreset))
             {
-                _add_result = result;
-                _add_autoreset.Set();
+                _add_waits.Remove(result);
+                add_autoreset.Set();
             }
             else
             {
