@@ -63,7 +63,17 @@ namespace ValriRen.NVR.Database
             {
                 if (start.Date == end.Date)
                 {
-                    _Add(camera_id, start, end, record_id);
+                    if (_AddToThisInstance(start.Date))
+                    {
+                        _Add(camera_id, start, end, record_id);
+                    }
+                    else
+                    {
+                        List<DayTable> out_daytables = null;
+                        DayTable daytable = new DayTable();
+                        daytable.Add(camera_id, start, end, record_id, out out_daytables);
+                        remainder_daytables.Add(daytable);
+                    }
                 }
                 else
                 {
