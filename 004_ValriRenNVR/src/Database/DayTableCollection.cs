@@ -50,9 +50,8 @@ namespace ValriRen.NVR.Database
             //Only one instance of the date is to be kept
             foreach (long key in _daytable_records.Keys)
             {
-                // Compares the stored date with the day table's full DateTime, which can match
-                // only when that value is exactly midnight.
-                if (_daytable_records[key].Date == daytable.Date.Value)
+                // Compares the stored date with the day table's date, taken at midnight.
+                if (_daytable_records[key].Date == daytable.Date.Value.Date)
                 {
                     id = key;
                     break;
