@@ -266,7 +266,10 @@ namespace ValriRen.NVR.Database.LowLevel
                         _dbconnection_paths[datapath].Database = db;
                     }
                     else
+                    {
                         this._WriteToLog(LoggingBase.LogActivityType.Error, "_OpenDataPathConnection, Index file not found.");
+                        db = null;
+                    }
                 }
                 else
                 {
@@ -568,9 +571,8 @@ namespace ValriRen.NVR.Database.LowLevel
                 // one.
                 record_id = (int)db.GetLastAutoIncrement();
 
-                if (record_id > 0)
-                    result = true;
-                else
+                result = record_id > 0;
+                if (!result)
                     this._WriteToLog(LogActivityType.Error, "GetLastAutoIncrementedIDValue, Failed, " + db.ErrorMessage);
             }
             else
