@@ -156,6 +156,8 @@ namespace ValriRen.NVR.Database.LowLevel
             // later tick.
             if (Interlocked.CompareExchange(ref _is_busy, 1, 0) == 0) 
             {
+                try
+                {
                 List<IndexIORequest> currentrequests = new List<IndexIORequest>();
                 
                 lock (_sync) 
@@ -184,6 +186,8 @@ namespace ValriRen.NVR.Database.LowLevel
                 for (Int32 index = 0; index < currentrequests.Count; index++) 
                 {
                     IOResult r1 = new IOResult();
+                    try
+                    {
                     // Requests with no path are not recorded, so they can never make a path
                     // dormant.
                     if(!String.IsNullOrEmpty(currentrequests[index].DataPath)) _datapath_lastaccess[currentrequests[index].DataPath] = DateTime.Now;
@@ -546,7 +550,7 @@ namespace ValriRen.NVR.Database.LowLevel
                                 if (_IsAvailable(currentrequests[index].DataPath).IsSuccess)
                                 {
                                     bytes = _GetIndexFileBytes(currentrequests[index].DataPath);
-                                    r1.Result = IOResult.DatabaseResult.Success;
+                                    r1.Set(bytes != null);
                                     r1.Properties.Set(_constants.DATABASE.BASIC_ATTACHED_PROPERTIES.RESULT.DATA, bytes);
                                 }
                                 break;
@@ -609,6 +613,14 @@ namespace ValriRen.NVR.Database.LowLevel
                                 break;
                             }
                     }
+                    }
+                    catch (Exception ex)
+                    {
+                        r1 = new IOResult();
+                        r1.Result = IOResult.DatabaseResult.Error;
+                        r1.Message = "Request failed, " + ex.Message;
+                        _WriteToLog(LogActivityType.Error, "_t_cb", "Request " + currentrequests[index].Action.ToString() + " failed : " + ex.Message);
+                    }
 
 
                     // Callback and waiter both get the same r1 instance.
@@ -631,7 +643,11 @@ namespace ValriRen.NVR.Database.LowLevel
                 // This runs after every batch, even an empty one, and before _is_busy is cleared,
                 // so it never overlaps the request loop.
                 CloseDormantDataPaths();
-                _is_busy = 0;
+                }
+                finally
+                {
+                    _is_busy = 0;
+                }
             }
         }
 
@@ -698,6 +714,7 @@ namespace ValriRen.NVR.Database.LowLevel
             catch (Exception e)
             {
                 _WriteToLog(LogActivityType.Error, "_GetIndexFileBytes, Failed : " + e.Message);
+                bytes = null;
             }
             return bytes;
         }
@@ -813,6 +830,11 @@ namespace ValriRen.NVR.Database.LowLevel
                     r.Set(true);
                 }
                 else r.Message = "Error updating index file.";
+            }
+            else
+            {
+                r.Result = IOResult.DatabaseResult.Error;
+                r.Message = "Datapath Not Available";
             }
 
             return r;
