@@ -102,7 +102,7 @@ namespace ValriRen.NVR.Database.LowLevel
 
                     // If the load fails, the current list is kept. Either way, all last results
                     // are reset below.
-                    if (_readwrite.Load(_database_id, out d)) _datapaths = d;
+                    if (_readwrite.Load(_database_id, out d)) { _datapaths.Clear(); _datapaths.AddRange(d); }
                     _ClearLastResults();
                 }
             }
@@ -351,6 +351,12 @@ namespace ValriRen.NVR.Database.LowLevel
 
                     if (index > -1)
                     {
+                        if (SelectedDatapath.ID == _datapaths[index].ID)
+                        {
+                            SelectedDatapath = new DatapathInformation(string.Empty);
+                            SelectedDatapath.ID = 0;
+                            SelectedDatapath.LastResult = new IOResult(IOResult.DatabaseResult.Error, "Unassigned");
+                        }
                         _datapaths.RemoveAt(index);
                         _isdirty = true;
                     }
