@@ -134,6 +134,8 @@ namespace ValriRen.NVR.Database.LowLevel
                     }
                 }
 
+                try
+                {
                 for (int c = 0; c < requests.Count; c++)
                 {
                 
@@ -141,14 +143,16 @@ namespace ValriRen.NVR.Database.LowLevel
                         _WriteToLog(LoggingBase.LogActivityType.DebugData, requests[c].ID + ", Request : " + requests[c].Action.ToString());
 
                         DatapathInformation datapath = null;
-                        // Loading happens on the first request only, because once _master_index is
-                        // set it is reused for every later request.
-                        _LoadMasterIndex();
-
                         IOResult result = new IOResult();
                         // Reset for each request so that only a request that changed the index
                         // triggers a save.
                         _index_modified = false;
+
+                        try
+                        {
+                        // Loading happens on the first request only, because once _master_index is
+                        // set it is reused for every later request.
+                        _LoadMasterIndex();
 
                         switch (requests[c].Action)
                         {
@@ -277,6 +281,13 @@ namespace ValriRen.NVR.Database.LowLevel
                                 break;
 
                         }
+                        }
+                        catch (Exception e)
+                        {
+                            // A failed request is answered with an error, so its caller is not left waiting.
+                            result = new IOResult(IOResult.DatabaseResult.Error, "Request failed, " + e.Message);
+                            _WriteToLog(LoggingBase.LogActivityType.Error, requests[c].ID + ", Request failed : " + e.Message);
+                        }
 
                         // The completion event fires before any waiting caller is released and
                         // before the index is saved.
@@ -306,9 +317,12 @@ namespace ValriRen.NVR.Database.LowLevel
 
                 }
 
-                // Released only after the whole batch. An exception in a request would leave it
-                // set to 1 and stop all later processing.
-                _is_busy = 0;
+                }
+                finally
+                {
+                    // Released only after the whole batch, including when a request throws.
+                    _is_busy = 0;
+                }
             }
 
 
