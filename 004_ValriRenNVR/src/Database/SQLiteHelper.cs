@@ -75,7 +75,6 @@ namespace ValriRen.NVR.Database
         public static int GetLastAutoIncrementID<T>(SQLiteConnection db)
         {
             int lastID = -1;
-            using (db)
             {
                 SQLiteCommand cmd = db.CreateCommand("SELECT last_insert_rowid()");
                 lastID = cmd.ExecuteScalar<int>();
