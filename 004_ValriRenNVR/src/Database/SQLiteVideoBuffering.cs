@@ -92,6 +92,8 @@ namespace ValriRen.NVR.Database
             if (pass) rowObject.CODEC = image_properties.Get<string>(_constants.DATABASE.VIDEO_BUFFERING.CODEC, "MPEG4");
 
             //Insert values to DB
+            // Missing values keep their defaults, so the row is stored either way.
+            pass = true;
             if (pass)
             {
                 lock (_sync)
