@@ -948,9 +948,8 @@ namespace ValriRen.NVR.Database
                     if (st != null)     //protection.
                     {
                         total_space += st.MaximumSize;
-                        // free_space is summed from UsedSpace. Two paths of 100 and 50 used give
-                        // free_space = 150.
-                        free_space += st.UsedSpace;
+                        // free_space is summed from each path's maximum size less its used space.
+                        free_space += st.MaximumSize - st.UsedSpace;
                     }
                 }
             }
@@ -1138,12 +1137,13 @@ namespace ValriRen.NVR.Database
                                     break;
                                 }
 
-                                // A placeholder failure does not break the loop, so a later
-                                // placeholder that passes can overwrite this failure.
+                                // A placeholder failure breaks the loop, so a later
+                                // placeholder that passes cannot overwrite this failure.
                                 result.Set(_filesystem_io.IsDataFilePlaceHolder(fi.FullName));
                                 if (!result.IsSuccess)
                                 {
                                     result.Message = "Index describes file as a placeholder, but file failed placeholder verification, " + fi.FullName;
+                                    break;
                                 }
                             }
 
