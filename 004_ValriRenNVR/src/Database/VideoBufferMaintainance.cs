@@ -25,6 +25,10 @@ namespace ValriRen.NVR.Database
             bool cancelled = false;
             foreach (string path in paths)
             {
+                if (cancelled)
+                    break;
+                if (!Directory.Exists(path))
+                    continue;
                 //pass 1 - remove all invalid files... (older than 60 minutes in existence)...
                 List<string> invalid_files = Directory.EnumerateFiles(path).Where(f =>
                 {
