@@ -56,6 +56,8 @@ namespace ValriRen.NVR.DeviceDiscovery
 
                 _ping.CheckForWebserver = false;
                 _ping.IPAddresses = IPAddressesToQuery;
+                _ping.DeviceDiscovered -= ping_DeviceDiscovered;
+                _ping.DeviceDiscoveryCompleted -= ping_DeviceDiscoveryCompleted;
                 _ping.DeviceDiscovered += ping_DeviceDiscovered;
                 _ping.DeviceDiscoveryCompleted += ping_DeviceDiscoveryCompleted;
                 _ping.TimeOut = TimeOut;
@@ -108,8 +110,10 @@ namespace ValriRen.NVR.DeviceDiscovery
 
                         if (_GetIsRunning())
                         {
+                            _SetIsRunning(false);
                             OnDeviceDiscoveryCompleted(new EventArgs());
                         }
+                        _is_busy = 0;
                         
                     }
                     else
