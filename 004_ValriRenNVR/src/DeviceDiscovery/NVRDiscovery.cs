@@ -33,6 +33,8 @@ namespace ValriRen.NVR.DeviceDiscovery
                 _client.AnnounceDataReceived += _client_AnnounceDataReceived;
                 ok = _client.Start();
 
+                if (_t_timerout != null)
+                    _t_timerout.Dispose();
                 _t_timerout = new Timer(_t_timeout_cb, null, (long)TimeOut.TotalMilliseconds, Timeout.Infinite);
             }
 
