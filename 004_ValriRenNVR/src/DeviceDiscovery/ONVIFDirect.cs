@@ -46,6 +46,18 @@ namespace ValriRen.NVR.DeviceDiscovery
             if (ok)
             {
                 _pinged_devices.Clear();
+                lock (_sync_completed)
+                {
+                    foreach (var old_ping in _pings)
+                    {
+                        old_ping.DeviceDiscoveryCompleted -= ping_DeviceDiscoveryCompleted;
+                        old_ping.DeviceDiscovered -= ping_DeviceDiscovered;
+                    }
+                    _pings.Clear();
+                    _completed_count = 0;
+                    _completed = false;
+                    _none_waiting_count = 0;
+                }
                 if (IPAddresses.Count == 0)
                 {
                     Ping p = new Ping();
