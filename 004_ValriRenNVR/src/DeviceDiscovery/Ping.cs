@@ -183,6 +183,7 @@ namespace ValriRen.NVR.DeviceDiscovery
 
                         if (_GetIsRunning())
                         {
+                            _SetIsRunning(false);
                             OnDeviceDiscoveryCompleted(new EventArgs());//invoke device discovery completed method
                         }
                     }
