@@ -234,9 +234,9 @@ namespace ValriRen.NVR.DeviceDiscovery
                         // binding fails and the method returns false with ErrorMessage set.
                         if (state == null)
                         {
-                            state = new UDPState();
                             IPEndPoint ep = new IPEndPoint(IPAddress.Any, Port);
                             UdpClient newsock = new UdpClient(ep);
+                            state = new UDPState();
                             state.EndPoint = ep;
                             state.Client = newsock;
                         }
@@ -306,15 +306,26 @@ namespace ValriRen.NVR.DeviceDiscovery
                     {
                         // e is overwritten with the sender's address and port, which handlers
                         // receive as EndPoint.
-                        Byte[] receiveBytes = u.EndReceive(ar, ref e);
+                        Byte[] receiveBytes = null;
+                        try
+                        {
+                            receiveBytes = u.EndReceive(ar, ref e);
+                        }
+                        catch (Exception)
+                        { }
                         UDPState new_state = (UDPState)ar.AsyncState;
                         UDPDataReceivedEventArgs args = new UDPDataReceivedEventArgs();
                         EventHandler<UDPDataReceivedEventArgs> handler = UDPDataReceived;
-                        if (handler != null)
+                        if (handler != null && receiveBytes != null)
                         {
                             args.ReceiveData = receiveBytes;
                             args.EndPoint = e;
-                            handler(this, args);
+                            try
+                            {
+                                handler(this, args);
+                            }
+                            catch (Exception)
+                            { }
                         }
                         // A StopListen made before this point, including one from a handler,
                         // closes the socket here instead of queuing another receive.
