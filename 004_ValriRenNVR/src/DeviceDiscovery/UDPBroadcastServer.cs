@@ -96,6 +96,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 udp.UDPDataReceived += _udp_UDPDataReceived;
                 b = udp.BeginListenAsync();
                 _udp_listen.Add(udp);
+                _SetIsRunning(true);
             }
             return b;
         }
@@ -107,6 +108,9 @@ namespace ValriRen.NVR.DeviceDiscovery
             {
                 u.StopListen();
             }
+            _udp_listen.Clear();
+            _udp_announce.Clear();
+            _SetIsRunning(false);
         }
 
         private void _udp_UDPDataReceived(object sender, UDPBroadcast.UDPDataReceivedEventArgs e)
