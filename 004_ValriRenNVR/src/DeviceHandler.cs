@@ -66,6 +66,7 @@ namespace ValriRen.NVR
             var selected_media = device.GetSelectedMediaStream();
             if (selected_media != null && selected_media.CaptureType != null)
             {
+                Stop(device.ID);
                 capture = selected_media.CaptureType.GetCaptureEngine();
                 capture.Device = device;
                 // The key lets GetCaptureEngine(int) find the engine by scanning engines instead
