@@ -227,6 +227,7 @@ namespace ValriRen.NVR.FFMPEG
                 }
                 catch (Exception exp)
                 {
+                    ret_val = false;
                     ErrorMessage = exp.Message;
                 }
             }
