@@ -49,6 +49,7 @@ namespace ValriRen.NVR.FFMPEG
 
     public void Initialize(Size resolution)
     {
+      if (_m4stream != null) _m4stream.Close();
       _m4stream = new M4VBuilder();
       _m4stream.ParseTimeout = System.Convert.ToInt32(EncodeTimeout.TotalMilliseconds);
       _m4stream.GOPlength = GOPLength;
