@@ -158,18 +158,19 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
         }
 
         /// <summary>
-        /// Opens the file with a FileStream and a BinaryReader, neither of which is closed here.
+        /// Opens the file with a FileStream and a BinaryReader, both of which are closed here.
         /// The trailing piece is appended as the last element, even when it is empty.
         /// </summary>
         public List<byte[]> ReadM4VData(string filename)
         {
             List<byte[]> M4VData = null;
-            FileStream fs = new FileStream(filename, FileMode.Open);
-            BinaryReader br = new BinaryReader(fs);
-
-            byte[] nothing = new byte[0];
-            M4VData = _ReadM4VData(fs, out nothing);
-            M4VData.Add(nothing);
+            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (BinaryReader br = new BinaryReader(fs))
+            {
+                byte[] nothing = new byte[0];
+                M4VData = _ReadM4VData(fs, out nothing);
+                M4VData.Add(nothing);
+            }
 
             return M4VData;
         }
