@@ -194,8 +194,8 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                 bool SOI_found = false;
                 bool EOI_found = false;
                 // A start marker can be split across two 2000-byte reads. The last byte of an
-                // image in progress is held back here and put in front of the next read, so the
-                // pair is still seen.
+                // image in progress, or a trailing FF between images, is held back here and put
+                // in front of the next read, so the pair is still seen.
                 byte? remainder_byte = null;
                 do
                 {
@@ -255,7 +255,7 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                             STR.WriteByte(buffer[i + 1]);
                           
                             // A bare end marker with no image before it leaves only 2 bytes, and
-                            // that is not published.
+                            // that is reported as an empty image.
                             if (STR.Length > 2)
                             {
                                 _auto_reset_data.Data = STR.ToArray();
@@ -264,6 +264,8 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
 
 
                             }
+                            else
+                                _auto_reset_data.Data = new byte[0];
 
                             STR = new MemoryStream();
 
@@ -276,6 +278,10 @@ namespace ValriRen.NVR.FFMPEG.RawVideo
                             // write.
                             _auto_reset_data.BinaryAutoReset.Set();
 
+                        }
+                        else if (i == (buffer.Length - 1) && buffer[i] == 0xFF) // Keep a possible start marker byte
+                        {
+                            remainder_byte = buffer[i];
                         }
                     }
 
