@@ -94,6 +94,8 @@ namespace ValriRen.NVR.FFMPEG
                     _request_id = Guid.NewGuid().ToString().Substring(0, 8);
                     requstid = _request_id;
                     result = _BeginStreamBuild();
+                    if (!result)
+                        _this_instance_busy = false;
                 }
                 else
                 {
@@ -185,7 +187,7 @@ namespace ValriRen.NVR.FFMPEG
                                 + " -an "
                                 + " -vcodec libx264" +
                                 (this.OutputSize.Width > 0 ? " -s " + this.OutputSize.Width.ToString() + "x" + this.OutputSize.Height.ToString() : String.Empty)
-                                + " test.mp4";
+                                + " -f rawvideo -";
                     }
                     else
                     {
@@ -240,6 +242,7 @@ namespace ValriRen.NVR.FFMPEG
                 }
                 catch (Exception e)
                 {
+                    result = false;
                     ErrorMessage = e.Message;
                 }
             }
@@ -368,8 +371,8 @@ namespace ValriRen.NVR.FFMPEG
         }
 
         /// <summary>
-        /// Keeps only the recent stderr text, clearing it once it passes 2000 characters. The local
-        /// counter stays 0, so the result is true only when no frames were added.
+        /// Keeps only the recent stderr text, clearing it once it passes 2000 characters. The result
+        /// is true only when at least one frame was added.
         /// </summary>
         private void _StreamBuildReadERROR(object state)
         {
@@ -388,7 +391,7 @@ namespace ValriRen.NVR.FFMPEG
 
             _auto_reset_data_string = output;
 
-            if (auto_reset_data_framecount == _auto_reset_data_framecount)
+            if (_auto_reset_data_framecount > auto_reset_data_framecount)
                 _auto_reset_data_result = true;
             else
                 _auto_reset_data_result = false;
