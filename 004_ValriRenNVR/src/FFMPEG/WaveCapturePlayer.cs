@@ -131,12 +131,15 @@ namespace ValriRen.NVR.FFMPEG
                     }
                     else
                     {
+                        _nprocess = null;
                         ErrorMessage = "Failed to start ffmpeg.exe process";
                         _WriteToLog(LogActivityType.Error, ErrorMessage);
                     }
                 }
                 catch (Exception __ex)
                 {
+                    _started = false;
+                    _nprocess = null;
                     ErrorMessage = __ex.Message;
                     _WriteToLog(LogActivityType.Error, ErrorMessage);
                 }
@@ -165,7 +168,7 @@ namespace ValriRen.NVR.FFMPEG
 
             _WriteToLog(LogActivityType.DebugData, "Stop() called, sending quit command q");
             // Sends "q" to ask the transcoder to exit cleanly.
-            _nprocess.StandardInput.WriteLine("q\n");
+            _SendQuit();
 
             int _quit = 0;
 
@@ -175,7 +178,7 @@ namespace ValriRen.NVR.FFMPEG
             while (_nprocess.HasExited == false && _quit < 5)
             {
                 _quit++;
-                _nprocess.StandardInput.WriteLine("q\n");
+                _SendQuit();
                 System.Threading.Thread.Sleep(500);
             }
 
@@ -187,9 +190,22 @@ namespace ValriRen.NVR.FFMPEG
             }
 
             _nprocess.Close();
+            _nprocess = null;
 
             return _ret;
 
+        }
+
+        private void _SendQuit()
+        {
+            try
+            {
+                _nprocess.StandardInput.WriteLine("q\n");
+            }
+            catch (Exception __ex)
+            {
+                _WriteToLog(LogActivityType.DebugData, "Stop", __ex.Message);
+            }
         }
 
         private void _ReadBinaryData(object state)
@@ -247,13 +263,20 @@ namespace ValriRen.NVR.FFMPEG
         {
             StreamReader _reader = (StreamReader)state;
 
-            do
+            try
             {
-                // ReadLine returns null at end of stream, and that null is still passed to the
-                // log.
-                string _line = _reader.ReadLine();
-                _WriteToLog(LogActivityType.DebugData, "_StreamBuildReadERROR", _line);
-            } while (_reader.EndOfStream == false);
+                do
+                {
+                    // ReadLine returns null at end of stream, and that null is still passed to the
+                    // log.
+                    string _line = _reader.ReadLine();
+                    _WriteToLog(LogActivityType.DebugData, "_StreamBuildReadERROR", _line);
+                } while (_reader.EndOfStream == false);
+            }
+            catch (Exception __ex)
+            {
+                _WriteToLog(LogActivityType.DebugData, "_StreamBuildReadERROR", __ex.Message);
+            }
         }
 
         public class WavePlayer
@@ -350,7 +373,8 @@ namespace ValriRen.NVR.FFMPEG
                             byte[] _d = new byte[0];
                             lock (_sync)
                             {
-                                _d = _buffer.Dequeue();
+                                if (_buffer.Count > 0)
+                                    _d = _buffer.Dequeue();
                             }
 
                             bufferedWaveProvider.AddSamples(_d, 0, _d.Length);
@@ -361,9 +385,15 @@ namespace ValriRen.NVR.FFMPEG
                     {
                         // Output is initialised and started once, on the first tick, even with
                         // nothing buffered yet.
-                        _waveout.Init(bufferedWaveProvider);
-                        _waveout.Play();
-                        _playing = true;
+                        try
+                        {
+                            _waveout.Init(bufferedWaveProvider);
+                            _waveout.Play();
+                            _playing = true;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
 
                     _is_busy = 0;
