@@ -204,8 +204,10 @@ namespace ValriRen.NVR.Logging
     /// </summary>
     private DateTime _GetStartDate()
     {
-      // Throws if no date or time is selected, because Value is read on nullable values.
-      return new DateTime(StartDatePicker.SelectedDate.Value.Year, StartDatePicker.SelectedDate.Value.Month, StartDatePicker.SelectedDate.Value.Day, 
+      // Throws if no time is selected, because Value is read on a nullable value; a cleared date
+      // falls back to the date of the last Find.
+      DateTime start_date = StartDatePicker.SelectedDate ?? _search.StartDate;
+      return new DateTime(start_date.Year, start_date.Month, start_date.Day, 
         StartTimePicker.Value.Value.Hour, StartTimePicker.Value.Value.Minute, StartTimePicker.Value.Value.Second);
     }
 
@@ -214,7 +216,8 @@ namespace ValriRen.NVR.Logging
     /// </summary>
     private DateTime _GetEndDate()
     {
-      return new DateTime(EndDatePicker.SelectedDate.Value.Year, EndDatePicker.SelectedDate.Value.Month, EndDatePicker.SelectedDate.Value.Day, 
+      DateTime end_date = EndDatePicker.SelectedDate ?? _search.EndDate;
+      return new DateTime(end_date.Year, end_date.Month, end_date.Day, 
         EndTimePicker.Value.Value.Hour, EndTimePicker.Value.Value.Minute, EndTimePicker.Value.Value.Second);
     }
 
@@ -293,10 +296,10 @@ namespace ValriRen.NVR.Logging
 
     private void exclude_menu_item_Click(object sender, RoutedEventArgs e)
     {
-      // Adds the value as a +term or -term, with a space before it when text is already present;
+      // Adds the value as a quoted +term or -term, with a space before it when text is already present;
       // the search changes only after Find is pressed.
       this.TextBoxFilter.Text += (string.IsNullOrEmpty(TextBoxFilter.Text) ? string.Empty : " ") + 
-        ((((MenuItem)sender).Name == "menuInclude") ? "+" : "-") + (string)((MenuItem)sender).Tag;
+        ((((MenuItem)sender).Name == "menuInclude") ? "+" : "-") + "\"" + (string)((MenuItem)sender).Tag + "\"";
     }
 
     /// <summary>
