@@ -110,6 +110,8 @@ namespace ValriRen.NVR.Networking {
 			this._Port = connection_info.Port;
 			this._User = connection_info.User;
 			this._CameraNumber = connection_info.CameraNumber;
+			this._CameraPosition = connection_info.CameraPosition;
+			this._DeviceID = connection_info.DeviceID;
 			this._Client = connection_info.Client;
 		}
 
