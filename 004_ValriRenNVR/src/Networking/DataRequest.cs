@@ -11,7 +11,7 @@ namespace ValriRen.NVR.Networking
     /// <summary>
     /// Implementation of the interface
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true, AddressFilterMode = AddressFilterMode.Any)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = false, AddressFilterMode = AddressFilterMode.Any)]
     public class DataRequest : IDataRequest, ValriRen.WCF.IServiceContractBase
     {
         /// <summary>
