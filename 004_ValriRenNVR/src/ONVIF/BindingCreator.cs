@@ -56,6 +56,8 @@ namespace ValriRen.NVR.ONVIF
                 else authenticationParameters.Add(elem);
             }
 
+            if (security) authenticationParameters.Insert(0, security1);
+
             var binding = new CustomBinding(authenticationParameters);
 
             return binding;
