@@ -447,7 +447,8 @@ namespace ValriRen.NVR.ONVIF {
 							this._WriteToLog(LogActivityType.Error, device.DeviceURI.ToString() + ", No device capabilities returned. (_GetDeviceCapabilities, with security)");
 
 						system_capabilities = this._GetDeviceCapabilities(device_channel, CapabilityCategory.PTZ);
-						ptz_capabilities = system_capabilities.PTZ;
+						if (system_capabilities != null)
+							ptz_capabilities = system_capabilities.PTZ;
 					}
 					return_value = (media_capabilities != null);
 				}
@@ -455,7 +456,8 @@ namespace ValriRen.NVR.ONVIF {
 				if (return_value) {
 					this._WriteToLog(LogActivityType.Information, device.DeviceURI.ToString() + ", Device media service uri : " + media_capabilities.XAddr);
 					// Stores the PTZ endpoint that _CreateDevicePTZChannel reads as its address.
-					device.Properties.Set("ptz_service", ptz_capabilities.XAddr);
+					if (ptz_capabilities != null)
+						device.Properties.Set("ptz_service", ptz_capabilities.XAddr);
 					device.Properties.Set("media_service", media_capabilities.XAddr);
 
 					Media media_channel = null;
