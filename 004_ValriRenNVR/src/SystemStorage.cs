@@ -309,9 +309,14 @@ namespace ValriRen.NVR
                     var file_we_want = mapping[keys[0]];
                     lock (_sync)
                     {
-                        // Only the file on disk is replaced; the settings already loaded in memory
-                        // stay as they were and a later timer save overwrites the restored file.
+                        // The file on disk is replaced and the settings in memory are reloaded
+                        // from it, so a later timer save keeps the restored values.
                         ok = fsio.CopyFile(file_we_want, Path.Combine(GetFolderName(), _storage.Filename), true);
+                        if (ok)
+                        {
+                            _storage.Load();
+                            _isdirty = false;
+                        }
                     }
 
                 }
