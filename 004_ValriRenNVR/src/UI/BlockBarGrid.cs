@@ -442,11 +442,11 @@ namespace ValriRen.NVR.UI
             if (_GetRowLabel(row, out lae))
             {
                 lae.Content = title;
-                // The tooltip is cast without a check. For a label whose configured content was
-                // null or empty, the tooltip was removed when it was drawn, so this cast gives
-                // null.
+                // The tooltip is checked for null after the cast. For a label whose configured
+                // content was null or empty, the tooltip was removed when it was drawn, so this
+                // cast gives null.
                 ToolTip tt = (ToolTip)lae.ToolTip;
-                tt.Content = title;
+                if (tt != null) tt.Content = title;
             }
         }
 
@@ -456,7 +456,7 @@ namespace ValriRen.NVR.UI
             if (_GetRowLabel(row, out lae))
             {
                 ToolTip tt = (ToolTip)lae.ToolTip;
-                tt.Content = wpf_content;
+                if (tt != null) tt.Content = wpf_content;
                 // A short initial delay of 10 ms makes the tooltip appear almost at once when the
                 // pointer rests on the element.
                 if (wpf_content != null) ToolTipService.SetInitialShowDelay(lae, 10);
@@ -589,7 +589,7 @@ namespace ValriRen.NVR.UI
                     lae.BringIntoView();
 
                     Rectangle r = (Rectangle)_grid.FindName(_GetNamePrefix() + "BKR" + bp.Row.ToString());
-                    r.Fill = GridLinesStyle.HighLightSelectedRowColour;
+                    if (r != null) r.Fill = GridLinesStyle.HighLightSelectedRowColour;
 
                     _last_selected_row_label = lae;
                     _last_selected_row_r = r;
