@@ -161,6 +161,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             // (or even the actual building of the database after the first instance has been created).
             if (Interlocked.CompareExchange(ref _is_busy, 1, 0) == 0)
             {
+                try
+                {
                 // The timer never adds rows; a datapath reported here without a row still counts
                 // in the totals.
                 var dataPathList = DatabaseManagementUIHelper.GetDatapaths();
@@ -239,8 +241,14 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 // TextBlockOverview belongs to the UI thread, so the text is posted there at
                 // Background priority instead of set from this thread.
                 TextBlockOverview.Dispatcher.BeginInvoke(new _WriteStatusOverviewDelegate(_WriteStatusOverview), System.Windows.Threading.DispatcherPriority.Background, new object[] { overview });
-
-                _is_busy = 0;
+                }
+                catch (System.Exception)
+                {
+                }
+                finally
+                {
+                    _is_busy = 0;
+                }
             }
         }
 
