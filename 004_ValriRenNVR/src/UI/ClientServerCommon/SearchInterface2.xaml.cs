@@ -132,9 +132,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                 else
                 {
                     dockPanelQuickPlayer.Visibility = System.Windows.Visibility.Collapsed;
-                    // Restores the full button bar to the control's own visibility rather than
-                    // forcing Visible, so a hidden control does not show the bar on its own.
-                    stackPanel1.Visibility          = this.Visibility;
+                    // The full button bar is made Visible; while the control itself is hidden the
+                    // bar stays out of sight through the control's own visibility.
+                    stackPanel1.Visibility          = System.Windows.Visibility.Visible;
                     labelDateSelector.Visibility    = System.Windows.Visibility.Collapsed;
                 }
             }
