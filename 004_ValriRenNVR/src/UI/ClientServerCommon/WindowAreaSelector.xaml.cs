@@ -253,6 +253,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             }
 
 
+            // Rectangles on the canvas are now in display units.
+            SourceSize = imageDisplay.RenderSize;
+
             // No longer accumlate rectangles.
             if (!AllowMultipleRectangles)
                 Rectangles = new List<Rect>();
