@@ -11,7 +11,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
     public partial class WindowCameraBackupSelector : Window
     {
         /// <summary>
-        /// None is set only by Cancel; it is also the default value of a new instance.
+        /// None is set by Cancel; it is also the default value of a new instance.
         /// </summary>
         public enum BackupSelection
         {
@@ -38,6 +38,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             InitializeComponent();
 
             this.Restore = false;
+            this.Selection = BackupSelection.None;
 
             this.Loaded += WindowCameraBackupSelector_Loaded;
 
