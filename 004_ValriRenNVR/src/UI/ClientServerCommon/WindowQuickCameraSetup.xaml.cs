@@ -729,8 +729,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                     List<string> _already_deleted_encoders = new List<string>();
                     // Unticking an encoder deletes every existing encoder on that IP, which is all
                     // its channels, with one report for it. Any other device is matched by the ID
-                    // copied in when it was loaded. Note that a new device starts with ID 0, which
-                    // also matches an existing device with ID 0.
+                    // copied in when it was loaded, and only when its host is already installed.
                     foreach (CaptureDevice _cd in ExistingDevices)
                     {
                         if (d.Device.Standard == DeviceStandard.Encoder && _cd.Standard == DeviceStandard.Encoder)
@@ -749,7 +748,7 @@ namespace ValriRen.NVR.UI.ClientServerCommon
                         }
                         else
                         {
-                            if (d.Device.ID == _cd.ID)
+                            if (d.Device.ID == _cd.ID && _AlreadyInstalled(d.Device))
                             {
                                 _devices_to_delete.Add(_cd.ID);
                                 report.Success = true;
@@ -768,9 +767,9 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             {
 
                 // The new devices come first and are followed by the existing ones that were not
-                // deleted. This list is the _new_devices object itself, so GetModifiedDevices
-                // returns the same new devices.
-                DevicesToSave = _new_devices;
+                // deleted. This list is a copy of _new_devices, so GetModifiedDevices returns
+                // only the new devices.
+                DevicesToSave = new List<CaptureDevice>(_new_devices);
 
                 foreach (CaptureDevice d in ExistingDevices)
                 {
