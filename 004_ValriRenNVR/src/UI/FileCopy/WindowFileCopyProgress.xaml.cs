@@ -80,10 +80,10 @@ namespace ValriRen.NVR.UI.FileCopy
             }
 
             // End
-            if (this.CloseWhenDone && e.Cancelled)
+            if (this.CloseWhenDone && this.IsVisible && (e.Cancelled || e.Error != null))
                 this.DialogResult = false;
             // Without CloseWhenDone the window stays open and the user closes it with the button.
-            if (this.CloseWhenDone && !e.Cancelled)
+            if (this.CloseWhenDone && this.IsVisible && !e.Cancelled && e.Error == null)
                 this.DialogResult = true;
         }
 
@@ -123,7 +123,7 @@ namespace ValriRen.NVR.UI.FileCopy
                 }
             }
             else
-                this.DialogResult = true;
+                this.DialogResult = !_cancel;
         }
 
         private bool _cancel = false;
