@@ -102,7 +102,6 @@ namespace ValriRen.NVR.UI.InternalScheduler
             var _item = (SchedulerItem)state;            
 
             List<ScheduleParameters> _schedules = _item.Schedules;
-            var _worst_case_scenario_schedule_trigger = ScheduleStateSwitch.Ended;
 
             foreach (ScheduleParameters _schedule in _schedules)
             {
@@ -111,6 +110,7 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
 
                 bool _run_state = false;
+                bool _interval_due = true;
                 //if the startdate has past
                 if (_schedule.StartDate.IsPast())
                 {                   
@@ -139,9 +139,9 @@ namespace ValriRen.NVR.UI.InternalScheduler
                                 // LastTick is set both here and when the callback fires, so the
                                 // interval counts from the latest of the two.
                                 var _time_that_has_past = _now.Subtract((DateTime)_schedule.Interval.LastTick);
-                                _run_state = _time_that_has_past >= _schedule.Interval.OccuranceInterval;
+                                _interval_due = _time_that_has_past >= _schedule.Interval.OccuranceInterval;
 
-                                if (_run_state)
+                                if (_interval_due)
                                     _schedule.Interval.LastTick = DateTime.Now;
                             }
                             else
@@ -172,20 +172,20 @@ namespace ValriRen.NVR.UI.InternalScheduler
 
 
 
-                //compare it to the worse case...  ie.  if atleast 1 schedule is running but the other one is just started or just ended, it should trigger udner the running state event becasue 1 of the items is running..  Ossible started or ended state is running
-                if (_run_state)
-                    _worst_case_scenario_schedule_trigger = ScheduleStateSwitch.Running;
-
-                // The worst-case state is shared across all schedules of the item: once any
-                // earlier schedule ran, every later schedule is flipped as Running too, even if
-                // its own checks failed.
-                bool _schedule_state_just_switched = FlipSwitch(_schedule, _worst_case_scenario_schedule_trigger);
+                // Each schedule is flipped by its own checks, so its state does not depend on the
+                // order of the item's schedules.
+                bool _schedule_state_just_switched = FlipSwitch(_schedule, _run_state ? ScheduleStateSwitch.Running : ScheduleStateSwitch.Ended);
 
                 
 
-                // Compares against the state after FlipSwitch, so a TriggerOn of Running or Ended
-                // fires on every check while that state holds, not just on the transition.
-                if (_schedule.TriggerOn == _schedule.CurrentScheduleState)
+                // Compares against the state after FlipSwitch; a TriggerOn of Ended fires only on
+                // the transition, and Running fires while that state holds, once per interval if set.
+                // With an interval, Started also fires again each time the interval is due while the
+                // schedule runs.
+                if ((_schedule.TriggerOn == _schedule.CurrentScheduleState
+                    || (_schedule.TriggerOn == ScheduleStateSwitch.Started && _schedule.CurrentScheduleState == ScheduleStateSwitch.Running && _schedule.Interval != null))
+                    && (_schedule.CurrentScheduleState != ScheduleStateSwitch.Ended || _schedule_state_just_switched)
+                    && (_schedule.CurrentScheduleState != ScheduleStateSwitch.Running || _interval_due))
                 {                  
                     //trigger the callback
                     if (_schedule.Interval != null)
