@@ -251,6 +251,8 @@ namespace ValriRen.NVR.UI.LiveView
 
             Grid.SetColumn(camera_container[1], 2);
             Grid.SetRow(camera_container[1], 0);
+            Grid.SetColumnSpan(camera_container[1], 1);
+            Grid.SetRowSpan(camera_container[1], 1);
 
             Grid.SetColumn(camera_container[2], 2);
             Grid.SetRow(camera_container[2], 1);
