@@ -105,6 +105,7 @@ namespace ValriRen.NVR.UI.LiveView
         private void _EndZoom()
         {
             start = false;
+            ImageDisplaySurface.ReleaseMouseCapture();
             _r.Visibility = Visibility.Hidden;
             _r.Width = 0;
             _r.Height = 0;
@@ -135,6 +136,7 @@ namespace ValriRen.NVR.UI.LiveView
                 if (!_in_zoom_state)
                 {
                     start = true;
+                    ImageDisplaySurface.CaptureMouse();
                     // Positions come from this element, since _scrollviewer's parent is this grid.
                     _mouseLeftDownPoint = e.GetPosition((Grid)_scrollviewer.Parent);
 
