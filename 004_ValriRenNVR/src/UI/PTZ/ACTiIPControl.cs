@@ -91,7 +91,7 @@ namespace ValriRen.NVR.UI.PTZ
         {
             bool result = false;
 
-            string path = "C:\\Users\\developer\\Documents\\visual studio 2013\\Projects\\ACTiOCXWrapper\\ACTiOCXWrapper\\bin\\Debug\\ACTiOCXWrapper.exe";
+            string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ACTiOCXWrapper.exe");
 
             ValriRen.Utilities.Windows win = new ValriRen.Utilities.Windows();
             // The helper is found by its window title. If it already has a window open, it is
