@@ -424,7 +424,10 @@ namespace ValriRen.NVR.UI.PTZ
             {
                 if (System.IO.File.Exists(System.IO.Path.Combine(_source_path, filename)))
                 {
+                    var old_image = picture_box.BackgroundImage;
                     picture_box.BackgroundImage = Image.FromFile(System.IO.Path.Combine(_source_path, filename));
+                    if (old_image != null)
+                        old_image.Dispose();
                     picture_box.BackgroundImageLayout = ImageLayout.Stretch;
                 }
                 else
