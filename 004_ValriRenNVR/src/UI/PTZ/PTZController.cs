@@ -64,6 +64,8 @@ namespace ValriRen.NVR.UI.PTZ
         private void _fptz_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             PTZControllerUIHelper.EndSession(_device);
+
+            _fptz = null;
         }
 
         /// <summary>
