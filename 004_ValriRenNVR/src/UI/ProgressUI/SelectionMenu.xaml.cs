@@ -22,6 +22,8 @@ namespace ValriRen.NVR.UI.ProgressUI
 
         private bool _usercancelled = false;
 
+        private bool _closed = false;
+
         #region Delegates
 
         private delegate void _UpdateStatusMessageDelegate(string message);
@@ -76,6 +78,7 @@ namespace ValriRen.NVR.UI.ProgressUI
             this.buttonCancel.IsEnabled = false;
             this.buttonCancel.Click += new RoutedEventHandler(buttonCancel_Click);
             this.Loaded += new RoutedEventHandler(WindowProgress_Loaded);
+            this.Closed += new EventHandler(WindowProgress_Closed);
         }
         #endregion
 
@@ -112,11 +115,20 @@ namespace ValriRen.NVR.UI.ProgressUI
             BWorker.RunWorkerAsync();
         }
 
+        private void WindowProgress_Closed(object sender, EventArgs e)
+        {
+            _closed = true;
+            if (BWorker != null && BWorker.WorkerSupportsCancellation)
+                BWorker.CancelAsync();
+        }
+
         private void BWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The callback's result is unboxed as bool, so a callback that throws leaves Result
-            // unreadable and this line throws instead of showing the failure UI.
-            bool boolReturnValue = (bool)e.Result;
+            // Once the window has been closed there is no UI left to update.
+            if (_closed) return;
+            // The callback's result is unboxed as bool; a callback that throws leaves Result
+            // unreadable, so that case is treated as failure.
+            bool boolReturnValue = e.Error == null && (bool)e.Result;
             // A user cancel counts as failure even when the callback reports success.
             if (_usercancelled) boolReturnValue = false;
 
