@@ -511,9 +511,9 @@ namespace ValriRen.NVR.Utilities
             {
                 if ( !String.IsNullOrEmpty( data ) )
                     data += line_seperator;
-                // Each value is read again by name; ToString is called on it directly, so a stored
-                // null value throws here.
-                data += line + delimiter + Get( line ).ToString();
+                // Each value is read again by name; a stored null value is written as an empty
+                // string.
+                data += line + delimiter + Convert.ToString( Get( line ) );
             }
             return data;
         }
