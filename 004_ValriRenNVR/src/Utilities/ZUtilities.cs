@@ -52,7 +52,8 @@ namespace ValriRen.NVR.Utilities
 
             // The input bytes must be an image format that System.Drawing can decode, or the
             // Bitmap constructor throws.
-            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(new System.IO.MemoryStream(image_data));
+            System.IO.MemoryStream stream = new System.IO.MemoryStream(image_data);
+            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(stream);
 
             if (Overlay)
             {
@@ -62,13 +63,17 @@ namespace ValriRen.NVR.Utilities
             {
                 // CaptionAppend returns a different bitmap, which replaces the decoded one.
                 // CaptionOverlay draws onto the decoded bitmap in place.
-                bitmap = captioning.CaptionAppend(bitmap, message);
+                System.Drawing.Bitmap appended = captioning.CaptionAppend(bitmap, message);
+                if (!ReferenceEquals(appended, bitmap)) bitmap.Dispose();
+                bitmap = appended;
             }
 
             ValriRen.Utilities.UI.Graphics graphics = new ValriRen.Utilities.UI.Graphics();
             // Because image_data is passed by ref, the caller's buffer is replaced with the
             // re-encoded JPEG at ImageQuality.
             image_data = graphics.BitmapToJpegToBuffer(bitmap, ImageQuality);
+            bitmap.Dispose();
+            stream.Dispose();
 
         }
 
@@ -454,10 +459,10 @@ namespace ValriRen.NVR.Utilities
                 float averageFPS = 0;
                 lock (this)
                 {
-                    // Drops the oldest sample once the list has reached SampleCount, before
+                    // Drops the oldest sample once the list has reached SampleCount, keeping at least one, before
                     // averaging. With SampleCount 5 the list grows to 5 and is cut back to 4, so
                     // the average covers at most SampleCount - 1 whole seconds.
-                    if (!(fps.Count < SampleCount)) fps.RemoveAt(0);
+                    if (fps.Count > 1 && !(fps.Count < SampleCount)) fps.RemoveAt(0);
                     averageFPS = (float)fps.Average();
                 }
 
