@@ -117,6 +117,8 @@ namespace ValriRen.NVR.VideoCapture
             // keeps database writes serial.
             if (Interlocked.CompareExchange(ref _is_busy, 1, 0) == 0)
             {
+                try
+                {
                 BasicPropertyBag bp = null;
 				ImageData i;
 				if (_queue_inbound.TryDequeue(out i))
@@ -173,9 +175,16 @@ namespace ValriRen.NVR.VideoCapture
                         _last_entry_info.Set("database_inboundsinktime", sw.ElapsedMilliseconds);
                     }
                 }
-                // The flag is released last. An exception above would leave it at 1 and stop all
-                // later ticks.
-                _is_busy = 0;
+                }
+                catch (Exception ex)
+                {
+                    _WriteToLog(LoggingBase.LogActivityType.Error, "_t_cb", ex.Message);
+                }
+                finally
+                {
+                    // The flag is released last, also after an exception, so later ticks still run.
+                    _is_busy = 0;
+                }
             }
         }
     }
