@@ -70,9 +70,11 @@ namespace ValriRen.NVR.VideoCapture
 
             // PaneInformation must be set with an ImageSize before frames arrive; both are
             // dereferenced here.
-            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(image_data.Data);
+            System.Drawing.Bitmap original = new System.Drawing.Bitmap(image_data.Data);
             DisplayImageCanvasFilter.CanvasPaneInformation info = this.PaneInformation;
-            bitmap = General.ResizeImage(bitmap, info.ImageSize.Value);
+            System.Drawing.Bitmap bitmap = General.ResizeImage(original, info.ImageSize.Value);
+            if (!ReferenceEquals(bitmap, original))
+                original.Dispose();
 
             ImageData ii;
             // Queued frames are discarded unprocessed so the overlay tracks the latest image
