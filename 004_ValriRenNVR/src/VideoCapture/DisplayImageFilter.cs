@@ -343,16 +343,28 @@ namespace ValriRen.NVR.VideoCapture
                 image_data.Properties.Set("displayed", true);
                 image_data.Properties.Set("resolution_display", display_resolution);
 
-                if (_DisplaySurfaces.ContainsKey(image_data.ImageKey))
+                Image surface = null;
+                lock (_sync)
+                {
+                    if (_DisplaySurfaces.ContainsKey(image_data.ImageKey))
+                        surface = _DisplaySurfaces[image_data.ImageKey];
+                }
+                if (surface != null)
                 {
                     // Invoke blocks this worker until the UI thread has drawn, which paces the
                     // pipeline to the display.
-                    _DisplaySurfaces[image_data.ImageKey].Dispatcher.Invoke(new _DrawImageDelegate(_DrawImage), DispatcherPriority.Input, _DisplaySurfaces[image_data.ImageKey], image_data, display_resolution, false);
+                    surface.Dispatcher.Invoke(new _DrawImageDelegate(_DrawImage), DispatcherPriority.Input, surface, image_data, display_resolution, false);
                 }
             }
             else
             {               
-                if (_HighLightedMotionImageDisplaySurface.ContainsKey(image_data.ImageKey))
+                Image highlighted_surface = null;
+                lock (_sync)
+                {
+                    if (_HighLightedMotionImageDisplaySurface.ContainsKey(image_data.ImageKey))
+                        highlighted_surface = _HighLightedMotionImageDisplaySurface[image_data.ImageKey];
+                }
+                if (highlighted_surface != null)
                 {
                     string resolution = image_data.Properties.Get<string>("resolution_highlightedimage", "320x240");
                     Size image_resolution; 
@@ -360,7 +372,7 @@ namespace ValriRen.NVR.VideoCapture
                     if (!General.TryParseResolution(resolution, out image_resolution))
                         image_resolution = new Size(320, 240);
 
-                    _HighLightedMotionImageDisplaySurface[image_data.ImageKey].Dispatcher.Invoke(new _DrawImageDelegate(_DrawImage), DispatcherPriority.Input, _HighLightedMotionImageDisplaySurface[image_data.ImageKey], image_data, image_resolution, true);
+                    highlighted_surface.Dispatcher.Invoke(new _DrawImageDelegate(_DrawImage), DispatcherPriority.Input, highlighted_surface, image_data, image_resolution, true);
                 }
             }
         }
