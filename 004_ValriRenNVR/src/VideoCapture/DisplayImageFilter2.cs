@@ -282,9 +282,12 @@ namespace ValriRen.NVR.VideoCapture
                     new Dictionary<int, DisplayImageFilter2Compartment>();
         private void _InitializeCompartment(int image_key)
         {
-            if (!this._display_compartments.Keys.Contains(image_key))
+            lock (this._sync)
             {
-                this._display_compartments[image_key] = new DisplayImageFilter2Compartment();
+                if (!this._display_compartments.Keys.Contains(image_key))
+                {
+                    this._display_compartments[image_key] = new DisplayImageFilter2Compartment();
+                }
             }
         }
 
@@ -311,8 +314,11 @@ namespace ValriRen.NVR.VideoCapture
                 if (this._RestrictToRenderedSize)
                 {
                     // Fetch current available size of the display surface and send it along for processing.
-                    if (this._DisplaySurfaces.ContainsKey(image_data.ImageKey))
-                        image_data.Properties.Set("display_surfacesize", _GetSurfaceSize(this._DisplaySurfaces[image_data.ImageKey]));
+                    lock (this._sync)
+                    {
+                        if (this._DisplaySurfaces.ContainsKey(image_data.ImageKey))
+                            image_data.Properties.Set("display_surfacesize", _GetSurfaceSize(this._DisplaySurfaces[image_data.ImageKey]));
+                    }
                 }
 
                 this._display_compartments[image_data.ImageKey].InputQueue.Enqueue(image_data);
@@ -392,8 +398,13 @@ namespace ValriRen.NVR.VideoCapture
                         // Uses the first non-null surface's dispatcher for all keys, since every
                         // surface lives on the UI thread; Background priority lets input and
                         // layout go first.
-                        this._DisplaySurfaces.First(d => d.Value != null).Value.Dispatcher.Invoke(() =>
+                        System.Windows.Controls.Image first_surface;
+                        lock (this._sync)
+                            first_surface = this._DisplaySurfaces.First(d => d.Value != null).Value;
+                        first_surface.Dispatcher.Invoke(() =>
                         {
+                            lock (this._sync)
+                            {
                             foreach (int key in this._display_compartments.Keys)
                             {
                                 if (this._DisplaySurfaces.ContainsKey(key))
@@ -440,6 +451,7 @@ namespace ValriRen.NVR.VideoCapture
                                         }
                                     }
                                 }
+                            }
                             }
                         }, DispatcherPriority.Background);
                     }
