@@ -54,8 +54,9 @@ namespace ValriRen.NVR.VideoCapture
 
                 UriBuilder b = new UriBuilder(this._uri);
 
-                //Force to http, FrameGrabber should always use http.
-                b.Scheme = "http";
+                //Force to http unless https is configured, FrameGrabber uses http or https.
+                if (!string.Equals(b.Scheme, Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase))
+                    b.Scheme = "http";
 
                 this._uri = b.Uri;
 
