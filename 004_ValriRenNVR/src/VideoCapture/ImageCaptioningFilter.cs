@@ -112,12 +112,13 @@ namespace ValriRen.NVR.VideoCapture
             if (_GetQueueCount() <= BufferLimit)
             {
                 bool should_show_caption = image_data.Properties.Exists("displayed");
-                if (!should_show_caption && CaptionDisplayedImagesOnly)
-                    should_show_caption = false;
+                if (!should_show_caption && !CaptionDisplayedImagesOnly)
+                    should_show_caption = true;
 
                 if (_caption_surface.ContainsKey(image_data.ImageKey))
                 {                    
-                    if (_caption_surface[image_data.ImageKey].Visibility == Visibility.Hidden)
+                    Label caption_label = _caption_surface[image_data.ImageKey];
+                    if (caption_label.Dispatcher.Invoke(() => caption_label.Visibility) == Visibility.Hidden)
                         should_show_caption = false;
 
                     if (should_show_caption)
