@@ -190,7 +190,14 @@ namespace ValriRen.NVR.VideoCapture
                             job = _job_bag[job_keys[i]];
                             _job_bag.Remove(job_keys[i]);
                         }
-                        _GrabImage(job.Client, _Split, job);
+                        try
+                        {
+                            _GrabImage(job.Client, _Split, job);
+                        }
+                        catch (Exception ex)
+                        {
+                            Debug.WriteLine(ex.Message);
+                        }
                     }
                 }
                 _is_busy = 0;
@@ -212,6 +219,9 @@ namespace ValriRen.NVR.VideoCapture
             #endregion
             #region Prepare
             
+            if (job.DeviceID.Count == 0)
+                return;
+
             string key = client.IPAddress + client.Port.ToString();
             
             // A camera change in mode 0 drops the packet id so the stream restarts from the -2
@@ -349,8 +359,9 @@ namespace ValriRen.NVR.VideoCapture
 
             if (!string.IsNullOrWhiteSpace(metadata))
             {
-                MemoryStream ms = new MemoryStream(image_data);
-                Bitmap img = new Bitmap(ms);
+                using (MemoryStream ms = new MemoryStream(image_data))
+                using (Bitmap img = new Bitmap(ms))
+                {
 
                 FrameMetaData md = ParseFrameMetaData(metadata, true);
                 if (md.Frames.Count > 0)
@@ -358,7 +369,7 @@ namespace ValriRen.NVR.VideoCapture
                     foreach (int key in md.Frames.Keys)
                     {
                         ValriRen.Utilities.UI.Graphics g = new ValriRen.Utilities.UI.Graphics();
-                        Bitmap bmp = g.CreateImage(md.Frames[key].Size, Color.Green);
+                        using (Bitmap bmp = g.CreateImage(md.Frames[key].Size, Color.Green))
 
                         using (System.Drawing.Graphics imgGraphics = System.Drawing.Graphics.FromImage(bmp))
                         {
@@ -375,12 +386,14 @@ namespace ValriRen.NVR.VideoCapture
 
                             FrameData fd = new FrameData();
                             fd.PacketID = key; fd.Data.Add(ms2.ToArray());
+                            ms2.Dispose();
                             fd.Width = md.Frames[key].Width; 
                             fd.Height = md.Frames[key].Height;
 
                             out_data.Add(fd);
                         }
                     }
+                }
                 }
             }
 
