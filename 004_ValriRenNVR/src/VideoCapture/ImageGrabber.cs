@@ -192,9 +192,10 @@ namespace ValriRen.NVR.VideoCapture
                                             {
                                                 if (capdevice.Properties.Get(constants.VIDEOCAPTURE.DEVICE.PROPERTIES.CAMERA_NUMBER, -1) == remote_camera_number)
                                                 {
-                                                    // The id is only used to confirm that the camera
-                                                    // exists; _RemoteDeviceID is left unchanged.
+                                                    // The id confirms that the camera exists and is
+                                                    // kept as _RemoteDeviceID for frame requests.
                                                     remotedevice_id = capdevice.ID;
+                                                    _RemoteDeviceID = remotedevice_id;
                                                     break;
                                                 }
                                             }
