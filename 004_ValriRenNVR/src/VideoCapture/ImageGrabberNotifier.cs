@@ -273,14 +273,23 @@ namespace ValriRen.NVR.VideoCapture
 
         private void _t_cb(object state)
         {
-            if (!ExternalStopCalled())
+            if (Interlocked.CompareExchange(ref _is_busy, 1, 0) != 0)
+                return;
+            try
             {
-                _SignalGrabImage();
-                _GrabWaitingImage();
+                if (!ExternalStopCalled())
+                {
+                    _SignalGrabImage();
+                    _GrabWaitingImage();
+                }
+                else
+                {
+                    base.Stop();    //clean up timer stuff
+                }
             }
-            else
+            finally
             {
-                base.Stop();    //clean up timer stuff
+                Interlocked.CompareExchange(ref _is_busy, 0, 1);
             }
         }
 
