@@ -527,10 +527,9 @@ namespace ValriRen.NVR.VideoCapture
                     bs = new CroppedBitmap(bitmap, new System.Windows.Int32Rect(Convert.ToInt32(scaled.X), Convert.ToInt32(scaled.Y), Convert.ToInt32(scaled.Width), Convert.ToInt32(scaled.Height)));
                     JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
                     jpegBitmapEncoder.Frames.Add(BitmapFrame.Create(bs));
-                    // Once the using block ends, ms is disposed. It is only valid afterwards if
-                    // the resize branch replaces it with a new stream. In the else branch, the
-                    // disposed stream is the one that gets returned.
-                    using (ms = new MemoryStream())
+                    // ms stays open so it can be returned. The resize branch replaces it with a
+                    // new stream. In the else branch, the encoded stream itself is returned.
+                    ms = new MemoryStream();
                     {
                         jpegBitmapEncoder.Save(ms);
                         ts.Properties.Set(_constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.FRAMESIZE, Convert.ToInt32(ms.Length));
@@ -548,6 +547,7 @@ namespace ValriRen.NVR.VideoCapture
                         else
                         {
                             ts.Properties.Set(KEY_RESOLUTION_DECODED, Convert.ToInt32(scaled.Width).ToString() + "x" + Convert.ToInt32(scaled.Height).ToString());
+                            ms.Position = 0;
                         }
                     }
                 }
@@ -653,20 +653,24 @@ namespace ValriRen.NVR.VideoCapture
         private void _Mask(ImageData image_data, Size source, List<Rect> rects)
         {
             MemoryStream ms = null;
-            System.Drawing.Bitmap image = new System.Drawing.Bitmap(image_data.Data);
-            Size sz = new Size(image.Width, image.Height);
-            Graphics helper = new Graphics();
-            foreach (var r in rects)
+            using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(image_data.Data))
             {
-                if (r.Width > 0 && r.Height > 0)
+                Size sz = new Size(image.Width, image.Height);
+                Graphics helper = new Graphics();
+                foreach (var r in rects)
                 {
-                    Rect rect = ScaleRect(sz, source, r);
-                    var size = new System.Drawing.Size((int)rect.Width, (int)rect.Height);
-                    System.Drawing.Bitmap black = helper.CreateImage(size, System.Drawing.Color.Black);
-                    helper.CopyImage(image, black, new System.Drawing.Point((int)rect.X, (int)rect.Y));
+                    if (r.Width > 0 && r.Height > 0)
+                    {
+                        Rect rect = ScaleRect(sz, source, r);
+                        var size = new System.Drawing.Size((int)rect.Width, (int)rect.Height);
+                        using (System.Drawing.Bitmap black = helper.CreateImage(size, System.Drawing.Color.Black))
+                        {
+                            helper.CopyImage(image, black, new System.Drawing.Point((int)rect.X, (int)rect.Y));
+                        }
+                    }
                 }
+                ms = new MemoryStream(helper.BitmapToJpegToBuffer(image));
             }
-            ms = new MemoryStream(helper.BitmapToJpegToBuffer(image));
             image_data.Properties.Set(_constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.PRE_MASKED_IMAGE, image_data.Data);
             image_data.Data = ms;
         }
@@ -722,12 +726,10 @@ namespace ValriRen.NVR.VideoCapture
             MemoryStream ms = null;
             JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
             jpegBitmapEncoder.Frames.Add(BitmapFrame.Create(bs));
-            // The returned stream has already been disposed by the using block. Callers still
-            // reading its bytes depend on MemoryStream.ToArray working after dispose.
-            using (ms = new MemoryStream())
-            {
-                jpegBitmapEncoder.Save(ms);
-            }
+            // The returned stream is left open and rewound so callers can read it from the start.
+            ms = new MemoryStream();
+            jpegBitmapEncoder.Save(ms);
+            ms.Position = 0;
             return ms;
         }
 
@@ -751,10 +753,11 @@ namespace ValriRen.NVR.VideoCapture
             {
                 foreach (KeyValuePair<int, ImageData> kvp in _transforms_pending)
                 {
-                    _ProcessTransform(kvp.Value);
+                    try { _ProcessTransform(kvp.Value); }
+                    catch (Exception) { }
                 }
-                // The busy flag is reset with a plain write. An exception thrown inside
-                // _ProcessTransform would leave it at 1, and no later tick would ever run.
+                // The busy flag is reset with a plain write. Exceptions from _ProcessTransform
+                // are caught per transform, so the flag is always cleared.
                 _is_busy = 0;
             }
         }
