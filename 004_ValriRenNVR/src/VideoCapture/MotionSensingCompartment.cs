@@ -413,7 +413,9 @@ namespace ValriRen.NVR.VideoCapture
                             ValriRen.Utilities.UI.Graphics _graph_stuff = new ValriRen.Utilities.UI.Graphics();                            
                             double scale = (double)bitmap.Width / (double)resizeWidth;
                             int resizeHeight = System.Convert.ToInt32(Math.Round((double)bitmap.Height / scale));
-                            bitmap = _graph_stuff.ResizeImage(bitmap, new Size(resizeWidth, resizeHeight));
+                            Bitmap resized_bitmap = _graph_stuff.ResizeImage(bitmap, new Size(resizeWidth, resizeHeight));
+                            bitmap.Dispose();
+                            bitmap = resized_bitmap;
                         }
                         // ProcessFrame also paints the motion grid onto the bitmap when
                         // highlighting is on, which is the image saved below.
@@ -489,6 +491,8 @@ namespace ValriRen.NVR.VideoCapture
                             // the same key and properties.
                             OutputQueue.Enqueue(highlighted_image_data);
                         }
+                        bitmap.Dispose();
+                        ms.Dispose();
 
                         
                     }
