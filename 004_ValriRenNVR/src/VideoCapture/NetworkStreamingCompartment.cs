@@ -109,6 +109,7 @@ namespace ValriRen.NVR.VideoCapture
                 }
                 else
                 {
+                    result.PacketID = _last_packet_id;
                     if(_last_image_videoloss)
                     {                        
                         result.VideoLoss = _last_image_videoloss;
