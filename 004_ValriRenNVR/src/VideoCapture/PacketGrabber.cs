@@ -206,9 +206,12 @@ namespace ValriRen.NVR.VideoCapture
         public override void Stop()
         {
             base.Stop();
-            _capture.Stop();
-            _t_packetget.Change(-1, -1);
-            _t2_imageget.Change(-1, -1);
+            if (_capture != null)
+                _capture.Stop();
+            if (_t_packetget != null)
+                _t_packetget.Change(-1, -1);
+            if (_t2_imageget != null)
+                _t2_imageget.Change(-1, -1);
         }
     }
 }
