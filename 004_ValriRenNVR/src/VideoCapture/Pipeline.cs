@@ -190,6 +190,7 @@ namespace ValriRen.NVR.VideoCapture
             // Throws if Start was never called, since the timer is only made there.
             _t_imagesource.Change(-1, -1);
             PipelineEvents.Stop();
+            _started = false;
         }
 
         /// <summary>
