@@ -67,8 +67,7 @@ namespace ValriRen.NVR.VideoCapture
         }
 
         /// <summary>
-        /// Expiry entries are never removed, so the property is removed again on every frame after
-        /// it expires, even if it was set again later.
+        /// Expiry entries are removed together with their expired property.
         /// </summary>
         private void _RemoveExpired()
         {
@@ -85,6 +84,7 @@ namespace ValriRen.NVR.VideoCapture
 
                 foreach(var tuple in to_remove)
                 {
+                    _persistant_expiry.Remove(tuple.Item1);
                     if(_persistant.ContainsKey(tuple.Item1))
                     {
                         _persistant[tuple.Item1].Remove(tuple.Item2);
