@@ -160,6 +160,7 @@ namespace ValriRen.NVR.VideoCapture
             System.IO.BinaryReader br = (System.IO.BinaryReader)state;
             System.IO.MemoryStream jpeg_image = new System.IO.MemoryStream();
             byte[] buffer = new byte[0];
+            byte[] chunk = new byte[200000];
 
             try
             {
@@ -168,9 +169,11 @@ namespace ValriRen.NVR.VideoCapture
                 do
                 {
 
-                    // ReadBytes returns fewer bytes only at end of stream, and an empty buffer
+                    // Read returns whatever bytes are available, and an empty buffer
                     // ends the loop once the decoder exits.
-                    buffer = br.ReadBytes(200000);
+                    int read = br.Read(chunk, 0, chunk.Length);
+                    buffer = new byte[read];
+                    Array.Copy(chunk, buffer, read);
                     for (int x = 0; x < buffer.Length; x++)
                     {
                         // A marker split across two reads is missed because the second byte is
