@@ -17,8 +17,10 @@ namespace ValriRen.NVR.VideoCapture
         Process nprocess = new Process();
         private Object _sync = new object();
         private int _sync_id = 0;
+        private bool _stop_requested = false;
         public override bool Start()
         {
+            lock (_sync) { _stop_requested = false; }
             ThreadPool.QueueUserWorkItem(_Start);
             return true;
         }
@@ -55,7 +57,7 @@ namespace ValriRen.NVR.VideoCapture
                 nprocess.StartInfo.RedirectStandardOutput = true;
                 nprocess.StartInfo.RedirectStandardError = true;
 
-                ret = nprocess.Start();
+                lock (_sync) { ret = !_stop_requested && nprocess.Start(); }
                 if (ret)
                 {
                     StreamReader reader = nprocess.StandardError;
@@ -270,11 +272,11 @@ namespace ValriRen.NVR.VideoCapture
         {
             string text = string.Empty;
             if (_ParseLine(line, "drop=", string.Empty, out text))
-                FramesDropped = text;
+                FramesDropped = text.Split(' ')[0];
         }
         /// <summary>
         /// Returns the trimmed text between the marker and end_marker, e.g. "fps= 25 q=" gives
-        /// "25". With no end marker it runs to the last character but excludes it. A null line
+        /// "25". With no end marker it runs to the end of the line. A null line
         /// throws and is caught, returning false.
         /// </summary>
         bool _ParseLine(string line, string marker, string end_marker, out string text)
@@ -293,7 +295,7 @@ namespace ValriRen.NVR.VideoCapture
                     if (!string.IsNullOrEmpty(end_marker))
                         end_location = line.IndexOf(end_marker, indexof);
                     else
-                        end_location = line.Length - 1;
+                        end_location = line.Length;
                     if (end_location > indexof)
                     {
                         text = line.Substring(indexof, end_location - indexof).Trim();
@@ -318,6 +320,7 @@ namespace ValriRen.NVR.VideoCapture
         {
             // The process is killed after the base stop; errors such as an already exited process
             // are ignored.
+            lock (_sync) { _stop_requested = true; }
             base.Stop();
             try
             {
