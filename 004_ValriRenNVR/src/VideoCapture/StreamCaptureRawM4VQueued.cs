@@ -110,7 +110,7 @@ namespace ValriRen.NVR.VideoCapture
                 if (started)
                 {
                     IncomingData item = null;
-                    if (_incoming_queue.TryDequeue(out item))
+                    while (_incoming_queue.TryDequeue(out item))
                     {
                         byte[] frame = new byte[] { };
                         FFMPEGResult result = _parser.StreamBuildVOPAdd(item.Data, out frame);
@@ -136,6 +136,11 @@ namespace ValriRen.NVR.VideoCapture
         public override void Stop()
         {
             base.Stop();
+
+            lock (_sync_started)
+            {
+                _started = false;
+            }
 
             // Errors on stop are swallowed, including when Stop is called before the timer or
             // parser exist.
