@@ -144,7 +144,7 @@ namespace ValriRen.NVR.VideoCapture
                     _WriteToLog(LoggingBase.LogActivityType.DebugData, "ProcessImage", image_data.ImageKey.ToString() + " , Prerecord :" + _internal_prerecordmilliseconds.ToString() + " , PostRecord :" + _internal_postrecordseconds.ToString());
                     if (flag)
                     {
-                        _video_stoptime.AddSeconds(VideoDurationSeconds);
+                        _video_stoptime = DateTime.Now.AddSeconds(VideoDurationSeconds);
                     }
                     else
                         _WriteToLog(LoggingBase.LogActivityType.Error, "ProcessImage", image_data.ImageKey.ToString() + " , Video file creator failed to start");
@@ -164,9 +164,8 @@ namespace ValriRen.NVR.VideoCapture
                         while (flag && buffered_images.Count > 0)
                         {
                             ImageData _data = buffered_images[0];
-                            // Every buffered frame is stamped with the current frame's receive
-                            // time, not its own.
-                            flag = _video_filecreator.AddFrameToVideoBuild(_data.Data.ToArray(), image_data.TimeReceived, out video_duration_ms, _GetFrameMetaData(_data));
+                            // Every buffered frame is stamped with its own receive time.
+                            flag = _video_filecreator.AddFrameToVideoBuild(_data.Data.ToArray(), _data.TimeReceived, out video_duration_ms, _GetFrameMetaData(_data));
                             if (flag)
                                 buffered_images.RemoveAt(0);
                             else
