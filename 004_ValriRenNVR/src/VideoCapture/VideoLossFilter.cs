@@ -240,7 +240,10 @@ namespace ValriRen.NVR.VideoCapture
             }           
 
             //Do event notifications
-            this._DoVideoLossEventNotification(image_data.ImageKey, image_data.Properties.Get<string>("connectionstate", string.Empty) == _constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.VIDEOLOSS);
+            lock (_sync)
+            {
+                this._DoVideoLossEventNotification(image_data.ImageKey, image_data.Properties.Get<string>("connectionstate", string.Empty) == _constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.VIDEOLOSS);
+            }
             // Raised for every frame, even at 0 attempts, so the event queue gets one entry per
             // frame.
             this._DoConnectionAtemptsEventNotification(image_data.ImageKey, image_data.Properties.Get<int>(_constants.VIDEOCAPTURE.IMAGEFRAME.PROPERTIES.CONNECTIONATTEMPTS_SINCELAST, 0));
@@ -268,6 +271,7 @@ namespace ValriRen.NVR.VideoCapture
         {
             // Built at 320x240, matching the resolution_decoded value that callers set.
             Bitmap bitmap = null;
+            MemoryStream source = null;
 
             //If thumbnail has been set, get this Bitmap
             lock (_sync)
@@ -280,7 +284,8 @@ namespace ValriRen.NVR.VideoCapture
                     ValriRen.Utilities.UI.Graphics g = new ValriRen.Utilities.UI.Graphics();
                     // The stream stays open for the bitmap's lifetime, as GDI+ requires when a
                     // Bitmap is built from a stream.
-                    bitmap = new Bitmap(new MemoryStream(_message_image[id]));
+                    source = new MemoryStream(_message_image[id]);
+                    bitmap = new Bitmap(source);
                 }
             }
 
@@ -310,6 +315,10 @@ namespace ValriRen.NVR.VideoCapture
             MemoryStream stream = new MemoryStream();
 
             bitmap.Save(stream, ImageFormat.Jpeg);
+
+            bitmap.Dispose();
+            if (source != null)
+                source.Dispose();
 
             return stream;
         }
