@@ -73,7 +73,8 @@ namespace ValriRen.NVR.VideoCapture
             {
                 _WriteToLog(LoggingBase.LogActivityType.DebugData, CaptureEngineKey.ToString(), "Stopping Timer");
                 // The timer only exists after _Start has run.
-                _t.Change(-1, -1);
+                if (_t != null)
+                    _t.Change(-1, -1);
             }
             else
                 _WriteToLog(LoggingBase.LogActivityType.DebugData, CaptureEngineKey.ToString(), "Engine was not running.");
