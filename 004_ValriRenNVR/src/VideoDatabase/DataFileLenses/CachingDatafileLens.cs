@@ -32,12 +32,13 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
         private ObjectCache _cache = null;
         private object _sync = new object();
         private object _cb_sync = new object();
+        private string _cacheKeyPrefix = Guid.NewGuid().ToString("N") + ":";
 
         public CachingDatafileLens(IORequestGroup iogroup) : base(iogroup)
         {
             ReadAheadFiles = 2;
             CacheExpiration = new System.TimeSpan(0, 5, 0);
-            // Index entries share the process wide default cache, keyed by the data id as text.
+            // Index entries share the process wide default cache, keyed by this lens's prefix and the data id as text.
             _cache = MemoryCache.Default;
         }
 
@@ -116,9 +117,9 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
             bool success = false;
             // A hit comes straight from the cache and does not touch the base loader; a miss is
             // cached only when loading works.
-            if (_cache.Contains(data_id.ToString()))
+            if (_cache.Contains(_cacheKeyPrefix + data_id.ToString()))
             {
-                DatafileCacheInfo dci = (DatafileCacheInfo)_cache.Get(data_id.ToString());
+                DatafileCacheInfo dci = (DatafileCacheInfo)_cache.Get(_cacheKeyPrefix + data_id.ToString());
                 datafile_name = dci.DatafileName;
                 vindex = dci.Index;
                 datafile_info = dci.DatafileInfo;
@@ -133,7 +134,7 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
                 {
                     CacheItemPolicy cip = new CacheItemPolicy();
                     cip.SlidingExpiration = CacheExpiration;
-                    _cache.Set(data_id.ToString(), new DatafileCacheInfo(datafile_name, vindex, datafile_info), cip);
+                    _cache.Set(_cacheKeyPrefix + data_id.ToString(), new DatafileCacheInfo(datafile_name, vindex, datafile_info), cip);
                     Debug.WriteLine(string.Format("{0} added to cache", vindex.TimeIndex[0]));
                 }
             }
