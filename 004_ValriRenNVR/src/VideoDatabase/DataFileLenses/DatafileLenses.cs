@@ -311,7 +311,9 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
         /// <summary>
         /// Walks day by day up to _end_time until a datafile is found. A day with no table or no
         /// datafile moves time to the start of the next day; for example, 14:30 on the 5th becomes
-        /// 00:00 on the 6th. The method returns false once time passes _end_time.
+        /// 00:00 on the 6th. In reverse, time moves to the end of the previous day instead. The
+        /// method returns false once time passes _end_time, or in reverse falls before the day of
+        /// _start_time.
         /// </summary>
         public override bool GetNextDatafile(string request_id, int camera_id, DateTime time, FramePlayer.PlayDirection direction, out VideoFileFrameIndexTable vindex, out long data_id, out string datafile_name, out DatafileInfo datafile_info, out bool attempt_to_read_past_end)
         {
@@ -325,7 +327,7 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
 
             //when we move to the next datetime for this day table stuff we need to move by a full day or we will start reading
             //from where we were last just moved to the next day
-            while (!success && time<=_end_time )
+            while (!success && time<=_end_time && (!_IsReverse(direction) || time >= _start_time.Date))
             {
                 //get day table
 
@@ -339,18 +341,16 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
                     }
                     else
                     {
-                        //if we didn't find any datafiles for this day, we are going to step to the next day and zero out the hour of the time
+                        //if we didn't find any datafiles for this day, we are going to step to the next (or, in reverse, previous) day and reset the hour of the time
                         //because if we asked for the next day and started today at the time we are playing all kinds of satanic bad stuff happens
-                        time = time.AddDays(1);
-                        time = DateAndTime.DateTimeTime(time, 0, 0, 0, 0);
+                        time = _StepDay(time, direction);
                         success = false;
 
                     }
                 }
                 else
                 {
-                    time = time.AddDays(1);
-                    time = DateAndTime.DateTimeTime(time, 0, 0, 0, 0);
+                    time = _StepDay(time, direction);
                 }
 
             }
@@ -363,6 +363,21 @@ namespace ValriRen.NVR.VideoDatabase.DataFileLenses
 
             return GetDayTable(date, out DayTable dt);
 
+        }
+
+        private static Boolean _IsReverse(FramePlayer.PlayDirection direction)
+        {
+            return direction == FramePlayer.PlayDirection.Reverse || direction == FramePlayer.PlayDirection.SingleReverse;
+        }
+
+        private static DateTime _StepDay(DateTime time, FramePlayer.PlayDirection direction)
+        {
+            if (_IsReverse(direction))
+            {
+                return time.Date.AddTicks(-1);
+            }
+            time = time.AddDays(1);
+            return DateAndTime.DateTimeTime(time, 0, 0, 0, 0);
         }
         /// <summary>
         /// Only the first matching table ID is used.
