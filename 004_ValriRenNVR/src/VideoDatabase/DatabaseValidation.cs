@@ -400,7 +400,11 @@ namespace ValriRen.NVR.VideoDatabase
                        }
                    _WriteToLog(LoggingBase.LogActivityType.Information, "_FindOrphanedDataPaths", "Found " + paths.Count + " missing datapaths");
                    }
-                   else _WriteToLog(LoggingBase.LogActivityType.Information, "_FindOrphanedDataPaths", "Failed to get existing datapaths from db");
+                   else
+                   {
+                       _WriteToLog(LoggingBase.LogActivityType.Information, "_FindOrphanedDataPaths", "Failed to get existing datapaths from db");
+                       paths.Clear();
+                   }
                }
            }
            else _WriteToLog(LoggingBase.LogActivityType.Information, "_FindOrphanedDataPaths", "No Datapaths found (at all)");
@@ -578,7 +582,8 @@ namespace ValriRen.NVR.VideoDatabase
                        di.TotalFrames = file_index.TimeIndex.Count;
                        di.EndTime = file_index.TimeIndex[file_index.TimeIndex.Count - 1];
                        ior = dpw.AddDataFileUnchecked(datapath, di);
-                       added = ior.IsSuccess;
+                       // The file was indexed, so a failed index write leaves it on disk.
+                       added = true;
                    }
                }
                // A file that can't be indexed is deleted. This removes a file from disk for good.
@@ -693,8 +698,8 @@ namespace ValriRen.NVR.VideoDatabase
            return ior;
        }
        /// <summary>
-       /// Builds the folder's index summary. Every failure branch resets the result to success, so
-       /// the method never reports failure. Missing parts are left empty or zero.
+       /// Builds the folder's index summary. A missing system table is tolerated, but a failed read
+       /// of user files or placeholders is reported as failure. Missing parts are left empty or zero.
        /// </summary>
        private IOResult _GetDatapathIndexInformation(IORequestGroup iogroup, ProgressUIUpdateCallbackDelegate async_cb, DatapathInformation datapath, out DatapathIndexInformation index_info)
        {
@@ -738,7 +743,7 @@ namespace ValriRen.NVR.VideoDatabase
                            index_info.UserDatafilenameList = new List<string>();
                            index_info.UserDatafilesDataIDs = new List<long>();
                            index_info.PlaceholderDatafilenameList = new List<string>();
-                           ior.Set(true);
+                           ior.Set(false);
                        }
                        else
                        {
@@ -777,7 +782,7 @@ namespace ValriRen.NVR.VideoDatabase
                            index_info.PlaceholderDatafilenameList = new List<string>();
                         
                            index_info.SystemTable.Properties.Set("buildstate", "complete");
-                           ior.Set( true);
+                           ior.Set( false);
                        }
                        else
                        {
