@@ -179,7 +179,7 @@ namespace ValriRen.NVR.VideoDatabase
             dt = null;
             lock (_daytables)
             {
-                dt = _daytables.Values.FirstOrDefault(t => t.Date.Value.Date == date.Date);
+                dt = _daytables.Values.FirstOrDefault(t => t.Date.Value.Date == date.Date)?.Clone();
                 if (dt != null)
                     _isSucces = true;
             }
@@ -369,9 +369,11 @@ namespace ValriRen.NVR.VideoDatabase
         {
             SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref _save_is_busy, 1, 0) == 0);
             _save_cb();
+            _save_is_busy = 0;
 
             SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref _dfiadd_is_busy, 1, 0) == 0);
             _dfi_add_cb();
+            _dfiadd_is_busy = 0;
         }
 
         static void _save_cb()
@@ -538,7 +540,7 @@ namespace ValriRen.NVR.VideoDatabase
                         _dt = new DayTable();
                     }
 
-                    if (_exist)
+                    if (_exist && _dt != null)
                     {
                         List<DayTable> _new_dt_lst;
                         // Add can return more tables for other dates, for example when a recording
