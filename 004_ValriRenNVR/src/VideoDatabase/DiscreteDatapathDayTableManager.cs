@@ -41,15 +41,18 @@ namespace ValriRen.NVR.VideoDatabase
 			int did = 0;
 			int iid = 0;
 			General.ConvertFromDataID(dataid, out did, out iid);
-			if (_datapaths.ContainsKey(did)) result = _datapaths[did];
-			if (string.IsNullOrEmpty(result))
+			lock (_sync_datapaths)
 			{
-				var dps = _GetDatapaths();
-				foreach (var dp in dps)
-				{
-					_datapaths[dp.ID] = dp.DatapathName;
-				}
 				if (_datapaths.ContainsKey(did)) result = _datapaths[did];
+				if (string.IsNullOrEmpty(result))
+				{
+					var dps = _GetDatapaths();
+					foreach (var dp in dps)
+					{
+						_datapaths[dp.ID] = dp.DatapathName;
+					}
+					if (_datapaths.ContainsKey(did)) result = _datapaths[did];
+				}
 			}
 			return result;
 		}
@@ -167,6 +170,7 @@ namespace ValriRen.NVR.VideoDatabase
 				datapaths.Add(datapath);
 			}
 
+			lock (_sync_datapaths)
 			foreach (var dp in datapaths)
 			{
 				var dayman = _filemanager.CreateInstance(dp);
@@ -215,6 +219,7 @@ namespace ValriRen.NVR.VideoDatabase
 
 			daytable = new DayTable();
 			var dps = _GetDatapaths();
+			lock (_sync_datapaths)
 			foreach (var dp in dps)
 			{
 				var dayman = _filemanager.CreateInstance(dp.DatapathName);
@@ -245,6 +250,7 @@ namespace ValriRen.NVR.VideoDatabase
 			daytable = new DayTable();
 			var dayman = _filemanager.CreateInstance(datapath);
 			var dt_collection = _GetDayTableCollection(dayman, datapath);
+			lock (_sync_datapaths)
 			if (dt_collection.Exists(date.Date))
 			{
 				var daytable_ids = dt_collection.GetDayTableID(date);
@@ -269,13 +275,16 @@ namespace ValriRen.NVR.VideoDatabase
 		private DayTableCollection _GetDayTableCollection(IDaytableFilemanager dtf, string datapath)
 		{
 			DayTableCollection result = null;
-			if (_datapaths_daytablecollection.ContainsKey(datapath)) result = _datapaths_daytablecollection[datapath];
-			if (result == null)
+			lock (_sync_datapaths)
 			{
-				if (dtf.LoadDayTableCollection(out result))
-					_datapaths_daytablecollection[datapath] = result;
-				else
-					result = new DayTableCollection();
+				if (_datapaths_daytablecollection.ContainsKey(datapath)) result = _datapaths_daytablecollection[datapath];
+				if (result == null)
+				{
+					if (dtf.LoadDayTableCollection(out result))
+						_datapaths_daytablecollection[datapath] = result;
+					else
+						result = new DayTableCollection();
+				}
 			}
 			
 			return result;
@@ -353,6 +362,7 @@ namespace ValriRen.NVR.VideoDatabase
 			var dates = new List<DateTime>();
 
 			var dps = _GetDatapaths();
+			lock (_sync_datapaths)
 			foreach (var dp in dps)
 			{
 				var dayman = _filemanager.CreateInstance(dp.DatapathName);
@@ -369,6 +379,7 @@ namespace ValriRen.NVR.VideoDatabase
 
 			var dayman = _filemanager.CreateInstance(datapath);
 			var dt_collection = _GetDayTableCollection(dayman, datapath);
+			lock (_sync_datapaths)
 			dates.AddRange(dt_collection.GetDates());
 
 			return dates;
