@@ -62,15 +62,13 @@ namespace ValriRen.NVR.VideoDatabase
                 //we can only process this type of bookmark
                 if (bookmark.GetHandlerType().ToLower() == Adorner.HandlerType.ToLower())
                 {
-                    //store our rel bookmark and progress
-                    _bookmark = bookmark;
-                    _progress = progress;
-
-                    // Only one job at a time. _bookmark and _progress are already replaced above
-                    // even when busy, so the running job's later events report onto the new
-                    // bookmark and progress.
+                    // Only one job at a time.
                     if (!_busy)
                     {
+                        //store our rel bookmark and progress
+                        _bookmark = bookmark;
+                        _progress = progress;
+
                         //set our flags
                         _busy = true;
                         _progress.IsCompleted = false;
@@ -97,7 +95,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LoggingBase.LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
