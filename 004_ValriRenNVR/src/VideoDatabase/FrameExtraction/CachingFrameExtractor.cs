@@ -104,13 +104,14 @@ namespace ValriRen.NVR.VideoDatabase.FrameExtraction
                 // 3, it asks for 5 - 3 + 60 = 62 frames.
                 if (balance <= MinimumFramesInCache)
                 {
-                    // Only the local position is moved; the extraction below always starts at lp +
-                    // 1, even in reverse.
+                    // Only the local position is moved; the extraction below starts at lp + 1, or
+                    // before the first cached frame in reverse.
                     if(direction == PlayDirection.Forward || direction == PlayDirection.SingleForward) position = lp+1;//startig at the end of the camera cache
                     int read_ahead = MinimumFramesInCache - balance + this.ReadAheadFrames;
                     // lp is 0 when the position is not in the cache, so the read ahead then starts
                     // at frame 1.
-                    ExtractionParams ep = new ExtractionParams(request_id, camera_id , ffmpeg_exe_path, video_filename, vindex,direction, framerate, codec, lp + 1, width, height,read_ahead);
+                    int start_position = (direction == PlayDirection.Reverse || direction == PlayDirection.SingleReverse) ? Math.Max(1, fp - read_ahead) : lp + 1;
+                    ExtractionParams ep = new ExtractionParams(request_id, camera_id , ffmpeg_exe_path, video_filename, vindex,direction, framerate, codec, start_position, width, height,read_ahead);
                     Debug.WriteLine(String.Format("cachingframeextractor read ahead requested{0}, balance : {1}", read_ahead, balance));
                     // The queued work returns at once if a read ahead is already running, so
                     // repeated requests never stack extractions.
