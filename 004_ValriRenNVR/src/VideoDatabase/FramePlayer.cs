@@ -81,13 +81,16 @@ namespace ValriRen.NVR.VideoDatabase
 
 		private void _GetFrame(object state)
 		{
-			_last_position = (int)state;
-
-			if (FrameIndextable.TimeIndex.Count > 0 && _last_position < FrameIndextable.TimeIndex.Count)
+			lock (_sync_play)
 			{
-				if (GotFrame != null)
+				_last_position = (int)state;
+
+				if (FrameIndextable.TimeIndex.Count > 0 && _last_position < FrameIndextable.TimeIndex.Count)
 				{
-					GotFrame(this, new FrameInformationEventArgs(new FrameInformation(FrameIndextable.TimeIndex[_last_position], _last_position)));
+					if (GotFrame != null)
+					{
+						GotFrame(this, new FrameInformationEventArgs(new FrameInformation(FrameIndextable.TimeIndex[_last_position], _last_position)));
+					}
 				}
 			}
 		}
@@ -145,6 +148,8 @@ namespace ValriRen.NVR.VideoDatabase
 		private bool _GetNextFrame(int camera, int direction, FramePlayer.PlayDirection direction_enum)
 		{
 			bool result = false;
+			lock (_sync_play)
+			{
 			_last_position += direction;
 			System.Diagnostics.Debug.WriteLine("_GetNextFrame direction " + direction + " last pos : " + _last_position + " " + FrameIndextable.TimeIndex.Count);
 			if (_last_position < FrameIndextable.TimeIndex.Count && _last_position >= 0)
@@ -187,6 +192,7 @@ namespace ValriRen.NVR.VideoDatabase
 					result = !fia.Cancel;
 				}
 			}
+			}
 
 			return result;
 		}
@@ -223,15 +229,20 @@ namespace ValriRen.NVR.VideoDatabase
 		private void _Stop()
 		{
 
+			AutoResetEvent signal = null;
 			lock (_sync_stop)
 			{
 				_stop_play = true;
+				if (_is_playing)
+				{
+					_signal = new AutoResetEvent(false);
+					signal = _signal;
+				}
 			}
-			if (_GetIsPlaying())
+			if (signal != null)
 			{
-				_signal = new AutoResetEvent(false);
-				_signal.WaitOne();
-				_signal.Reset();
+				signal.WaitOne();
+				signal.Reset();
 			}
 			lock (_sync_stop)
 			{
@@ -245,13 +256,17 @@ namespace ValriRen.NVR.VideoDatabase
 			lock (_sync_stop)
 			{
 				result = _stop_play;
-			}
 
-			// Marks playback stopped and releases the thread waiting in _Stop.
-			if (result)
-			{
-				_SetIsPlaying(false);
-				_signal.Set();
+				// Marks playback stopped and releases the thread waiting in _Stop.
+				if (result)
+				{
+					_is_playing = false;
+					if (_signal != null)
+					{
+						_signal.Set();
+						_signal = null;
+					}
+				}
 			}
 
 			return result;
@@ -403,7 +418,17 @@ namespace ValriRen.NVR.VideoDatabase
 				} while (next_frame);
 				// On a stop request, _IsStopRequested has already cleared the playing flag.
 				if (!stop_request)
-					_SetIsPlaying(false);
+				{
+					lock (_sync_stop)
+					{
+						_is_playing = false;
+						if (_signal != null)
+						{
+							_signal.Set();
+							_signal = null;
+						}
+					}
+				}
 			}
 
 			if (pp.Direction == PlayDirection.SingleForward || pp.Direction == PlayDirection.SingleReverse)
