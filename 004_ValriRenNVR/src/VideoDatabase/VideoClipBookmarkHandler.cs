@@ -34,6 +34,7 @@ namespace ValriRen.NVR.VideoDatabase
         private BookmarkProgress _progress = null;
         private bool _busy = false;
         private bool _cancel = false;
+        private VideoSectionExtractionHelper _extractor = null;
 
         #endregion
 
@@ -87,6 +88,7 @@ namespace ValriRen.NVR.VideoDatabase
                         _cancel = false;
 
                         VideoSectionExtractionHelper extractor = new VideoSectionExtractionHelper(bookmark.ID, IOGroup);
+                        _extractor = extractor;
                         extractor.ExtractionProgress += _extractor_ExtractionProgress;
                         extractor.Start(bookmark);
                     }
@@ -102,6 +104,9 @@ namespace ValriRen.NVR.VideoDatabase
 
         void _extractor_ExtractionProgress(object sender, VideoSegmentExtractor.ExtractionProgressEventArgs e)
         {
+            // Events from an extractor other than the current job's are ignored.
+            if (!ReferenceEquals(sender, _extractor)) return;
+
             if (_progress != null)
             {
                 // A completed event always shows 100% and "Completed", whatever percentage the
@@ -128,9 +133,9 @@ namespace ValriRen.NVR.VideoDatabase
                         {
                             try
                             {
-                                // File.Move throws if the target exists, so an earlier export with
-                                // the same name is deleted first and the new one overwrites it.
-                                if (File.Exists(_bookmark.OutputFilename)){
+                                // File.Move throws if the target exists, so when a new output exists an
+                                // earlier export with the same name is deleted first and the new one overwrites it.
+                                if (File.Exists(_bookmark.OutputFilename) && File.Exists(((VideoSectionExtractionHelper) sender).VideoOutputFile)){
                                     File.Delete(_bookmark.OutputFilename);
                                 }
 
