@@ -64,10 +64,6 @@ namespace ValriRen.NVR.VideoDatabase
                 //we can only process this type of bookmark
                 if (bookmark.GetHandlerType().ToLower() == Adorner.HandlerType.ToLower())
                 {
-                    //store our rel bookmark and progress
-                    _bookmark = bookmark;
-                    _progress = progress;
-
                     // A single backup object is made once and reused for every job, so the event
                     // is subscribed only once.
                     if (_vdbackup == null)
@@ -81,10 +77,13 @@ namespace ValriRen.NVR.VideoDatabase
                         
                     }
 
-                    // _bookmark and _progress are replaced above even when busy, so the running
-                    // job's remaining events update the new bookmark's progress.
+                    // _bookmark and _progress are kept for the running job when busy, so its
+                    // remaining events still update its own progress.
                     if (!_vdbackup.IsRunning())
                     {
+                        //store our rel bookmark and progress
+                        _bookmark = bookmark;
+                        _progress = progress;
                         _cancel = false;
                         _progress.IsCompleted = false;
                         _progress.IsBusy = true;
@@ -99,7 +98,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LoggingBase.LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
