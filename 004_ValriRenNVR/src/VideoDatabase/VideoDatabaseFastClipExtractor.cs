@@ -27,6 +27,8 @@ namespace ValriRen.NVR.VideoDatabase
 
         private AutoResetEvent _autoreset;
 
+        private bool _build_success;
+
         public event  EventHandler<VideoDatabaseBackup.DatabaseBackupProgressEventArgs> VideoDatabaseFastClipExtractorProgress;
 
         private Dictionary<string, Tuple<string,int>> _message_title= new Dictionary<string,Tuple<string,int>>();
@@ -93,7 +95,7 @@ namespace ValriRen.NVR.VideoDatabase
             {
                 if (indexer.ExtractIndex(sort_catalog[i].DataFilePath, out tableIndex))
                 {
-                    if (i == 0) first_table_index = tableIndex;
+                    if (first_table_index == null) first_table_index = tableIndex;
                     if (TrimVideo)
                     {
                         if (i == 0)
@@ -283,15 +285,15 @@ namespace ValriRen.NVR.VideoDatabase
             ValriRen.Utilities.File.TextFile tf = new ValriRen.Utilities.File.TextFile();
 
             TimeSpan time = new TimeSpan(0,0,0,0,0);
-            // Integer division: 30 fps gives 33 ms per cue, so 30 cues span 990 ms instead of one
-            // second. An fps of 0 throws here.
+            // Cue times are computed from the frame number, so they do not drift. An fps of 0
+            // throws here.
             int milliseconds_per_frame = 1000/fps;
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < time_index.Count; i++)
             {
                 // SRT times use a comma before the milliseconds, for example 00:00:01,033.
-                var time_start=time.ToString("hh\\:mm\\:ss\\,fff");
-                time = time.Add(new TimeSpan(0, 0, 0, 0, milliseconds_per_frame));
+                var time_start=new TimeSpan((long)i * TimeSpan.TicksPerSecond / fps).ToString("hh\\:mm\\:ss\\,fff");
+                time = new TimeSpan((long)(i + 1) * TimeSpan.TicksPerSecond / fps);
                 var time_end=time.ToString("hh\\:mm\\:ss\\,fff");
 
                 // Each cue shows the camera label on one line and the frame's recorded wall-clock
@@ -333,6 +335,7 @@ namespace ValriRen.NVR.VideoDatabase
                 // Blocks until f_BuildComplete signals. A fresh event is created before each
                 // FFmpeg step, and completion callbacks for every step share this field.
                 _autoreset.WaitOne();
+                success = _build_success;
                 outputfilename = split.VideoOutputFile;
             }
             return success;
@@ -354,6 +357,7 @@ namespace ValriRen.NVR.VideoDatabase
                 // Joining reports against stage 90.
                 _message_title[request_id] = new Tuple<string, int>("Joining Files",90);
                 _autoreset.WaitOne();
+                success = _build_success;
             }
             return success;
         }
@@ -375,6 +379,7 @@ namespace ValriRen.NVR.VideoDatabase
             {
                 _message_title[request_id] = new Tuple<string, int>("Embedding Subtiltes",95);
                 _autoreset.WaitOne();
+                success = _build_success;
             }
             return success;
         }
@@ -386,6 +391,7 @@ namespace ValriRen.NVR.VideoDatabase
                 // percent.
                 _DoProgress(e.Success?e.PercentDone>=100:false,false, _message_title[e.RequestID].Item2, e.PercentDone, _message_title[e.RequestID].Item1);
             }
+            _build_success = e.Success;
             _autoreset.Set();
         }
 
