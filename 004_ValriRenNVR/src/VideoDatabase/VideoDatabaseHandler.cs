@@ -332,11 +332,11 @@ namespace ValriRen.NVR.VideoDatabase
                         }
                     }
 
-                    // Both branches set success, so a day with no remaining data is left in the
-                    // collection. GetOldestDateID may pick that day again, and the pass then frees
-                    // zero bytes.
+                    // Both branches set success. A day with no remaining data is taken out of the
+                    // collection so that the next pass moves on to the next oldest day.
                     if (!daytable.DayHasData())
                     {
+                        DayTableCache.RemoveDayTable(oldest_id.Value);
                         result.Set(true);
                     }
                     else
