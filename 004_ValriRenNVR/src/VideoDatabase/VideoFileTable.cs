@@ -174,9 +174,8 @@ namespace ValriRen.NVR.VideoDatabase
 
                 } while (!years.Contains(int_year.ToString()) && !outOfRange);
 
-                // Year and month lists are independent, so the month found may belong to a
-                // different year than the one found; the later month-table lookup then relies on
-                // that year-month key existing.
+                // The month search only accepts months recorded in the year found, so the later
+                // month-table lookup finds that year-month key.
                 if (!outOfRange)//got the year
                 {
                     result = ValriRen.Utilities.DateAndTime.DateTimeDate( result, int_year);//set the default.
@@ -191,7 +190,7 @@ namespace ValriRen.NVR.VideoDatabase
 
                         str_month = int_month.ToString().Length < 2 ? "0" + int_month.ToString() : int_month.ToString();
 
-                    } while (!months.Contains(str_month) && !outOfRange);
+                    } while (!_image_table.ContainsKey(int_year.ToString() + str_month) && !outOfRange);
 
                     if (!outOfRange)//got the month
                     {
@@ -588,15 +587,15 @@ namespace ValriRen.NVR.VideoDatabase
             }
 
             /// <summary>
-            /// Only same-day ranges are checked; otherwise false. E.g. 10:30 to 12:10 gives 1 whole
-            /// hour, so hours 10 and 11 are tested and 12 is not.
+            /// Only same-day ranges are checked; otherwise false. E.g. 10:30 to 12:10 tests hours
+            /// 10, 11 and 12.
             /// </summary>
             public bool HourHasImages(DateTime from_date, DateTime to_date, int camera)
             {
                 bool result = false;
                 if (to_date.Date == from_date.Date && to_date >= from_date)
                 {
-                    int hours = (int)to_date.Subtract(from_date).TotalHours;
+                    int hours = to_date.Hour - from_date.Hour;
                     for (int hour = 0; hour <= hours; hour++)
                     {
                         result = (HourHasImages(from_date.AddHours(hour), camera));
@@ -621,9 +620,9 @@ namespace ValriRen.NVR.VideoDatabase
                 bool result = false;
                 if (to_date.Date == from_date.Date && to_date >= from_date)
                 {
-                    // Whole minutes are truncated, so a range of 90 seconds tests two minutes: the
-                    // start and the one after.
-                    int minutes = (int)to_date.Subtract(from_date).TotalMinutes;
+                    // Every clock minute the range touches is tested, from the start minute to the
+                    // end minute inclusive.
+                    int minutes = (to_date.Hour * 60 + to_date.Minute) - (from_date.Hour * 60 + from_date.Minute);
                     for (int minute = 0; minute <= minutes; minute++)
                     {
                         result = (MinuteHasImages(from_date.AddMinutes(minute), camera));
