@@ -16,12 +16,13 @@ namespace ValriRen.NVR.VideoDatabase
 		private VideoCatalogBuilder _catalog_builder;
 		private VideoSegmentExtractor _video_extractor;
 		private VideoBookmark _bookmark;
+		private string _output_folder;
 
 		public string ID { get; set; }
 
 		public VideoBookmark Bookmark { get { return _bookmark; } }
 		
-		public string OutputFolder { get { return _video_extractor.OutputFolder; } set { _video_extractor.OutputFolder = value; } }
+		public string OutputFolder { get { return _video_extractor != null ? _video_extractor.OutputFolder : _output_folder; } set { _output_folder = value; if (_video_extractor != null) _video_extractor.OutputFolder = value; } }
 		
 		public string VideoOutputFile { get { return _video_extractor.VideoOutputFile; } }
 		
@@ -122,10 +123,12 @@ namespace ValriRen.NVR.VideoDatabase
 			if (success)
 			{
 				// Created only after the catalogs are filled in, so Cancel before this point
-				// reaches only the catalog builder, and VideoOutputFile and OutputFolder stay
-				// unusable until then.
+				// reaches only the catalog builder, and VideoOutputFile stays unusable until
+				// then; a previously set OutputFolder is applied here.
 				_video_extractor = new VideoSegmentExtractor(catalogs, _bookmark);
 				_video_extractor.ID = ID;
+				if (_output_folder != null)
+					_video_extractor.OutputFolder = _output_folder;
 				_video_extractor.ExtractionProgress += new EventHandler<VideoSegmentExtractor.ExtractionProgressEventArgs>(vse_ExtractionProgress);
 				success = _video_extractor.Start(start, end);
 			}
