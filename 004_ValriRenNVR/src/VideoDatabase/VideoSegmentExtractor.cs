@@ -300,6 +300,8 @@ namespace ValriRen.NVR.VideoDatabase
 							// Passes false so the final report is not shown as a user cancel.
 							SignalStopExtraction(false);
 							_WriteToLog(LoggingBase.LogActivityType.Error, "AddFrameToVideoBuild ERROR");
+							if (e.Frame.Time < EndTime)
+								_DoProgressCompleted(e);
 						}
 						else
 						{
@@ -350,8 +352,9 @@ namespace ValriRen.NVR.VideoDatabase
 		}
 
 		/// <summary>
-		/// Closes the clip and sends the single Completed report at 100%. Success needs the last
-		/// frame to reach EndTime, and a user cancel always overrides the message and success.
+		/// Closes the clip and sends the single Completed report at 100%. A last frame before
+		/// EndTime (recordings end earlier) only notes a mismatch in the message and the log; a
+		/// user cancel always overrides the message and success.
 		/// </summary>
 		private void _DoProgressCompleted(FramePlayer.FrameInformationEventArgs e)
 		{
