@@ -30,9 +30,9 @@ namespace ValriRen.NVR.VideoDatabase
 			VideoDatabaseHandler dbio = new VideoDatabaseHandler(iogroup);
 
 			success = dbio.SaveDaytableCollection(_daytable_count, _daytable_collection);
-			// The second assignment overwrites the first, so the result reflects only the
-			// day-table save; a failed collection save is not reported.
-			success = dbio.SaveDayTables(_daytables);
+			// The day tables are saved even if the collection save failed; the result reports
+			// failure if either save failed.
+			success = dbio.SaveDayTables(_daytables) && success;
 
 			return success;
 		}
