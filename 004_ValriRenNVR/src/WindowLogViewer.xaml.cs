@@ -243,11 +243,9 @@ namespace ValriRen.NVR
 
                 for (int i = 0; i < DataGridLogTable.SelectedCells.Count; i++)
                 {
-                    FrameworkElement dg_cell_content = DataGridLogTable.SelectedCells[i].Column.GetCellContent(DataGridLogTable.SelectedCells[i].Item);
-
-                    if (dg_cell_content != null)
+                    if (DataGridLogTable.SelectedCells[i].Item is LogActivity)
                     {
-                        int row_index = GetRowIndex((DataGridCell)dg_cell_content.Parent);
+                        int row_index = DataGridLogTable.Items.IndexOf(DataGridLogTable.SelectedCells[i].Item);
 
                         KeyValuePair<int, int> key = new KeyValuePair<int, int>(row_index, DataGridLogTable.SelectedCells[i].Column.DisplayIndex);
 
