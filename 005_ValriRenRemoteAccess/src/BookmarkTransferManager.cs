@@ -15,6 +15,8 @@ namespace ValriRen.RemoteAccess
 {
     public class BookmarkTransferManager
     {
+        private static readonly List<Timer> _retryTimers = new List<Timer>();
+
         private bool _SendMessageToTransferManager(VideoBookmark bookmark)
         {
             bool sent = false;
@@ -69,7 +71,23 @@ namespace ValriRen.RemoteAccess
                 {
                     if (!_SendMessageToTransferManager(bookmark))
                     {
-                        Timer timer = new Timer(_SendMessageToTransferManagerDelay, bookmark, 2000, Timeout.Infinite);
+                        var downloadOnly = bookmark.Properties.Get<bool>("downloadonly", false);
+                        var uploadOnly = bookmark.Properties.Get<bool>("uploadonly", false);
+                        Timer timer = null;
+                        timer = new Timer(state =>
+                        {
+                            var restoreDownload = downloadOnly && !bookmark.Properties.Get<bool>("downloadonly", false);
+                            var restoreUpload = uploadOnly && !bookmark.Properties.Get<bool>("uploadonly", false);
+                            if (restoreDownload) bookmark.Properties.Set("downloadonly", true);
+                            if (restoreUpload) bookmark.Properties.Set("uploadonly", true);
+                            _SendMessageToTransferManagerDelay(state);
+                            if (restoreDownload) bookmark.Properties.Remove("downloadonly");
+                            if (restoreUpload) bookmark.Properties.Remove("uploadonly");
+                            lock (_retryTimers) { _retryTimers.Remove(timer); }
+                            timer.Dispose();
+                        }, bookmark, Timeout.Infinite, Timeout.Infinite);
+                        lock (_retryTimers) { _retryTimers.Add(timer); }
+                        timer.Change(2000, Timeout.Infinite);
                     }
                 }
             }
