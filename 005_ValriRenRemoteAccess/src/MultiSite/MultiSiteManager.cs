@@ -340,11 +340,13 @@ namespace ValriRen.RemoteAccess.MultiSite
                 // Clean up the names
               sitename = sitename.Trim();
               group_name = group_name.Trim();
-              // GetGroup matches names exactly, so group_name is trimmed first.
-              MultiSiteGroup g = GetGroup(group_name);
+              // The lookup matches names exactly, so group_name is trimmed first.
+              List<MultiSiteGroup> msg = _GetGroups();
+              MultiSiteGroup g = msg.FirstOrDefault(x => x.Name == group_name);
               if (g != null )
               {
                   g.Add(sitename, camera_id);
+                  _settings.Set(SiteManagerConfigurationStorage.MultiSiteGroups, msg);
               }
             }
             return ret_val;
@@ -387,10 +389,12 @@ namespace ValriRen.RemoteAccess.MultiSite
             // MultiSiteGroup.RenameSite.
             if (!String.IsNullOrEmpty(old_name) && !String.IsNullOrEmpty(new_name))
             {
-                foreach (MultiSiteGroup g in _GetGroups())
+                List<MultiSiteGroup> msg = _GetGroups();
+                foreach (MultiSiteGroup g in msg)
                 {
                     g.RenameSite(old_name, new_name);
                 }
+                _settings.Set(SiteManagerConfigurationStorage.MultiSiteGroups, msg);
             }
         }
 
@@ -402,12 +406,14 @@ namespace ValriRen.RemoteAccess.MultiSite
         /// <param name="camera_id"></param>
         public void RemoveSiteCameraID(string group, string sitename, int camera_id)
         {
-            MultiSiteGroup g = GetGroup(group);
+            List<MultiSiteGroup> msg = _GetGroups();
+            MultiSiteGroup g = msg.FirstOrDefault(x => x.Name == group);
             // A missing group or site does nothing. List.Remove drops only the first match, and
             // Add keeps IDs unique.
             if (g != null && g.Sites.ContainsKey(sitename))
             {
                 g.Sites[sitename].Remove(camera_id);
+                _settings.Set(SiteManagerConfigurationStorage.MultiSiteGroups, msg);
             }
         }
 
@@ -447,6 +453,7 @@ namespace ValriRen.RemoteAccess.MultiSite
                 {
                     // Hands back the group's own list object rather than a copy.
                     camera_ids = g.Sites[sitename];
+                    ret_val = true;
                 }
             }
 
@@ -460,11 +467,13 @@ namespace ValriRen.RemoteAccess.MultiSite
         /// <param name="sitename"></param>
         public void RemoveSite(string group, string sitename)
         {
-            MultiSiteGroup g = GetGroup(group);
+            List<MultiSiteGroup> msg = _GetGroups();
+            MultiSiteGroup g = msg.FirstOrDefault(x => x.Name == group);
 
             if (g != null && g.Sites.ContainsKey(sitename))
             {
                 g.Sites.Remove(sitename);
+                _settings.Set(SiteManagerConfigurationStorage.MultiSiteGroups, msg);
             }
         }
     }
