@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Windows;
@@ -668,9 +669,9 @@ namespace ValriRen.RemoteAccess
 
                     double output = 0.0;
 
-                    // double.TryParse uses the current culture, so the decimal separator must
-                    // match the machine's settings.
-                    if (double.TryParse(version, out output))
+                    // The invariant culture is used so the dot is always read as the decimal
+                    // separator, whatever the machine's settings.
+                    if (double.TryParse(version, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out output))
                     {
                         build = output;
                     }
@@ -1891,8 +1892,9 @@ namespace ValriRen.RemoteAccess
                     }
                     else
                     {
-                        // On a failed call the message is still empty at this point, so the dialog
-                        // shows blank text.
+                        // On a failed call a connection message is set, so the dialog and the
+                        // caller both see the failure.
+                        result_message = "Connection Failed";
                         async_cb(result_message);
                     }
 
