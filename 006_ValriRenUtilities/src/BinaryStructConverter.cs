@@ -36,7 +36,7 @@ namespace ValriRen.Utilities
             {
                 int size = Marshal.SizeOf(typeof(T));
                 ptr = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(obj, ptr, true);
+                Marshal.StructureToPtr(obj, ptr, false);
                 byte[] bytes = new byte[size];
                 Marshal.Copy(ptr, bytes, 0, size);
                 return bytes;
