@@ -107,14 +107,14 @@ namespace ValriRen.Utilities
                                 break;
                         }
 
-                        if (!string.IsNullOrEmpty(UnModified.Arguments[x].Substring(1)))
+                        if (!string.IsNullOrEmpty(UnModified.Arguments[x].Substring(Identifier.Length)))
                         {
                             // The first occurrence of a switch wins, and later duplicates are
                             // dropped. The check uses the name before cleanup while the add uses
                             // the cleaned name, so two spellings that clean to the same key would
                             // throw.
-                            if(!Arguments.ContainsKey(UnModified.Arguments[x].Substring(1)))
-                                Arguments.Add(_RemoveUnwantedChars(UnModified.Arguments[x].Substring(1)), params_list);
+                            if(!Arguments.ContainsKey(UnModified.Arguments[x].Substring(Identifier.Length)))
+                                Arguments.Add(_RemoveUnwantedChars(UnModified.Arguments[x].Substring(Identifier.Length)), params_list);
                         }
                     }
 
