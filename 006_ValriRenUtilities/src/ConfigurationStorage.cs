@@ -294,6 +294,7 @@ namespace ValriRen.Utilities
                     // save, so the key is also queued for removal from that copy. A key not in
                     // memory queues nothing.
                     this._settings.Remove(setting_name);
+                    this._settings_not_saved.Remove(setting_name);
                     this._keys_to_delete.Add(setting_name);
                 }
                 // Save if required
@@ -458,6 +459,7 @@ namespace ValriRen.Utilities
             this._ErrorMessage = string.Empty;
             bool return_value = false;
             // Save only if an Application Name has been defined
+            lock ( this )
             if ( !string.IsNullOrEmpty(_ApplicationName) )
             {
                 // Use a mutex to make this operation atomic
