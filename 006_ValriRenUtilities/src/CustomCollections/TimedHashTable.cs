@@ -86,6 +86,18 @@ namespace ValriRen.Utilities.CustomCollections
 		}
 
 		/// <summary>
+		/// Removes all items and their expiration times.
+		/// </summary>
+        public override void Clear()
+		{
+			lock (this.SyncRoot)
+			{
+                _expiration_times.Clear();
+                base.Clear();
+			}
+		}
+
+		/// <summary>
 		/// Gets or sets an object.
 		/// </summary>
         public override object this[object key]
