@@ -134,10 +134,9 @@ namespace ValriRen.Utilities.CustomTypes.HTTPServer
             {
                 if (FolderParameters[i] != null)
                 {
-                    // Only the stored name is lowered, so virtual_name must already be lower case:
-                    // "news" finds an entry named "NEWS", but "NEWS" finds nothing. Null entries
-                    // are skipped.
-                    if (FolderParameters[i].Name.ToLower() == virtual_name)
+                    // Names are compared without regard to case: "news" and "NEWS" both find an
+                    // entry named "NEWS". Null entries are skipped.
+                    if (string.Equals(FolderParameters[i].Name.ToLower(), virtual_name, StringComparison.CurrentCultureIgnoreCase))
                     {
                         result = true;
                         break;
@@ -159,7 +158,7 @@ namespace ValriRen.Utilities.CustomTypes.HTTPServer
             {
                 if (FolderParameters[i] != null)
                 {
-                    if (FolderParameters[i].Name.ToLower() == virtual_name)
+                    if (string.Equals(FolderParameters[i].Name.ToLower(), virtual_name, StringComparison.CurrentCultureIgnoreCase))
                     {
                         // Returns the first match; later entries with the same name are never
                         // reached.
