@@ -537,6 +537,7 @@ namespace ValriRen.Utilities.File
                         // A cancelled copy leaves the chunks already written in the target file.
                         if (cancel_flag || GetCancel())
                         {
+                            lock (this) { _cancel = false; }
                             _ErrorMessage = ERROR_TEXT_1000;
                             break;
                         }
