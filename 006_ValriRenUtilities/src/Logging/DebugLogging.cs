@@ -32,6 +32,7 @@ namespace ValriRen.Utilities.Logging
 
         TextFileLogWriter _textLog = null;
         string _text_folder = string.Empty;
+        string _app_folder = string.Empty;
         
         public DebugLogging()
         {
@@ -75,9 +76,8 @@ namespace ValriRen.Utilities.Logging
 
                     for (int x = 0; x < all_dirs.Length; x++)
                     {
-                        // Directory.Delete without the recursive flag throws on any folder that is
-                        // not empty, and the catch then skips all later folders and every file.
-                        Directory.Delete(all_dirs[x]);
+                        // Each folder is deleted together with everything it contains.
+                        Directory.Delete(all_dirs[x], true);
                     }
 
                     for (int x = 0; x < all_files.Length; x++)
@@ -160,10 +160,9 @@ namespace ValriRen.Utilities.Logging
 
                     if (Directory.Exists(Path.Combine(_text_folder, cmd.ApplicationName)))
                     {
-                        // _text_folder is switched to the per-application subfolder at this point,
-                        // so afterwards GetLoggingFolder and the delete methods act on that
-                        // subfolder and not the shared base.
-                        _text_folder = Path.Combine(_text_folder, cmd.ApplicationName);
+                        // The per-application subfolder is kept separately, so _text_folder stays
+                        // the shared base for GetLoggingFolder and the delete methods.
+                        _app_folder = Path.Combine(_text_folder, cmd.ApplicationName);
                         _textLog = new TextFileLogWriter();
                         _textLog.AutoSaveDateTime = true;
                         _textLog.Delimiter = ",";
@@ -178,7 +177,7 @@ namespace ValriRen.Utilities.Logging
                     // LogFilePostfix is empty.
                     string log_file_name = "DebugLog " + DateTime.Now.ToString("yyyy MM dd") + " " + LogFilePostfix + ".log";
 
-                    _textLog.FileName = Path.Combine(_text_folder, log_file_name);
+                    _textLog.FileName = Path.Combine(_app_folder, log_file_name);
                     _textLog.AddEntry(cmd.ApplicationName, cmd.ClassFileName.PadRight(30) + cmd.LineNumber.ToString().PadRight(8) + cmd.MethodName.PadRight(40) + message);
                 }
             }
