@@ -177,7 +177,8 @@ namespace ValriRen.Utilities
             int iLen = 6;
             byte[] btMacAddr = new byte[6];
             //Get the remote's MAC address by using SendARP
-            SendARP(BitConverter.ToInt32(ipAddress.GetAddressBytes(), 0), 0, btMacAddr, ref iLen);
+            if (SendARP(BitConverter.ToInt32(ipAddress.GetAddressBytes(), 0), 0, btMacAddr, ref iLen) != 0)
+                return System.Net.NetworkInformation.PhysicalAddress.None;
             return new System.Net.NetworkInformation.PhysicalAddress(btMacAddr);
         }
     }
