@@ -191,7 +191,8 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
 									// the record was all separators; that record is dropped.
 									if (parse_data.Length == 1)
 									{
-										if (parse_data[0] == String.Empty) { parse_records.RemoveAt(ri); }
+										if (parse_data[0] == String.Empty) { parse_records.RemoveAt(ri); ri = ri - 1; }
+										else { parse_records[ri] = parse_data[0]; }
 									}
 
 									int k = 0;
@@ -424,7 +425,7 @@ namespace ValriRen.Utilities.StringManipulation.Parsing
 
 				// Stops as soon as a match would run past the end of the remaining text; a partial
 				// match is never taken.
-				if ((length > (source_string.Length) - start_at) == false)
+				if ((length > (source_string.Length) - start_at) == false && length > 0)
 				{
 					parse_records.Add(source_string.Substring(start_at, length));
 					if (start_at > 0 && String.IsNullOrEmpty(extracted_preceeding))
