@@ -263,15 +263,15 @@ namespace ValriRen.Utilities.UI
         }
 
         /// <summary>
-        /// PreviousSelectedBlockIndex would be -1 if ClearSelected ran before it was read; it is
-        /// read after, so it always reports -1 here.
+        /// PreviousSelectedBlockIndex is read before ClearSelected runs, so it reports the prior
+        /// selection.
         /// </summary>
         private void _DoBlockClicked(object sender)
         {
-            ClearSelected();
-
             BlockBarEventArgs args = new BlockBarEventArgs();
             args.PreviousSelectedBlockIndex = _selected;
+
+            ClearSelected();
 
             Control b = (Control)sender;
             _selected = (int)b.Tag;
@@ -280,8 +280,8 @@ namespace ValriRen.Utilities.UI
 
             _SetColours(b, true);
 
-            // SelectBlock with raise_event sets the selection and then calls this method, so the
-            // selection is set twice but Click fires once.
+            // SelectBlock with raise_event leaves setting the selection to this method, so Click
+            // fires once.
             _DoBlockClickedEvent(sender, args);
         }
 
@@ -409,17 +409,19 @@ namespace ValriRen.Utilities.UI
         {
             if (_panel.Controls.ContainsKey(index.ToString()))
             {
-                ClearSelected();
-
                 Control b = _panel.Controls[index.ToString()];
-
-                _selected = index;
-
-                _SetColours(b, true);
 
                 if (raise_event)
                 {
                     _DoBlockClicked(b);
+                }
+                else
+                {
+                    ClearSelected();
+
+                    _selected = index;
+
+                    _SetColours(b, true);
                 }
             }
         }
