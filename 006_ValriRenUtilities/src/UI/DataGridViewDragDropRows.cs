@@ -35,7 +35,7 @@ namespace ValriRen.Utilities.UI
             // Get the row index of the item the mouse is below. 
             rowIndexOfItemUnderMouseToDrop = _data_grid_view.HitTest(clientPoint.X, clientPoint.Y).RowIndex;
 
-            // DragOver always sets Move, so this holds for drops that began inside this grid.
+            // DragOver sets Move only when a grid row is being dragged, so other data is not moved.
             if (e.Effect == DragDropEffects.Move)
             {
                 // If the drag operation was a move then remove and insert the row.
@@ -59,7 +59,7 @@ namespace ValriRen.Utilities.UI
 
         private void _data_grid_view_DragOver(object sender, DragEventArgs e)
         {
-            e.Effect = DragDropEffects.Move;
+            e.Effect = e.Data.GetDataPresent(typeof(DataGridViewRow)) ? DragDropEffects.Move : DragDropEffects.None;
         }
 
         private void _data_grid_view_MouseDown(object sender, MouseEventArgs e)
