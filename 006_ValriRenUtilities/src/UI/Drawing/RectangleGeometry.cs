@@ -291,45 +291,45 @@ namespace ValriRen.Utilities.UI.Drawing
             // since there is no a grahpic drawing surface available outside of a relevent
             // control, we have to attach it to something that would not be drawn, and will
             // still give us the proper drawing surface dimensions.
-            System.Windows.Forms.Form form = new System.Windows.Forms.Form();
-            System.Drawing.Graphics g = form.CreateGraphics();
-            g.Transform = myMatrix;
-
-            System.Drawing.Drawing2D.GraphicsPath myPath = new GraphicsPath();
-
-            myPath.AddRectangle(rectangle);
-            // Scaling is applied to the path's own points, and those are what get read back below.
-            myPath.Transform(myMatrix);
-
-            Point[] points = new Point[4];
-            Rectangle newR = new Rectangle();
-
-            // A rectangle path has four corners. Any other count leaves four zero points, which
-            // still pass IsPointsRectangle and give an all-zero rectangle.
-            if (myPath.PathPoints.Length == 4)
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            using (System.Drawing.Graphics g = form.CreateGraphics())
             {
-                for (int i = 0; i < myPath.PathPoints.Length; i++)
-                {
-                    // Point.Ceiling rounds each corner up, so 10.2 becomes 11. Because both
-                    // corners round up, the width or height can differ by one from the exactly
-                    // scaled value.
-                    points[i] = Point.Ceiling(myPath.PathPoints[i]);
-                }
-            }
-            else
-            {
-                for (int i = 0; i < points.Length; i++)
-                {
-                    points[i] = new Point();
-                }
-            }
-            // The path corners come in the order top-left, top-right, bottom-right, bottom-left,
-            // which is the order IsPointsRectangle checks.
-            newR = GetRectangleFromPoints(points);
+                g.Transform = myMatrix;
 
-            g.Dispose();
+                System.Drawing.Drawing2D.GraphicsPath myPath = new GraphicsPath();
 
-            return newR;
+                myPath.AddRectangle(rectangle);
+                // Scaling is applied to the path's own points, and those are what get read back below.
+                myPath.Transform(myMatrix);
+
+                Point[] points = new Point[4];
+                Rectangle newR = new Rectangle();
+
+                // A rectangle path has four corners. Any other count leaves four zero points, which
+                // still pass IsPointsRectangle and give an all-zero rectangle.
+                if (myPath.PathPoints.Length == 4)
+                {
+                    for (int i = 0; i < myPath.PathPoints.Length; i++)
+                    {
+                        // Point.Ceiling rounds each corner up, so 10.2 becomes 11. Because both
+                        // corners round up, the width or height can differ by one from the exactly
+                        // scaled value.
+                        points[i] = Point.Ceiling(myPath.PathPoints[i]);
+                    }
+                }
+                else
+                {
+                    for (int i = 0; i < points.Length; i++)
+                    {
+                        points[i] = new Point();
+                    }
+                }
+                // The path corners come in the order top-left, top-right, bottom-right, bottom-left,
+                // which is the order IsPointsRectangle checks.
+                newR = GetRectangleFromPoints(points);
+
+                return newR;
+            }
         }
 
         /// <summary>
