@@ -126,9 +126,9 @@ namespace ValriRen.Utilities.UI
                 {
                     //calculate our position
                     TimeSpan ts = date.Date.Subtract(_range.Start);     //the number of days since the first day
-                    // Row is counted from 1, which leaves row 0 for the day-name header above the
-                    // grid. For example, 10 days after the start gives row 2, column 3.
-                    row = (int)(ts.Days / 7.0f + 1);                  //calculate the row (there are always 7 days per row)
+                    // Row is counted from 0, since the top offset already points at the first date
+                    // row. For example, 10 days after the start gives row 1, column 3.
+                    row = ts.Days / 7;                              //calculate the row (there are always 7 days per row)
                     col = ts.Days % 7;                              //the column is the remainder if we divide by 7
 
                     //set the position
@@ -164,6 +164,7 @@ namespace ValriRen.Utilities.UI
 
                 //fire the paint event to perform our custom drawing
                 OnPaint(e);
+                g.Dispose();
             }
         }
 
