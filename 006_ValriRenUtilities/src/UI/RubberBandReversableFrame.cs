@@ -104,12 +104,13 @@ namespace ValriRen.Utilities.UI
         void container_MouseUp(object sender, MouseEventArgs e)
         {
             // turn off mouse state
+            bool hadMouse = _have_mouse;
             _have_mouse = false;
 
             // X is -1 only when no frame was drawn since mouse down. Moves outside the client
             // rectangle are never stored, so a real stored X is never negative. A click without a
             // drag erases nothing and raises no event.
-            if (this._last_point.X != -1)
+            if (hadMouse && this._last_point.X != -1)
             {
                 Point lbUp = new Point(e.X, e.Y);
                 // The size can be negative when dragging up or left. For example, origin (50,40)
