@@ -72,9 +72,9 @@ namespace ValriRen.Utilities
         {
             bool result = true;
 
-            // Flags 0x0040, 0x0004 and 0x0001 show the window, keep its Z order and keep its size,
-            // so the width and height passed in are ignored and only x and y take effect.
-            IntPtr ptr = Windows.SetWindowPos(hwnd, 0, x, y, width, height, 0x0040 | 0x0004 | 0x0001);
+            // Flags 0x0040 and 0x0004 show the window and keep its Z order,
+            // so both x and y and the width and height passed in take effect.
+            IntPtr ptr = Windows.SetWindowPos(hwnd, 0, x, y, width, height, 0x0040 | 0x0004);
             // SetWindowPos returns a BOOL, so a zero result here means the call failed.
             if (ptr == IntPtr.Zero)
                 result = false;
