@@ -146,6 +146,8 @@ namespace CysaDex
 		{
 			if( Interlocked.CompareExchange( ref _is_busy, 1, 0 ) == 0 )
 			{
+				try
+				{
 				// This call runs on a thread-pool thread and blocks it until the server answers.
 				var img = _rpc.AreaSearchGetImage( SessionID, _last_image_requestid, _last_motiontime_requestid, 5 );
 				List<DateTime> dt_list = new List<DateTime>( );
@@ -189,15 +191,25 @@ namespace CysaDex
 					img_info.MotionDetected = show_alert;
 					_last_image_data = img_info.ImageData;
 					_last_image_requestid = img.PacketID;
-					_DisplayImage( img_info );
+					if( img_info.ImageData.Length > 0 )
+					{
+						_DisplayImage( img_info );
+					}
 					if( GotImageEvent != null )
 					{
 						GotImageEvent( this, img_info );
 					}
 				}
-				// Busy is cleared only at the end; if anything above throws, it stays 1 and every
-				// later tick does nothing.
-				_is_busy = 0;
+				}
+				catch( Exception )
+				{
+					// A failed poll is dropped; the next tick tries again.
+				}
+				finally
+				{
+					// Busy is cleared in every case, so later ticks keep polling.
+					_is_busy = 0;
+				}
 			}
 		}
 
