@@ -94,6 +94,8 @@ namespace CysaDex
         {
             if (Interlocked.CompareExchange(ref this._is_busy, 1, 0) == 0)
             {
+              try
+              {
                 if (this.CurrentUser != null)
                 {
                     lock (this._sync_bookmarks)
@@ -118,9 +120,16 @@ namespace CysaDex
                     }
                 }
 
+              }
+              catch (Exception)
+              {
+              }
+              finally
+              {
                 // Releases the guard. Only the thread that won the CompareExchange reaches this
                 // line.
                 this._is_busy = 0;
+              }
             }
         }
 
@@ -293,6 +302,7 @@ namespace CysaDex
 
                                 if (ws == WindowFileExists.FileExistsOption.Overwrite)
                                 {
+                                    display.Bookmark.Properties.Set("downloadonly", false);
                                     okToClipVideo = true;
                                 }
                                 else if (ws == WindowFileExists.FileExistsOption.CreateNew)
