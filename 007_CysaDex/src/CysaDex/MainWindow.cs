@@ -965,7 +965,14 @@ namespace CysaDex
                             if (cte != null && cte.ContentID != -1)
                             {
                                 int? cameraid = _nvrclient.GetRemoteDeviceID(cte.ContentID);
-                                _QuickSearch(cameraid.Value);
+                                if (cameraid.HasValue == true)
+                                {
+                                    _QuickSearch(cameraid.Value);
+                                }
+                                else
+                                {
+                                    _ShowInvalidSelectionDialog();
+                                }
                             }
                             else
                             {
