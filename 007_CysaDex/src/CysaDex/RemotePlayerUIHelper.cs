@@ -32,6 +32,7 @@ namespace CysaDex
 		private Dictionary<int, int> _livedisplay_positions = new Dictionary<int, int>( );
 		private Dictionary<int, BitmapSource> _sample_images = new Dictionary<int, BitmapSource>( );
 		private TimeCache _time_cache = new TimeCache( );
+		private HashSet<DateTime> _all_hours_dates = new HashSet<DateTime>( );
 		/// <summary>
 		/// This key is different from the per-user key read in the constructor.
 		/// </summary>
@@ -199,7 +200,7 @@ namespace CysaDex
 			{
 				hours[ camera_number ] = _time_cache.Hours[ date.Date ][ camera_number ];
 			}
-			else if( _time_cache.Hours.ContainsKey( date.Date ) && camera_number == -1 && _time_cache.AllHoursCached )
+			else if( _time_cache.Hours.ContainsKey( date.Date ) && camera_number == -1 && _all_hours_dates.Contains( date.Date ) )
 			{
 				foreach( var kvp in _time_cache.Hours[ date.Date ] )
 				{
@@ -213,9 +214,13 @@ namespace CysaDex
 				{
 					_time_cache.Hours[ date.Date ] = new Dictionary<int, bool[]>( );
 				}
-				// This flag covers the whole cache, not one date, so a single-camera fetch for any
-				// date turns off all-camera cache hits for every date.
+				// This flag covers the whole cache, not one date; all-camera cache hits are decided
+				// per date.
 				_time_cache.AllHoursCached = camera_number == -1;
+				if( camera_number == -1 )
+				{
+					_all_hours_dates.Add( date.Date );
+				}
 				if( camera_number == -1 )
 				{
 					// This replaces the whole dictionary for the date, dropping any single-camera
