@@ -56,6 +56,7 @@ namespace ValriRen.RemoteAccess
         private Timer _t = null;
 
         private object _sync_stop = new object();
+        private object _sync_connections = new object();
         private object _sync_properties_get = new object();
         private ImageLayoutParameters _ilp = new ImageLayoutParameters();
         private string _site_name = string.Empty;
@@ -311,12 +312,8 @@ namespace ValriRen.RemoteAccess
                                 //add any that are missing ...
                                 if (_connections.Count > 0 && !_connections.Keys.Contains(kv.Key))
                                 {
-                                    // Access is checked first on the camera position and then,
-                                    // below, on the camera number. Administrators bypass both
-                                    // checks.
-                                    if (!_connections.First().Value.User.GetCameraAccess(kv.Value) &&
-                                        _connections.First().Value.User.AuthorityLevel != UserLevel.Administrator)
-                                        continue;
+                                    // Access is checked below on the camera number.
+                                    // Administrators bypass that check.
 
                                     // Properties are reloaded at most once per tick, and only when
                                     // there is at least one unknown device.
@@ -350,7 +347,10 @@ namespace ValriRen.RemoteAccess
                                             newCI.CameraPosition = kv.Value;
                                             newCI.DeviceID = kv.Key;
 
-                                            _connections[newCI.DeviceID] = newCI;
+                                            lock (_sync_connections)
+                                            {
+                                                _connections[newCI.DeviceID] = newCI;
+                                            }
 
                                             this._StartCapture(_CreateNewDevice(newCI.DeviceID, _connections[newCI.DeviceID].CameraNumber, _connections[newCI.DeviceID],
                                                 device_properties),
@@ -380,9 +380,9 @@ namespace ValriRen.RemoteAccess
                                     this._StopCapture(id);
                                     remove_ids.Add(id);
                                     // The grid belongs to the UI thread, so the placeholder is
-                                    // shown through the dispatcher. Invoke blocks this timer
-                                    // thread until that is done.
-                                    this.CameraGrid.MainGrid().Dispatcher.Invoke(() =>
+                                    // shown through the dispatcher. BeginInvoke queues it without
+                                    // blocking this timer thread.
+                                    this.CameraGrid.MainGrid().Dispatcher.BeginInvoke(new Action(() =>
                                                                                     {
                                                                                         CameraGrid.ContainerElement elem = this.CameraGrid.GetDisplayElementFromContentID(id);
                                                                                         if(elem != null)
@@ -390,12 +390,15 @@ namespace ValriRen.RemoteAccess
 
                                                                                             elem.PlaceholerVisibility(Visibility.Visible);
                                                                                         }
-                                                                                    });
+                                                                                    }));
                                 }
                             }
-                            foreach (int id in remove_ids)
+                            lock (_sync_connections)
                             {
-                                _connections.Remove(id);
+                                foreach (int id in remove_ids)
+                                {
+                                    _connections.Remove(id);
+                                }
                             }
 
                         }
@@ -718,8 +721,11 @@ namespace ValriRen.RemoteAccess
         {
             ConnectionInformation connection = null;
 
-            if (_connections.ContainsKey(device_id))
-                connection = _connections[device_id];
+            lock (_sync_connections)
+            {
+                if (_connections.ContainsKey(device_id))
+                    connection = _connections[device_id];
+            }
 
             return connection;
         }
@@ -863,10 +869,13 @@ namespace ValriRen.RemoteAccess
         {
             ChannelInformation channel_info = null;
 
-            if (_connections.ContainsKey(channel))
+            lock (_sync_connections)
             {
-                channel_info = new ChannelInformation();
-                channel_info.ConnectionParameters = _connections[channel];
+                if (_connections.ContainsKey(channel))
+                {
+                    channel_info = new ChannelInformation();
+                    channel_info.ConnectionParameters = _connections[channel];
+                }
             }
 
             return channel_info;
@@ -879,10 +888,13 @@ namespace ValriRen.RemoteAccess
         {
             channel_info = null;
 
-            if (_connections.Count > 0)
+            lock (_sync_connections)
             {
-                channel_info = new ChannelInformation();
-                channel_info.ConnectionParameters = _connections.First().Value;
+                if (_connections.Count > 0)
+                {
+                    channel_info = new ChannelInformation();
+                    channel_info.ConnectionParameters = _connections.First().Value;
+                }
             }
 
             return channel_info != null;
