@@ -183,7 +183,7 @@ namespace ValriRen.RemoteAccess
             if (_connection_started)
             {
                 List<int> current_ids = _device_handler.GetDeviceID();
-                var first = true;
+                var cleared_keys = new HashSet<string>();
                 foreach (int id in current_ids)
                 {
                     _CameraGrid.GetDisplayElementFromContentID(id).CacheLastImage = CacheLastImageInCameraGrid;
@@ -238,12 +238,11 @@ namespace ValriRen.RemoteAccess
                         {
                             _filter_imagegrab.ActiveDeviceIDs[key] = new List<int>();
                         }
-                        // Only the list for the first visible camera's key is cleared once in this
-                        // pass. Lists for other keys are only added to here.
-                        if(first)
+                        // Each key's list is cleared once in this pass, at its first visible
+                        // camera.
+                        if(cleared_keys.Add(key))
                         {
                             _filter_imagegrab.ActiveDeviceIDs[key].Clear();
-                            first = false;
                         }
                         remote_device_id = GetRemoteDeviceID(id);
                         if (remote_device_id != null)
@@ -622,9 +621,8 @@ namespace ValriRen.RemoteAccess
                 {
                     if (selection.Count == 0)
                     {
-                        // Changes the list stored in _selected_cameras when the selection came
-                        // from there.
-                        selection.Add(0);
+                        // A new list, so the list stored in _selected_cameras is left as is.
+                        selection = new List<int> { 0 };
                     }
                     foreach (int id in selection)
                     {
