@@ -402,8 +402,18 @@ namespace ValriRen.RemoteAccess
 
             if (Interlocked.CompareExchange(ref this._is_busy, 1, 0) == 0)
             {
-                this._GetStartImage((int)dstate["cameranumber"], (DateTime)dstate["date"]);
-                this._is_busy = 0;
+                try
+                {
+                    this._GetStartImage((int)dstate["cameranumber"], (DateTime)dstate["date"]);
+                }
+                catch (System.Exception)
+                {
+                    ;
+                }
+                finally
+                {
+                    this._is_busy = 0;
+                }
             }
 
         }
