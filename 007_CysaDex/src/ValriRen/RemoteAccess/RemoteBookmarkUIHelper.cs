@@ -305,7 +305,7 @@ namespace ValriRen.RemoteAccess
                         // case-insensitively.
                         var menu_items = GetAdorners().Select<BookmarkAdorner, string>((ad) => { return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(ad.HandlerType); }).ToArray();
 
-                        index = SelectionMenuHelper.ShowDialogA(_owner, "Current Export Type : " + CultureInfo.CurrentCulture.TextInfo.ToTitleCase(GetAdorner(bookmark_id).HandlerType) + "\r\nChange To :",
+                        index = SelectionMenuHelper.ShowDialogA(_owner, "Current Export Type : " + (GetAdorner(bookmark_id) != null ? CultureInfo.CurrentCulture.TextInfo.ToTitleCase(GetAdorner(bookmark_id).HandlerType) : string.Empty) + "\r\nChange To :",
                             -1, "Cancel", menu_items);
 
                         if (index != -1)
@@ -835,6 +835,7 @@ namespace ValriRen.RemoteAccess
                 RPC.UpdateV2BookmarkProperties(bookmark_id, dialog_properties);
                 RPC.StartV2Bookmark(bookmark_id);
                 var connection = RPC.GetConnection();
+                GetBookmark(bookmark_id).Properties.Add(dialog_properties);
                 _SendToTransferManager(GetBookmark(bookmark_id),
                     dialog_properties, connection);
             }
