@@ -56,6 +56,7 @@ namespace GarvoDor
             // If it is greater of not exist exit and finish
             while (temp_search_time <= end.AddMilliseconds(1) && !_Cancelled())
             {
+                DateTime day_search_time = temp_search_time;
                 if (CatalogProgress != null)
                 {
                     VideoCatalogBuilder.CatalogProgressEventArgs message = new VideoCatalogBuilder.CatalogProgressEventArgs();
@@ -167,7 +168,7 @@ namespace GarvoDor
 
                 // Jumps to midnight of the next day. Days with no table ID are skipped without
                 // failing.
-                temp_search_time = temp_search_time.Date.AddDays(1);
+                temp_search_time = day_search_time.Date.AddDays(1);
             }
 
             if (result)
