@@ -66,6 +66,18 @@ namespace GarvoDor
                 async_cb("Reading...");
             }
 
+            if (_player != null)
+            {
+                _player.BeforeGotFrame -= new EventHandler<SearchFrameInformationArgs>(_player_BeforeGotFrame);
+                _player.GotFrame -= new EventHandler<SearchFrameInformationArgs>(_player_GotFrame);
+
+                IDisposable old_player = ((object)_player) as IDisposable;
+                if (old_player != null)
+                {
+                    old_player.Dispose();
+                }
+            }
+
             // The dialog state is the folder path.
             _player = new LocalDatabaseFolderPlayer((string)state);
 
