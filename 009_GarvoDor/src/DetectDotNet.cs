@@ -17,13 +17,14 @@ namespace GarvoDor
             var v = dp.GetSubKeyNames();
             // The last subkey name under NDP, minus its leading character, is parsed as the
             // version; invariant culture keeps the decimal point fixed whatever the user's locale.
-            double version = Convert.ToDouble(v[v.Length-1].Remove(0,1), System.Globalization.CultureInfo.InvariantCulture);
+            var parts = v[v.Length-1].Remove(0,1).Split('.');
+            double version = Convert.ToDouble(parts.Length > 1 ? parts[0] + "." + parts[1] : parts[0], System.Globalization.CultureInfo.InvariantCulture);
             int sp = Convert.ToInt32(dp.OpenSubKey(v[v.Length-1]).GetValue("SP", 0));
 
             // Any 4.x install is refined from the v4 Release value, so the result can become 4.5,
-            // 4.51, 4.52, 4.6 or 0.0.
+            // 4.51, 4.52 or 4.6, and otherwise stays as read.
             if (version >= 4.0){
-                version =  Get45or451FromRegistry();
+                version =  Math.Max(version, Get45or451FromRegistry());
             }
 
             bool is_ok = (version >= must_have_version);
