@@ -148,7 +148,8 @@ namespace GarvoDor
 
         void _player_BeforeGotFrame(object sender, SearchFrameInformationArgs e)
         {
-            BeforeGotFrame(sender, e);
+            EventHandler<SearchFrameInformationArgs> handler = BeforeGotFrame;
+            if (handler != null) handler(sender, e);
         }
 
 
