@@ -95,6 +95,10 @@ namespace GarvoDor
             {
                 async_cb("Indexing...");
 
+                _dfr_manager                                        = new DatafileReferenceManager();
+                _daytable_collection                                = new ValriRen.NVR.Database.DayTableCollection();
+                _daytable_record                                    = new Dictionary<long, ValriRen.NVR.Database.DayTable>();
+
                 // Reset so that a reindex that finds no readable files reports failure even if an
                 // old index had loaded.
                 ret                                                 = false;
