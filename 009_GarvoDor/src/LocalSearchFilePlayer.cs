@@ -760,16 +760,15 @@ namespace GarvoDor
                 args.DataFilename = _player.FrameIndextableSourceFile;
                 args.CurrentFramePosition = e.Frame.Position;
 
-                // GotFrame is raised without a null check, so a handler must be attached before
-                // playback starts.
-                GotFrame(this, args);
+                // GotFrame is raised only when a handler is attached.
+                if (GotFrame != null) GotFrame(this, args);
             }
             else
             {
                 searchImage.State = ImageState.NoData;
                 _last_image_data = searchImage;
                 // On failure the args carry no camera, file or position, only the NoData state.
-                GotFrame(this, new SearchFrameInformationArgs(searchImage));
+                if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(searchImage));
             }
 
             _last_image_data = searchImage;
@@ -836,7 +835,7 @@ namespace GarvoDor
                 {
                     image_info.State = ImageState.NoData;
                     _last_image_data = image_info;
-                    GotFrame(this, new SearchFrameInformationArgs(image_info));
+                    if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(image_info));
                 }
             }
         }
