@@ -30,6 +30,7 @@ namespace GarvoDor
         /// </summary>
         ProgressUIUpdateCallbackDelegate _catalog_async_cb;
         System.Threading.AutoResetEvent _autoreset;
+        bool _extraction_success;
 
         public void ExtractClip(PlayerClipExtractionHelperParams extraction_params)
         {
@@ -74,12 +75,14 @@ namespace GarvoDor
                 // Created before Start so a completion reported during Start still finds an event
                 // to set.
                 _autoreset = new System.Threading.AutoResetEvent(false);
+                _extraction_success = false;
                 // now export the clip
                 extraction_params.Bookmark.CreatedbyUsername = "ValriRen Player";
                 VideoSegmentExtractor vse = new VideoSegmentExtractor(records, extraction_params.Bookmark);
                 vse.ExtractionProgress += vse_ExtractionProgress;
                 success = vse.Start(extraction_params.Bookmark.StartDate, extraction_params.Bookmark.EndDate);
                 _autoreset.WaitOne();
+                success = success && _extraction_success;
             }
 
             return (success);
@@ -101,9 +104,7 @@ namespace GarvoDor
 
             if (e.Completed)
             {
-                // Set before the file move, so the waiting worker can return while the output is
-                // still being moved.
-                _autoreset.Set();
+                _extraction_success = e.Success;
 
                 if (e.Success)
                 {
@@ -113,8 +114,8 @@ namespace GarvoDor
                         try
                         {
                             // File.Move fails when the target exists, so an existing file at the
-                            // chosen path is deleted first; a failure here is swallowed and the
-                            // dialog still shows success.
+                            // chosen path is deleted first; a failure here is reported as a
+                            // failed extraction.
                             if (File.Exists(bm.OutputFilename))
                             {
                                 File.Delete(bm.OutputFilename);
@@ -130,9 +131,14 @@ namespace GarvoDor
                         }
                         catch (Exception)
                         {
+                            _extraction_success = false;
                         }
                     }
                 }
+
+                // Set after the file move, so the waiting worker returns only once the output
+                // has been moved.
+                _autoreset.Set();
             }
         }
 
