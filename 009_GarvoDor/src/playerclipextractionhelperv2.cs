@@ -112,7 +112,7 @@ namespace GarvoDor
         public void ExtractClip(PlayerClipExtractionHelperV2Params extraction_params)
         {
             AsyncProgressDialog.ShowDialog(new ProgressDialogInitArgs {
-                SupportsCancellation = true,
+                SupportsCancellation = false,
                 State = extraction_params,
                 WindowSize = new Size(280, 280),
                 Owner = extraction_params.OwnerWindow,
