@@ -138,14 +138,17 @@ namespace GarvoDor
         {
             LocalSearchFilePlayer.InFileBookmark bookmark = _SelectedItem(listboxinFileBookmarks);
 
-            if (bookmark != null)
+            if (bookmark != null && e.EditAction == DataGridEditAction.Commit)
             {
-                SelectedBookmark = bookmark;
-
-                if (BookmarkModified != null)
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    BookmarkModified(this, new EventArgs());
-                }
+                    SelectedBookmark = bookmark;
+
+                    if (BookmarkModified != null)
+                    {
+                        BookmarkModified(this, new EventArgs());
+                    }
+                }));
             }
         }
 
