@@ -69,6 +69,10 @@ namespace SiteManager.Utility
         {
             if (_isrunning == false)
             {
+                lock (_stop_sync)
+                {
+                    _stop_requested = false;
+                }
                 _work_run_interval  = (int)(WorkRunInterval.TotalMilliseconds);
                 _work_item_timeout  = (int)(WorkItemTimeout.TotalMilliseconds);
                 
@@ -123,6 +127,7 @@ namespace SiteManager.Utility
 
         public void Stop()
         {
+            _StopRequest();
             if (_t != null)
             {
                 _t.Change(Timeout.Infinite, Timeout.Infinite);
