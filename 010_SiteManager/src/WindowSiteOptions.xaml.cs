@@ -99,6 +99,7 @@ namespace SiteManager
         {
             if (_deactivate)
             {
+                _deactivate = false;
                 this.Close();
             }
         }
