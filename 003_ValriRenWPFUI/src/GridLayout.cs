@@ -1268,7 +1268,7 @@ namespace ValriRen.WPF.UI
             _DrawColumns(4);
             _DrawRows(4);
             // The ten-split uses a 4x4 grid with two 2x2 images on top and eight single cells
-            // below. The spans of the single cells are not reset.
+            // below. The spans of the single cells are reset to 1.
             Grid.SetColumn(_images[0], 0);
             Grid.SetRow(_images[0], 0);
             Grid.SetColumnSpan(_images[0], 2);
@@ -1293,6 +1293,11 @@ namespace ValriRen.WPF.UI
             Grid.SetRow(_images[8], 3);
             Grid.SetColumn(_images[9], 3);
             Grid.SetRow(_images[9], 3);
+            for (int i = 2; i < 10; i++)
+            {
+                Grid.SetColumnSpan(_images[i], 1);
+                Grid.SetRowSpan(_images[i], 1);
+            }
         }
 
         private void _DrawColumns(int columns)
