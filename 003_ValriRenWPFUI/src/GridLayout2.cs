@@ -1819,6 +1819,12 @@ namespace ValriRen.WPF.UI
 
       Grid.SetColumn(_images[5], 2);
       Grid.SetRow(_images[5], 2);
+
+      for (int index = 1; index < 6; index++)
+      {
+        Grid.SetColumnSpan(_images[index], 1);
+        Grid.SetRowSpan(_images[index], 1);
+      }
     }
 
     private void _DoCustomSplit(int rows, int columns, ImagePosition[] image_positions)
