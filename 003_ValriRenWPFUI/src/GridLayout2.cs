@@ -1423,9 +1423,9 @@ namespace ValriRen.WPF.UI
 
       _caption[index].Content = composite_message;
       _FormatCaption(index, composite_message);
-      // The caption is only shown when the view both has an image and is visible; otherwise the
-      // text is stored for later.
-      if ( ((((ImageParameters)_images[index].Tag).HasImage)) && (_images[index].Visibility == Visibility.Visible))
+      // The caption is only shown when captioning is on and the view both has an image and is
+      // visible; otherwise the text is stored for later.
+      if ( (_EnableImageCaptioning) && ((((ImageParameters)_images[index].Tag).HasImage)) && (_images[index].Visibility == Visibility.Visible))
       {
         if (_caption[index].Visibility != Visibility.Visible)
           _caption[index].Visibility = Visibility.Visible;
