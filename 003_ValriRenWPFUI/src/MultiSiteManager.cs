@@ -231,7 +231,7 @@ namespace ValriRen.WPF.UI
                 _settings.Delete(KEY_MULTISITEENTRY + unique_key);
 
                 Dictionary<string, string> internal_site_names = _GetGroups();
-                internal_site_names.Remove(name);
+                internal_site_names.Remove(internal_site_names.Keys.First(k => k.ToLower() == name.Trim().ToLower()));
                 _settings.Set(KEY_GROUPNAMES, internal_site_names);
             }
         }
