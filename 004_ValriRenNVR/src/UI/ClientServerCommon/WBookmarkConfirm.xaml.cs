@@ -27,9 +27,8 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
         private void WBookmarkConfirm_Loaded(object sender, RoutedEventArgs e)
         {
-            // Bookmark must be set before the window loads. Without one, Create New is disabled,
-            // but Set End Time keeps its designer state and its click would fail on the null
-            // Bookmark.
+            // Bookmark must be set before the window loads. Without one, Create New and Set End
+            // Time are disabled, since their clicks write into Bookmark.
             if (Bookmark != null)
             {
                 // Set End Time is enabled only when the caller sets EnableEndTimeButton before
@@ -46,7 +45,10 @@ namespace ValriRen.NVR.UI.ClientServerCommon
 
             }
             else
+            {
                 buttonCreateNew.IsEnabled = false;
+                buttonSetEndTime.IsEnabled = false;
+            }
         }
 
         private void buttonSetEndTime_Click(object sender, RoutedEventArgs e)
