@@ -36,5 +36,21 @@ namespace ValriRen.Tests.WPFUI
             reopened.RemoveGroup(renamed);
             Assert.False(new MultiSiteManager().GroupExists(renamed));
         }
+
+        [Fact]
+        public void RenameSiteRenamesTheSiteInItsGroup()
+        {
+            TestStorage.Init();
+            string group = "Group " + Guid.NewGuid().ToString("N"), site = "Site " + group;
+            MultiSiteManager manager = new MultiSiteManager();
+            Assert.True(manager.AddGroup(group));
+            Assert.True(manager.AddSite(group, site, 3));
+            manager.RenameSite(site, site + " renamed");
+
+            List<int> cameras;
+            Assert.False(new MultiSiteManager().GetSite(group, site, out cameras));
+            Assert.True(new MultiSiteManager().GetSite(group, site + " renamed", out cameras));
+            Assert.Equal(new[] { 3 }, cameras);
+        }
     }
 }
