@@ -52,5 +52,19 @@ namespace ValriRen.Tests.WPFUI
             Assert.True(new MultiSiteManager().GetSite(group, site + " renamed", out cameras));
             Assert.Equal(new[] { 3 }, cameras);
         }
+
+        [Fact]
+        public void GroupNameInAnotherLetterCaseFindsTheGroup()
+        {
+            TestStorage.Init();
+            string group = "Group " + Guid.NewGuid().ToString("N"), site = "Site " + group;
+            MultiSiteManager manager = new MultiSiteManager();
+            Assert.True(manager.AddGroup(group));
+            Assert.True(manager.AddSite(group.ToUpper(), site, 4));
+
+            List<int> cameras;
+            Assert.True(manager.GetSite(group, site, out cameras));
+            Assert.Equal(new[] { 4 }, cameras);
+        }
     }
 }
