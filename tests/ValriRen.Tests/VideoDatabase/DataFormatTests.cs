@@ -90,5 +90,19 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.Equal(start.AddMinutes(2), loaded.GetCameraRecord(2001).StartTime);
             Assert.Equal(start.AddMinutes(3), loaded.GetCameraRecord(2001).EndTime);
         }
+
+        [Fact]
+        public void ASpanOfAnotherSingleDayComesBackAsItsOwnDayTable()
+        {
+            DateTime start = new DateTime(2021, 3, 5, 10, 0, 0);
+            DayTable day = new DayTable();
+            List<DayTable> rest;
+            day.Add(1, start, start.AddMinutes(1), 1001, out rest);
+            day.Add(1, start.AddDays(1), start.AddDays(1).AddMinutes(1), 1002, out rest);
+
+            Assert.Equal(new List<long> { 1001 }, day.GetDataIDs(1));
+            Assert.Equal((DateTime?)start.Date.AddDays(1), rest.Single().Date);
+            Assert.Equal(new List<long> { 1002 }, rest.Single().GetDataIDs(1));
+        }
     }
 }
