@@ -191,6 +191,7 @@ namespace ValriRen.NVR.FFMPEG
                 }
                 catch (Exception exp)
                 {
+                    ret_val = false;
                     ErrorMessage = exp.Message;
                 }
             }
