@@ -164,6 +164,10 @@ namespace ValriRen.NVR.DeviceDiscovery
             _WriteToLog(LoggingBase.LogActivityType.Information, "User Cancelled Device Discovery");
 
             _ping.Stop();
+            if (_t != null)
+                _t.Change(Timeout.Infinite, Timeout.Infinite);
+            if (_t_timerout != null)
+                _t_timerout.Change(Timeout.Infinite, Timeout.Infinite);
 
             _SetIsRunning(false);
             base.Stop();
