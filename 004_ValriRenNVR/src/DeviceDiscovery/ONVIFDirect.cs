@@ -209,6 +209,8 @@ namespace ValriRen.NVR.DeviceDiscovery
                             _completed_count == _pings.Count && !_completed)
                         {
                             _completed = true;
+                            _t.Change(Timeout.Infinite, Timeout.Infinite);
+                            _t_timerout.Change(Timeout.Infinite, Timeout.Infinite);
                             OnDeviceDiscoveryCompleted(new EventArgs());
                         }  
                     }
