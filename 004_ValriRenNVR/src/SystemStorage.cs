@@ -326,6 +326,11 @@ namespace ValriRen.NVR
                 lock (_sync)
                 {
                     ok = fsio.CopyFile(path, Path.Combine(GetFolderName(), _storage.Filename), true);
+                    if (ok)
+                    {
+                        _storage.Load();
+                        _isdirty = false;
+                    }
                 }
             }
             return ok;
