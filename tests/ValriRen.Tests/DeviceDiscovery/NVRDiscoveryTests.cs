@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using ValriRen.NVR.DeviceDiscovery;
 using Xunit;
@@ -43,6 +46,20 @@ namespace ValriRen.Tests.DeviceDiscovery
                 discovery.Stop();
                 server.Stop();
             }
+        }
+
+        [Fact]
+        public void APingRunThatFinishedCanBeStartedAgain()
+        {
+            TestStorage.Init();
+            Ping ping = new Ping { IPAddresses = new List<IPAddress> { IPAddress.Loopback }, CheckForWebserver = false };
+            AutoResetEvent completed = new AutoResetEvent(false);
+            ping.DeviceDiscoveryCompleted += (sender, e) => completed.Set();
+
+            Assert.True(ping.Start());
+            Assert.True(completed.WaitOne(TimeSpan.FromSeconds(20)));
+            Assert.True(ping.Start());
+            Assert.True(completed.WaitOne(TimeSpan.FromSeconds(20)));
         }
     }
 }
