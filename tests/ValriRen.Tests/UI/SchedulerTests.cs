@@ -62,5 +62,25 @@ namespace ValriRen.Tests.UI
                 processor.Stop();
             }
         }
+
+        [Fact]
+        public void ProcessorDoesNotFireAnEndedTriggerWhileTheScheduleHasNotRun()
+        {
+            int fired = 0;
+            ScheduleParameters later = new ScheduleParameters { StartDate = new StartDateTime(DateTime.Now.AddHours(1)), TriggerOn = ScheduleStateSwitch.Ended };
+            ScheduleProcessor processor = new ScheduleProcessor();
+            processor.Add(new SchedulerItem(later, state => Interlocked.Increment(ref fired), null) { ID = "later" });
+
+            processor.Start(20);
+            try
+            {
+                Thread.Sleep(300);
+                Assert.Equal(0, fired);
+            }
+            finally
+            {
+                processor.Stop();
+            }
+        }
     }
 }
