@@ -33,6 +33,16 @@ namespace ValriRen.Tests.Core
         }
 
         [Fact]
+        public void BagWithANullValueTurnsIntoText()
+        {
+            BasicPropertyBag bag = new BasicPropertyBag();
+            bag.Set("Name", (object)null);
+            bag.Set("Port", 1000);
+
+            Assert.Equal("name=;port=1000", bag.ToString("=", ";"));
+        }
+
+        [Fact]
         public void AFileWrittenInChunksReadsBackInChunks()
         {
             byte[] content = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
