@@ -357,12 +357,12 @@ namespace ValriRen.NVR.VideoCapture
         {
             string text = string.Empty;
             if (this._ParseLine(line, "drop=", string.Empty, out text))
-                this.FramesDropped = text;
+                this.FramesDropped = text.Split(' ')[0];
         }
 
         /// <summary>
         /// Takes the text between marker and end_marker; for example, "fps= 15 q=" gives "15". With
-        /// no end marker, the text runs to the line end minus its last character.
+        /// no end marker, the text runs to the line end.
         /// </summary>
         private bool _ParseLine(string line, string marker, string end_marker, out string text)
         {
@@ -377,7 +377,7 @@ namespace ValriRen.NVR.VideoCapture
                     int end_pos = -1;
                     if (!string.IsNullOrEmpty(end_marker))
                         end_pos = line.IndexOf(end_marker, start_pos);
-                    else end_pos = line.Length - 1;
+                    else end_pos = line.Length;
 
                     // An end marker missing after the start gives -1, and the line is then
                     // ignored.
