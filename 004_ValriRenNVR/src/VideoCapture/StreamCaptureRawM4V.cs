@@ -143,14 +143,18 @@ namespace ValriRen.NVR.VideoCapture
             BinaryReader output = (BinaryReader)state;
             MemoryStream sw = new MemoryStream();
             byte[] buffer = new byte[0];
+            byte[] chunk = new byte[30000];
             try
             {
                 bool started = false;
                 bool ended = false;
                 do
                 {
-                    // ReadBytes returns an empty array only at end of stream, which ends the loop.
-                    buffer = output.ReadBytes(30000);
+                    // Read returns whatever bytes are available; an empty buffer at end of stream
+                    // ends the loop.
+                    int read = output.Read(chunk, 0, chunk.Length);
+                    buffer = new byte[read];
+                    Array.Copy(chunk, buffer, read);
                     for (int i = 0; i < buffer.Length; i++)
                     {
                         if (buffer.Length > i + 1)
