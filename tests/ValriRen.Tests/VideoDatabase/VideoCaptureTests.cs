@@ -112,6 +112,29 @@ namespace ValriRen.Tests.VideoDatabase
         }
 
         [Fact]
+        public void APipelineStoppedAndStartedAgainPumpsFramesAgain()
+        {
+            CaptureDevice device = new CaptureDevice { ID = 8 };
+            device.MediaStreams.Add(new DeviceMediaStream { Scheme = DeviceScheme.VIRTUAL, MediaStream = new Uri("virtual://5?split=4") });
+            DeviceHandler devices = new DeviceHandler();
+            devices.Add(device);
+            ObservingStage observer = new ObservingStage();
+            Pipeline pipeline = new Pipeline();
+            pipeline.RegisterOperation(observer);
+            pipeline.AddSource(devices.GetCaptureEngine());
+
+            pipeline.Start();
+            pipeline.Stop();
+            pipeline.Start();
+            Assert.True(devices.Start());
+            ImageData frame = _WaitFor(() => observer.Seen.FirstOrDefault(f => f.IsVirtualChannel()));
+            devices.Stop();
+            pipeline.Stop();
+
+            Assert.Equal(8, frame.ImageKey);
+        }
+
+        [Fact]
         public void TheGridTilesTheLatestImageOfEachCamera()
         {
             ImageGridMaker.ImageGridSource sources = new ImageGridMaker.ImageGridSource();
