@@ -135,6 +135,23 @@ namespace ValriRen.Tests.VideoDatabase
         }
 
         [Fact]
+        public void APropertySetAgainAfterItExpiredIsInjectedAgain()
+        {
+            PropertyInjectorFilter injector = new PropertyInjectorFilter();
+            ObservingStage observer = new ObservingStage();
+            injector.RegisterNext(observer);
+
+            injector.AddPersistant(3, "weather", "rain", DateTime.Now.AddMilliseconds(-1));
+            injector.Process(new ImageData { ImageKey = 3 });
+            _WaitFor(() => observer.Seen.FirstOrDefault());
+            injector.AddPersistant(3, "weather", "sun");
+            injector.Process(new ImageData { ImageKey = 3 });
+            ImageData frame = _WaitFor(() => observer.Seen.Skip(1).FirstOrDefault());
+
+            Assert.Equal("sun", frame.Properties.Get("weather", string.Empty));
+        }
+
+        [Fact]
         public void TheGridTilesTheLatestImageOfEachCamera()
         {
             ImageGridMaker.ImageGridSource sources = new ImageGridMaker.ImageGridSource();
