@@ -104,5 +104,15 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.Equal((DateTime?)start.Date.AddDays(1), rest.Single().Date);
             Assert.Equal(new List<long> { 1002 }, rest.Single().GetDataIDs(1));
         }
+
+        [Fact]
+        public void FrameTableFindsTheFirstAndLastDayAcrossAYearEnd()
+        {
+            VideoFileTable table = new VideoFileTable(1);
+            table.Convert(new List<DateTime> { new DateTime(2020, 12, 30, 10, 0, 0), new DateTime(2021, 1, 2, 11, 0, 0) });
+
+            Assert.Equal(new DateTime(2020, 12, 30), table.GetFirstDay().Date);
+            Assert.Equal(new DateTime(2021, 1, 2), table.GetLastDay().Date);
+        }
     }
 }
