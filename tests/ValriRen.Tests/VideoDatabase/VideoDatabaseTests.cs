@@ -145,6 +145,29 @@ namespace ValriRen.Tests.VideoDatabase
         }
 
         [Fact]
+        public void ABookmarkStartedWhileAnotherIsExportedIsTurnedAway()
+        {
+            FastVideoClipBookmarkHandler handler = new FastVideoClipBookmarkHandler { IOGroup = _db.Group };
+            handler.Adorner.DefaultOutputFolder = Clips.Folder("fastclip-busy");
+            BookmarkProgress first = new BookmarkProgress();
+            BookmarkProgress second = new BookmarkProgress();
+
+            VideoBookmark first_bookmark = _Bookmark(handler.Adorner, "first.mp4");
+
+            // Start runs the export on the calling thread: the second one comes from another thread meanwhile.
+            ThreadPool.QueueUserWorkItem(state => handler.Start(first_bookmark, first));
+            DateTime wait_until = DateTime.Now.AddSeconds(60);
+            while (!first.IsBusy && DateTime.Now < wait_until)
+                Thread.Sleep(1);
+            handler.Start(_Bookmark(handler.Adorner, "second.mp4"), second);
+            _WaitWhileBusy(first);
+
+            Assert.True(first.IsCompleted, first.StatusMessage);
+            Assert.False(second.IsCompleted);
+            Assert.Equal("Another bookmark is in progress", second.StatusMessage);
+        }
+
+        [Fact]
         public void ABookmarkIsExportedAsADatabaseBackup()
         {
             VideoDatabaseBackupBookmarkExportHandler handler = new VideoDatabaseBackupBookmarkExportHandler { IOGroup = _db.Group };
