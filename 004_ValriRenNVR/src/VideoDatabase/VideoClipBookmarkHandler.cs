@@ -60,10 +60,9 @@ namespace ValriRen.NVR.VideoDatabase
                 //we can only process this type of bookmark
                 if (bookmark.GetHandlerType().ToLower() == Adorner.HandlerType.ToLower())
                 {
-                    // Unlike the fast handler, the bookmark and progress are stored only after the
-                    // busy check, so a rejected Start leaves the running job's state alone. The
-                    // rejection message goes to the progress left by the previous Start, and is
-                    // null if no job was ever started.
+                    // The bookmark and progress are stored only after the busy check, so a
+                    // rejected Start leaves the running job's state alone. The rejection message
+                    // goes to the rejected Start's own progress.
                     if (!_busy)
                     {
                         //set our flags
@@ -94,7 +93,7 @@ namespace ValriRen.NVR.VideoDatabase
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LoggingBase.LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
