@@ -63,5 +63,28 @@ namespace ValriRen.Tests.Utilities
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void AKeySetAndThenDeletedIsNotSaved()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string application = "Test" + Guid.NewGuid().ToString("N");
+            try
+            {
+                ConfigurationStorage storage = _Open(folder, application);
+                Assert.True(storage.Save());
+                storage.Set("name", "value");
+                storage.Delete("name");
+                Assert.True(storage.Save());
+
+                ConfigurationStorage loaded = _Open(folder, application);
+                Assert.True(loaded.Load());
+                Assert.Equal("default", loaded.Get("name", "default"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
