@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ValriRen.Utilities.StringManipulation.Parsing;
 using Xunit;
 
@@ -59,6 +61,20 @@ namespace ValriRen.Tests.Utilities
             Assert.False(DataParsing.IsAlphaNumeric("abc 123"));
             Assert.False(DataParsing.HasRestrictedPathAndFilenameCharacters("clip_01.avi"));
             Assert.True(DataParsing.HasRestrictedPathAndFilenameCharacters("clip\0.avi"));
+        }
+
+        [Fact]
+        public void ExtractWithALengthOfZeroEnds()
+        {
+            DataParsing parsing = new DataParsing();
+            DataParsingCriteria[] criteria =
+            {
+                new DataParsingCriteria { Enabled = true, ParseAction = DataParseActions.ExtractWithEndWithLength, Value1 = "<", Value2 = "0" }
+            };
+
+            Task<ArrayList> parse = Task.Run(() => parsing.Parse(criteria, "a<b"));
+
+            Assert.True(parse.Wait(5000));
         }
     }
 }
