@@ -85,5 +85,30 @@ namespace ValriRen.Tests.Utilities
                 File.Delete(target);
             }
         }
+
+        [Fact]
+        public void ACopyAfterACancelledCopyRunsToTheEnd()
+        {
+            string source = Path.GetTempFileName();
+            string target = source + ".copy";
+            try
+            {
+                File.WriteAllBytes(source, new byte[20000]);
+                BinaryFile file = new BinaryFile();
+                bool cancel_once = true;
+                file.CopyProgress += (int percentage, long size, long bytes_copied, byte[] chunk, ref bool cancel) => { if (cancel_once) file.Cancel(); cancel_once = false; };
+
+                Assert.False(file.CopyFile(source, target, true));
+
+                Assert.True(file.CopyFile(source, target, true));
+
+                Assert.Equal(20000, new FileInfo(target).Length);
+            }
+            finally
+            {
+                File.Delete(source);
+                File.Delete(target);
+            }
+        }
     }
 }
