@@ -178,7 +178,7 @@ namespace SiteManager
             Hashtable info = Legacy.RPCHelpers.GetSystemInformation(connection.Host, connection.Port2);
 
             if (info.ContainsKey(server_version_field) && (info[server_version_field] != null))
-                details.Version = Convert.ToDouble(info[server_version_field]);
+                details.Version = Convert.ToDouble(info[server_version_field], System.Globalization.CultureInfo.InvariantCulture);
 
             // The serial is kept only when the host is not itself a serial number. It is stored
             // with a leading space and parentheses, e.g. ABC123 becomes " (ABC123)".
@@ -216,7 +216,7 @@ namespace SiteManager
                 var version = 0.0;
                 // A version that does not parse leaves 0, which also skips the video-loss query
                 // below.
-                if (stgs != null && Double.TryParse(stgs.Version, out version))
+                if (stgs != null && Double.TryParse(stgs.Version, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out version))
                     details.Version = version;
 
                 if (!string.IsNullOrEmpty(stgs.SerialNumber) && !Legacy.RPCHelpers.IsSerialNumber(connection.Host))
