@@ -96,8 +96,8 @@ namespace CysaDex
 
 		void _player_BeforeGotFrame( object sender, SearchFrameInformationArgs e )
 		{
-			// Throws NullReferenceException when nobody has subscribed to BeforeGotFrame.
-			BeforeGotFrame( sender, e );
+			// Raised only when a handler is attached.
+			if( BeforeGotFrame != null ) BeforeGotFrame( sender, e );
 		}
 
 		void _player_GotFrame( object sender, SearchFrameInformationArgs e )
