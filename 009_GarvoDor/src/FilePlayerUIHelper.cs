@@ -180,12 +180,12 @@ namespace GarvoDor
         }
 
         /// <summary>
-        /// Forwarded without a null check, so a BeforeGotFrame subscriber must be attached before
-        /// frames play.
+        /// Forwarded only when a BeforeGotFrame subscriber is attached.
         /// </summary>
         void _player_BeforeGotFrame(object sender, SearchFrameInformationArgs e)
         {
-            BeforeGotFrame(sender, e);
+            EventHandler<SearchFrameInformationArgs> handler = BeforeGotFrame;
+            if (handler != null) handler(sender, e);
         }      
 
         
