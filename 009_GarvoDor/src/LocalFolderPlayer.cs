@@ -399,7 +399,7 @@ namespace GarvoDor
                 var args                                                = new SearchFrameInformationArgs(img);
                 args.CameraNumber                                       = _current_camera_id;
                 args.DataFilename                                       = datafile_name;
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
             }
 
             return ret;
@@ -473,13 +473,13 @@ namespace GarvoDor
                 args.DataFilename                               = _player.FrameIndextableSourceFile;
                 args.CurrentFramePosition                       = e.Frame.Position;
 
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
             }
             else
             {
                 image.State                                     = ImageState.NOIMAGE;
                 _last_image_data                                = image;
-                GotFrame(this, new SearchFrameInformationArgs(image));
+                if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(image));
             }
              
             // Repeats the assignment made in both branches above, so LastImage always reflects
@@ -566,7 +566,7 @@ namespace GarvoDor
                 {
                     img.State               = ImageState.NOIMAGE;
                     _last_image_data        = img;
-                    GotFrame(this, new SearchFrameInformationArgs(img));
+                    if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(img));
                 }
             }
         }
