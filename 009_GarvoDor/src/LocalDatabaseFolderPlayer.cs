@@ -225,7 +225,7 @@ namespace GarvoDor
                 var args = new SearchFrameInformationArgs(img);
                 args.CameraNumber           = _current_camera_id;
                 args.DataFilename           = datafile_name;
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
 
                 e.Cancel = true;
             }
@@ -278,7 +278,7 @@ namespace GarvoDor
                 args.CameraNumber           = _current_camera_id;
                 args.DataFilename           = _player.FrameIndextableSourceFile;
 
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
             }
             else
             {
@@ -286,7 +286,7 @@ namespace GarvoDor
                 _last_image_data            = img;
 
                 var args = new SearchFrameInformationArgs(img);
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
             }
              
             _last_image_data     = img;
@@ -364,7 +364,7 @@ namespace GarvoDor
                     _last_image_data                = img;
 
                     _last_datafile = string.Empty;
-                    GotFrame(this, new SearchFrameInformationArgs(img));
+                    if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(img));
                 }
             }
         }
