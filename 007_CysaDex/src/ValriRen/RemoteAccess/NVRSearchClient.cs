@@ -215,9 +215,8 @@ namespace ValriRen.RemoteAccess
                 if (!_GetStopRequested() || (image_data.State == ImageState.IS_LOADING) )
                 {
                     _last_image_data = image_data;
-                    // GotFrame is raised without a null check, so at least one handler must be
-                    // attached before any play or start-image call.
-                    this.GotFrame(this, new SearchFrameInformationArgs(image_data) { CameraNumber = this._camera_number});
+                    // GotFrame is raised only when a handler is attached.
+                    if (this.GotFrame != null) this.GotFrame(this, new SearchFrameInformationArgs(image_data) { CameraNumber = this._camera_number});
                 }
            
         }
@@ -372,9 +371,8 @@ namespace ValriRen.RemoteAccess
         private void _DoBeforeGotFrame(object sender)
         {
 
-            // Raised with null event args and no null check, so a BeforeGotFrame handler must also
-            // be attached.
-            this.BeforeGotFrame(sender, null);
+            // Raised with null event args, only when a BeforeGotFrame handler is attached.
+            if (this.BeforeGotFrame != null) this.BeforeGotFrame(sender, null);
             
         }
 
