@@ -68,6 +68,30 @@ namespace ValriRen.Tests.SiteManager
         }
 
         [Fact]
+        public void StopDuringARunEndsTheChecks()
+        {
+            ConcurrentDictionary<string, int> runs = new ConcurrentDictionary<string, int>();
+            ManualResetEvent started = new ManualResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            ConcurrentWork<string> work = new ConcurrentWork<string> { WorkRunInterval = TimeSpan.FromSeconds(1) };
+            work.Start(new List<string> { "a" }, site => { runs.AddOrUpdate(site, 1, (key, count) => count + 1); started.Set(); release.WaitOne(); });
+            try
+            {
+                Assert.True(started.WaitOne(30000));
+                work.Stop();
+                release.Set();
+
+                Thread.Sleep(3000);
+                Assert.Equal(1, runs["a"]);
+            }
+            finally
+            {
+                release.Set();
+                work.Stop();
+            }
+        }
+
+        [Fact]
         public void DvrCheckReadsVersionSerialAndVideoLossFromTheClipServer()
         {
             TestStorage.Init();
