@@ -101,6 +101,17 @@ namespace ValriRen.Tests.GarvoDor
         }
 
         [Fact]
+        public void FilePlayerWithNoFrameHandlerReportsNoDataForAFileItCannotIndex()
+        {
+            LocalSearchFilePlayer player = new LocalSearchFilePlayer();
+            player.SetDataFileName(Path.Combine(_fixture.Folder, "missing.mp4"));
+
+            player.GetStartImage(PlayerFixture.CAMERA, _fixture.Start);
+
+            Assert.Equal(ImageState.NoData, player.LastImage().State);
+        }
+
+        [Fact]
         public void DatabaseFolderPlayerListsTheDayAndShowsItsFrames()
         {
             LocalDatabaseFolderPlayer player = new LocalDatabaseFolderPlayer(_fixture.Folder);
