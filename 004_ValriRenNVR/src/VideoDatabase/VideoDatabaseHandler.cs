@@ -368,9 +368,8 @@ namespace ValriRen.NVR.VideoDatabase
         }
 
         /// <summary>
-        /// no_errors is overwritten by each check, so it ends up reflecting only whether the codec
-        /// key exists. Earlier keys that are missing just leave default values in dfi. File size
-        /// defaults to 0.
+        /// Keys that are missing just leave default values in dfi, so the conversion succeeds
+        /// either way. File size defaults to 0.
         /// </summary>
         public static bool ConvertToDataFileInfo(BasicPropertyBag properties, out DatafileInfo dfi)
         {
@@ -412,7 +411,7 @@ namespace ValriRen.NVR.VideoDatabase
             dfi.FileSize = properties.Get<long>(c.DATABASE.VIDEO_BUFFERING.FILESIZE, 0);
             dfi.FileType = DatafileTypes.Video;
 
-            return no_errors;
+            return true;
         }
 
         #endregion
