@@ -348,14 +348,11 @@ namespace ValriRen.NVR.Logging
         Dictionary<KeyValuePair<int, int>, string> obtained_values = new Dictionary<KeyValuePair<int, int>, string>();
         for (int i = 0; i < DataGridLogTable.SelectedCells.Count; i++)//iterate through selected cells
         {
-          // GetCellContent returns null for rows that are not realized, so cells scrolled out of
-          // view under virtualization are left out of the copy.
-          FrameworkElement element = (DataGridLogTable.SelectedCells[i].Column.GetCellContent(DataGridLogTable.SelectedCells[i].Item));
-          if (element != null)
+          // The row index is the item's position in the grid, so cells scrolled out of view are
+          // copied too.
+          if (DataGridLogTable.SelectedCells[i].Item is LoggingBase.LogActivity)
           {
-            // The row index is taken from the non-public RowDataItem property by reflection; if
-            // that property is missing, this throws.
-            int row = GetRowIndex((DataGridCell)element.Parent);
+            int row = DataGridLogTable.Items.IndexOf(DataGridLogTable.SelectedCells[i].Item);
             KeyValuePair<int, int> key = new KeyValuePair<int, int>(row, DataGridLogTable.SelectedCells[i].Column.DisplayIndex);
             obtained_values[key] = _GetSelectedProperty(DataGridLogTable.SelectedCells[i].Column.DisplayIndex, (LoggingBase.LogActivity)DataGridLogTable.SelectedCells[i].Item);
           }
