@@ -179,7 +179,7 @@ namespace ClipServer
         public byte[] GetSystemInformation()
         {
             Hashtable information = new Hashtable();
-            information["ValriRen Clip Server Version"] = double.Parse(_version_major + "." + _version_minor, System.Globalization.CultureInfo.InvariantCulture).ToString();
+            information["ValriRen Clip Server Version"] = double.Parse(_version_major + "." + _version_minor, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (!string.IsNullOrEmpty(_serial_number))
             {
                 information["Serial Number"] = _serial_number;
