@@ -95,6 +95,10 @@ namespace GarvoDor
             {
                 async_cb("Indexing...");
 
+                _dfr_manager                                        = new DatafileReferenceManager();
+                _daytable_collection                                = new ValriRen.NVR.Database.DayTableCollection();
+                _daytable_record                                    = new Dictionary<long, ValriRen.NVR.Database.DayTable>();
+
                 // Reset so that a reindex that finds no readable files reports failure even if an
                 // old index had loaded.
                 ret                                                 = false;
@@ -395,7 +399,7 @@ namespace GarvoDor
                 var args                                                = new SearchFrameInformationArgs(img);
                 args.CameraNumber                                       = _current_camera_id;
                 args.DataFilename                                       = datafile_name;
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
             }
 
             return ret;
@@ -469,13 +473,13 @@ namespace GarvoDor
                 args.DataFilename                               = _player.FrameIndextableSourceFile;
                 args.CurrentFramePosition                       = e.Frame.Position;
 
-                GotFrame(this, args);
+                if (GotFrame != null) GotFrame(this, args);
             }
             else
             {
                 image.State                                     = ImageState.NOIMAGE;
                 _last_image_data                                = image;
-                GotFrame(this, new SearchFrameInformationArgs(image));
+                if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(image));
             }
              
             // Repeats the assignment made in both branches above, so LastImage always reflects
@@ -562,7 +566,7 @@ namespace GarvoDor
                 {
                     img.State               = ImageState.NOIMAGE;
                     _last_image_data        = img;
-                    GotFrame(this, new SearchFrameInformationArgs(img));
+                    if (GotFrame != null) GotFrame(this, new SearchFrameInformationArgs(img));
                 }
             }
         }

@@ -34,6 +34,7 @@ namespace ValriRen.NVR.VideoDatabase
         private BookmarkProgress _progress = null;
         private bool _busy = false;
         private bool _cancel = false;
+        private VideoSectionExtractionHelper _extractor = null;
 
         #endregion
 
@@ -59,10 +60,9 @@ namespace ValriRen.NVR.VideoDatabase
                 //we can only process this type of bookmark
                 if (bookmark.GetHandlerType().ToLower() == Adorner.HandlerType.ToLower())
                 {
-                    // Unlike the fast handler, the bookmark and progress are stored only after the
-                    // busy check, so a rejected Start leaves the running job's state alone. The
-                    // rejection message goes to the progress left by the previous Start, and is
-                    // null if no job was ever started.
+                    // The bookmark and progress are stored only after the busy check, so a
+                    // rejected Start leaves the running job's state alone. The rejection message
+                    // goes to the rejected Start's own progress.
                     if (!_busy)
                     {
                         //set our flags
@@ -87,12 +87,13 @@ namespace ValriRen.NVR.VideoDatabase
                         _cancel = false;
 
                         VideoSectionExtractionHelper extractor = new VideoSectionExtractionHelper(bookmark.ID, IOGroup);
+                        _extractor = extractor;
                         extractor.ExtractionProgress += _extractor_ExtractionProgress;
                         extractor.Start(bookmark);
                     }
                     else
                     {
-                        _progress.StatusMessage = "Another bookmark is in progress";
+                        progress.StatusMessage = "Another bookmark is in progress";
                         _WriteToLog(LoggingBase.LogActivityType.Error, "Attempt to start a job while another has not completed.");
                     }
                 }
@@ -102,6 +103,9 @@ namespace ValriRen.NVR.VideoDatabase
 
         void _extractor_ExtractionProgress(object sender, VideoSegmentExtractor.ExtractionProgressEventArgs e)
         {
+            // Events from an extractor other than the current job's are ignored.
+            if (!ReferenceEquals(sender, _extractor)) return;
+
             if (_progress != null)
             {
                 // A completed event always shows 100% and "Completed", whatever percentage the
@@ -128,9 +132,9 @@ namespace ValriRen.NVR.VideoDatabase
                         {
                             try
                             {
-                                // File.Move throws if the target exists, so an earlier export with
-                                // the same name is deleted first and the new one overwrites it.
-                                if (File.Exists(_bookmark.OutputFilename)){
+                                // File.Move throws if the target exists, so when a new output exists an
+                                // earlier export with the same name is deleted first and the new one overwrites it.
+                                if (File.Exists(_bookmark.OutputFilename) && File.Exists(((VideoSectionExtractionHelper) sender).VideoOutputFile)){
                                     File.Delete(_bookmark.OutputFilename);
                                 }
 

@@ -332,11 +332,11 @@ namespace ValriRen.NVR.VideoDatabase
                         }
                     }
 
-                    // Both branches set success, so a day with no remaining data is left in the
-                    // collection. GetOldestDateID may pick that day again, and the pass then frees
-                    // zero bytes.
+                    // Both branches set success. A day with no remaining data is taken out of the
+                    // collection so that the next pass moves on to the next oldest day.
                     if (!daytable.DayHasData())
                     {
+                        DayTableCache.RemoveDayTable(oldest_id.Value);
                         result.Set(true);
                     }
                     else
@@ -368,9 +368,8 @@ namespace ValriRen.NVR.VideoDatabase
         }
 
         /// <summary>
-        /// no_errors is overwritten by each check, so it ends up reflecting only whether the codec
-        /// key exists. Earlier keys that are missing just leave default values in dfi. File size
-        /// defaults to 0.
+        /// Keys that are missing just leave default values in dfi, so the conversion succeeds
+        /// either way. File size defaults to 0.
         /// </summary>
         public static bool ConvertToDataFileInfo(BasicPropertyBag properties, out DatafileInfo dfi)
         {
@@ -412,7 +411,7 @@ namespace ValriRen.NVR.VideoDatabase
             dfi.FileSize = properties.Get<long>(c.DATABASE.VIDEO_BUFFERING.FILESIZE, 0);
             dfi.FileType = DatafileTypes.Video;
 
-            return no_errors;
+            return true;
         }
 
         #endregion

@@ -112,6 +112,46 @@ namespace ValriRen.Tests.VideoDatabase
         }
 
         [Fact]
+        public void APipelineStoppedAndStartedAgainPumpsFramesAgain()
+        {
+            CaptureDevice device = new CaptureDevice { ID = 8 };
+            device.MediaStreams.Add(new DeviceMediaStream { Scheme = DeviceScheme.VIRTUAL, MediaStream = new Uri("virtual://5?split=4") });
+            DeviceHandler devices = new DeviceHandler();
+            devices.Add(device);
+            ObservingStage observer = new ObservingStage();
+            Pipeline pipeline = new Pipeline();
+            pipeline.RegisterOperation(observer);
+            pipeline.AddSource(devices.GetCaptureEngine());
+
+            pipeline.Start();
+            pipeline.Stop();
+            pipeline.Start();
+            Assert.True(devices.Start());
+            ImageData frame = _WaitFor(() => observer.Seen.FirstOrDefault(f => f.IsVirtualChannel()));
+            devices.Stop();
+            pipeline.Stop();
+
+            Assert.Equal(8, frame.ImageKey);
+        }
+
+        [Fact]
+        public void APropertySetAgainAfterItExpiredIsInjectedAgain()
+        {
+            PropertyInjectorFilter injector = new PropertyInjectorFilter();
+            ObservingStage observer = new ObservingStage();
+            injector.RegisterNext(observer);
+
+            injector.AddPersistant(3, "weather", "rain", DateTime.Now.AddMilliseconds(-1));
+            injector.Process(new ImageData { ImageKey = 3 });
+            _WaitFor(() => observer.Seen.FirstOrDefault());
+            injector.AddPersistant(3, "weather", "sun");
+            injector.Process(new ImageData { ImageKey = 3 });
+            ImageData frame = _WaitFor(() => observer.Seen.Skip(1).FirstOrDefault());
+
+            Assert.Equal("sun", frame.Properties.Get("weather", string.Empty));
+        }
+
+        [Fact]
         public void TheGridTilesTheLatestImageOfEachCamera()
         {
             ImageGridMaker.ImageGridSource sources = new ImageGridMaker.ImageGridSource();
