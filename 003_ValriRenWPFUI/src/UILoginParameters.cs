@@ -12,7 +12,7 @@ namespace ValriRen.WPF.UI
         /// ServerPresent requires EnhancedServerVersion to be at least this value; the -1 set by
         /// the constructor and ResetAuthority always fails it.
         /// </summary>
-        private const int MINIMUM_SERVER_VERSION_REQUIREMENT = (int)2;
+        private const int MINIMUM_SERVER_VERSION_REQUIREMENT = 2;
 
         private int _EnhancedServerVersion;
         private Object _sync = new Object();

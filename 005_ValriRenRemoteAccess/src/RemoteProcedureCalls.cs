@@ -460,7 +460,7 @@ namespace ValriRen.RemoteAccess
         public int GetMaximumSupportedCameras()
         {
             Dictionary<string, object> _args = new Dictionary<string, object>();
-            _args["maximum"] = (int)1;
+            _args["maximum"] = 1;
 
             AsyncProgressDialog.ShowDialog(_owner_window, _AsyncGetMaximumSupportedCameras, _args);
 

@@ -287,12 +287,12 @@ namespace SiteManager
                         {
                             if (ConnectionInformation.IsSerialNumber(connection.Host))
                             {
-                                async_cb((string)"Getting Information,\r\nFrom Cloud...");
+                                async_cb("Getting Information,\r\nFrom Cloud...");
                                 ht = GetSystemInformationFromCloud(connection);
                             }
                             else
                             {
-                                async_cb((string)"Getting Information,\r\nFrom NVR...");
+                                async_cb("Getting Information,\r\nFrom NVR...");
                                 ht = GetSystemInformationFromMachine(connection);
                             }
 
@@ -378,7 +378,7 @@ namespace SiteManager
                 AsyncProgressDialog.ShowDialog(owner,
                         delegate (object state, ProgressUIUpdateCallbackDelegate async_cb)
                         {
-                            async_cb((string)"Getting VNC port..." + connection.Host);
+                            async_cb("Getting VNC port..." + connection.Host);
 
                             // The host is passed by ref, so the session below uses whatever host
                             // the lookup leaves in it.

@@ -62,7 +62,7 @@ namespace ValriRen.NVR.VideoDatabase
 		public void Start(int camera_id, DateTime start, DateTime end)
 		{
 			// Keys 1, 2 and 3 must match the casts in _Start(object).
-			Hashtable hashtable = new Hashtable() { { (int)1, camera_id }, { (int)2, start }, { (int)3, end } };
+			Hashtable hashtable = new Hashtable() { { 1, camera_id }, { 2, start }, { 3, end } };
 			System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(_Start), hashtable);
 
 		}
@@ -90,7 +90,7 @@ namespace ValriRen.NVR.VideoDatabase
 			vse_ExtractionProgress(this, extraction_progress_args);
 
 			Hashtable parameters = (Hashtable)state;
-			_Start((int)parameters[(int)1], (DateTime)parameters[(int)2], (DateTime)parameters[(int)3]);
+			_Start((int)parameters[1], (DateTime)parameters[2], (DateTime)parameters[3]);
 		}
 
 		/// <summary>

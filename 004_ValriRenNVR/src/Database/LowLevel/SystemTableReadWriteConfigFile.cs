@@ -61,8 +61,8 @@ namespace ValriRen.NVR.Database.LowLevel
                     if (st == null)
                     {
                         // if no st, and not backed up ... create a new one !
-                        string database_id = _getdatabaseid_cb?.Invoke() ?? (string)string.Empty;
-                        int datapath_id = _getnextdatapathid_cb?.Invoke() ?? (int)0;
+                        string database_id = _getdatabaseid_cb?.Invoke() ?? string.Empty;
+                        int datapath_id = _getnextdatapathid_cb?.Invoke() ?? 0;
 
                         // A new table is built only when both callbacks are set and give a
                         // non-empty database id and a datapath id above zero; otherwise Read
