@@ -673,11 +673,11 @@ public class FileSystemIO : LoggingBase {
         private bool _StrictMatchPattern(string expression, string name)
         {
             int i;
-            char ch = '\0';
-            char ch2 = '\0';
+            char name_char = '\0';
+            char expression_char = '\0';
             int[] source = new int[0x10];
-            int[] numArray2 = new int[0x10];
-            bool flag = false;
+            int[] next_states = new int[0x10];
+            bool name_ended = false;
             if (((name != null) && (name.Length != 0)) && ((expression != null) && (expression.Length != 0)))
             {
                 // "*" and "*.*" match any non-empty name.
@@ -691,178 +691,178 @@ public class FileSystemIO : LoggingBase {
                 // matches "XABC".
                 if ((expression[0] == '*') && (expression.IndexOf('*', 1) == -1))
                 {
-                    int num2 = expression.Length - 1;
-                    if (((name.Length >= num2) && (string.Compare(expression, 1, name, name.Length - num2, num2, StringComparison.OrdinalIgnoreCase) == 0)))
+                    int suffix_length = expression.Length - 1;
+                    if (((name.Length >= suffix_length) && (string.Compare(expression, 1, name, name.Length - suffix_length, suffix_length, StringComparison.OrdinalIgnoreCase) == 0)))
                         return true;
                 }
                 source[0] = 0;
                 int index = 1;
-                int num4 = 0;
-                int num5 = expression.Length * 2;
-                while (!flag)
+                int name_offset = 0;
+                int final_state = expression.Length * 2;
+                while (!name_ended)
                 {
-                    int num8;
-                    if (num4 < name.Length)
+                    int char_length;
+                    if (name_offset < name.Length)
                     {
-                        ch = name[num4];
-                        num8 = 1;
-                        num4++;
+                        name_char = name[name_offset];
+                        char_length = 1;
+                        name_offset++;
                     }
                     else
                     {
-                        flag = true;
-                        if (source[index - 1] == num5)
+                        name_ended = true;
+                        if (source[index - 1] == final_state)
                         {
                             break;
                         }
                     }
-                    int num9 = 0;
-                    int num10 = 0;
-                    int num11 = 0;
-                    while (num9 < index)
+                    int source_index = 0;
+                    int next_count = 0;
+                    int checked_count = 0;
+                    while (source_index < index)
                     {
-                        int num12 = (source[num9++] + 1)/2;
+                        int expression_offset = (source[source_index++] + 1)/2;
 
-                        num8 = 0;
+                        char_length = 0;
                         while (true)
                         {
-                            if (num12 != expression.Length)
+                            if (expression_offset != expression.Length)
                             {
-                                for (num12 += num8; num12 < expression.Length; num12++)
+                                for (expression_offset += char_length; expression_offset < expression.Length; expression_offset++)
                                 {
                                     break;
                                 }
 
-                                i = num12 * 2;
-                                if (num12 == expression.Length)
+                                i = expression_offset * 2;
+                                if (expression_offset == expression.Length)
                                 {
-                                    numArray2[num10++] = num5;
+                                    next_states[next_count++] = final_state;
                                 }
                                 else
                                 {
-                                    ch2 = expression[num12];
-                                    num8 = 1;
+                                    expression_char = expression[expression_offset];
+                                    char_length = 1;
                                     // Both state arrays grow together before they can overflow,
                                     // since one pass can add two entries.
-                                    if (num10 >= 14)
+                                    if (next_count >= 14)
                                     {
-                                        int num13 = numArray2.Length * 2;
-                                        int[] destinationArray = new int[num13];
-                                        Array.Copy(numArray2, destinationArray, numArray2.Length);
-                                        numArray2 = destinationArray;
-                                        destinationArray = new int[num13];
+                                        int new_length = next_states.Length * 2;
+                                        int[] destinationArray = new int[new_length];
+                                        Array.Copy(next_states, destinationArray, next_states.Length);
+                                        next_states = destinationArray;
+                                        destinationArray = new int[new_length];
                                         Array.Copy(source, destinationArray, source.Length);
                                         source = destinationArray;
                                     }
-                                    if (ch2 == '*')
+                                    if (expression_char == '*')
                                     {
-                                        numArray2[num10++] = i;
-                                        numArray2[num10++] = i + 1;
+                                        next_states[next_count++] = i;
+                                        next_states[next_count++] = i + 1;
                                         continue;
                                     }
-                                    if (ch2 == '>')
+                                    if (expression_char == '>')
                                     {
-                                        bool flag2 = false;
-                                        if (!flag && (ch == '.'))
+                                        bool dot_follows = false;
+                                        if (!name_ended && (name_char == '.'))
                                         {
-                                            int num14 = name.Length;
-                                            for (int j = num4; j < num14; j++)
+                                            int name_length = name.Length;
+                                            for (int j = name_offset; j < name_length; j++)
                                             {
-                                                char ch3 = name[j];
-                                                num8 = 1;
-                                                if (ch3 == '.')
+                                                char later_char = name[j];
+                                                char_length = 1;
+                                                if (later_char == '.')
                                                 {
-                                                    flag2 = true;
+                                                    dot_follows = true;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if ((flag || (ch != '.')) || flag2)
+                                        if ((name_ended || (name_char != '.')) || dot_follows)
                                         {
-                                            numArray2[num10++] = i;
-                                            numArray2[num10++] = i + 1;
+                                            next_states[next_count++] = i;
+                                            next_states[next_count++] = i + 1;
                                             continue;
                                         }
-                                        numArray2[num10++] = i + 1;
+                                        next_states[next_count++] = i + 1;
                                         continue;
                                     }
-                                    i += num8 * 2;
-                                    switch (ch2)
+                                    i += char_length * 2;
+                                    switch (expression_char)
                                     {
                                         case '<':
-                                            if (flag || (ch == '.'))
+                                            if (name_ended || (name_char == '.'))
                                             {
                                                 continue;
                                             }
-                                            numArray2[num10++] = i;
+                                            next_states[next_count++] = i;
                                             break;
 
                                         case '"':
-                                            if (flag)
+                                            if (name_ended)
                                             {
                                                 continue;
                                             }
-                                            if (ch == '.')
+                                            if (name_char == '.')
                                             {
-                                                numArray2[num10++] = i;
+                                                next_states[next_count++] = i;
                                             }
-                                            else if (ch2 == '?')
+                                            else if (expression_char == '?')
                                             {
-                                                numArray2[num10++] = i;
+                                                next_states[next_count++] = i;
                                             }
-                                            else if (ch2 == ch)
+                                            else if (expression_char == name_char)
                                             {
-                                                numArray2[num10++] = i;
+                                                next_states[next_count++] = i;
                                             }
                                             break;
 
                                         default:
-                                            if (!flag)
+                                            if (!name_ended)
                                             {
-                                                if (ch2 == '?')
+                                                if (expression_char == '?')
                                                 {
-                                                    numArray2[num10++] = i;
+                                                    next_states[next_count++] = i;
                                                 }
-                                                else if (ch2 == ch)
+                                                else if (expression_char == name_char)
                                                 {
-                                                    numArray2[num10++] = i;
+                                                    next_states[next_count++] = i;
                                                 }
                                             }
                                             break;
                                     }
                                 }
                             }
-                            if ((num9 < index) && (num11 < num10))
+                            if ((source_index < index) && (checked_count < next_count))
                             {
-                                while (num11 < num10)
+                                while (checked_count < next_count)
                                 {
-                                    int num15 = source.Length;
-                                    while (num9 < num15)
+                                    int source_length = source.Length;
+                                    while (source_index < source_length)
                                     {
-                                        if (source[num9] >= numArray2[num11])
+                                        if (source[source_index] >= next_states[checked_count])
                                             break;
                                         
-                                        num9++;
+                                        source_index++;
                                     }
-                                    num11++;
+                                    checked_count++;
                                 }
                             }
                             break;
                         }
                     }
                     // When no state survives a character, the name cannot match.
-                    if (num10 == 0)
+                    if (next_count == 0)
                     {
                         return false;
                     }
-                    int[] numArray3 = source;
-                    source = numArray2;
-                    numArray2 = numArray3;
-                    index = num10;
+                    int[] swap = source;
+                    source = next_states;
+                    next_states = swap;
+                    index = next_count;
                 }
                 i = source[index - 1];
                 // A match means the final state is the one marking the end of the expression.
-                return (i == num5);
+                return (i == final_state);
             }
             return false;
         }
