@@ -353,10 +353,10 @@ namespace ValriRen.WPF.UI
       {
         // Expired means more than one minute since the last check. The constructor and
         // ClearLastCheck set it an hour back so it starts out expired.
-        bool flag = false;
+        bool expired = false;
         lock(_sync)
-          flag = (DateTime.Now.Subtract(LastCheck).TotalMinutes > 1);
-        return flag;
+          expired = (DateTime.Now.Subtract(LastCheck).TotalMinutes > 1);
+        return expired;
       }
 
       public void SetLastCheck()
@@ -887,11 +887,11 @@ namespace ValriRen.WPF.UI
     WriteableBitmap[] _writable_bm;
     private void _AssignImage(int index, BitmapSource bi)
     {
-      bool flag = false;
+      bool new_bitmap = false;
 
       if (_writable_bm[index] == null)
       {
-        flag = true;
+        new_bitmap = true;
       }
       else
       {
@@ -899,10 +899,10 @@ namespace ValriRen.WPF.UI
         if ((_writable_bm[index].PixelWidth != bi.PixelWidth) || (_writable_bm[index].PixelHeight != bi.PixelHeight) ||
             (_writable_bm[index].Format != bi.Format) || (_writable_bm[index].DpiX != bi.DpiX) || (_writable_bm[index].DpiY != bi.DpiY))
         {
-          flag = true;
+          new_bitmap = true;
         }
       }
-      if (flag)
+      if (new_bitmap)
       {
         _writable_bm[index] = new WriteableBitmap(bi.PixelWidth, bi.PixelHeight, bi.DpiX, bi.DpiY, bi.Format, null);
         // A replaced bitmap has to be reassigned as Source, because the Image control still holds
@@ -1926,7 +1926,7 @@ namespace ValriRen.WPF.UI
       UIElement element = sender as UIElement;
       DateTime click_time = DateTime.Now;
       TimeSpan click_gap = click_time - _lastClick;
-      bool flag = false;
+      bool double_click = false;
 
       // A click more than 300 ms after the last one, or after a completed pair, starts a new pair.
       // The second click counts as a double-click only if it lands within 4 px on both axes.
@@ -1940,14 +1940,14 @@ namespace ValriRen.WPF.UI
       {
         System.Windows.Point pos = e.GetPosition(element);
         if (Math.Abs(_clickPosition.X - pos.X) < 4 && Math.Abs(_clickPosition.Y - pos.Y) < 4)
-          flag = true;
+          double_click = true;
         else
-          flag = false;
+          double_click = false;
         // Either result ends the pair, so a third quick click starts a new one.
         _firstClickDone = false;
       }
 
-      return (flag);
+      return (double_click);
     }
 
     #endregion

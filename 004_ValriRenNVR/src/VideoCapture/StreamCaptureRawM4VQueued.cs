@@ -69,13 +69,13 @@ namespace ValriRen.NVR.VideoCapture
 
         private bool _GetStarted()
         {
-            bool flag = false;
+            bool started = false;
             lock (_sync_started)
             {
-                flag = _started;
+                started = _started;
             }
 
-            return flag;
+            return started;
         }
 
         /// <summary>

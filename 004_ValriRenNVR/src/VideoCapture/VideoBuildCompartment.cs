@@ -263,14 +263,14 @@ namespace ValriRen.NVR.VideoCapture
         /// <returns>result</returns>
         private bool _SaveFrame(DateTime stop_time, ImageData image_data)
         {
-            bool flag = false;
-            flag = !string.IsNullOrWhiteSpace(VideoOutputPath);
+            bool save = false;
+            save = !string.IsNullOrWhiteSpace(VideoOutputPath);
 
 
-            if (flag)
+            if (save)
             {
-                flag = image_data.Properties.Get<bool>("save_image", false);
-                if (flag)
+                save = image_data.Properties.Get<bool>("save_image", false);
+                if (save)
                 {
                     // Every flagged frame restarts the post-record countdown, even one that ends
                     // the build on duration.
@@ -279,13 +279,13 @@ namespace ValriRen.NVR.VideoCapture
                     // A flagged frame after the stop time ends the current file; the stop time is
                     // then moved forward so the next flagged frame starts a new one.
                     if (image_data.TimeReceived > stop_time)
-                        flag = false;
+                        save = false;
 
                     //time hit
                     if (Math.Abs(stop_time.Subtract(image_data.TimeReceived).TotalSeconds) < 0)
-                        flag = false;
+                        save = false;
 
-                    if (!flag)
+                    if (!save)
                     {
                         _video_stoptime = DateTime.Now.AddSeconds(VideoDurationSeconds);
                         _WriteToLog(LoggingBase.LogActivityType.DebugData, "_SaveFrame", image_data.ImageKey.ToString() + " , Save ended on VideoDurationSeconds criteria");
@@ -301,13 +301,13 @@ namespace ValriRen.NVR.VideoCapture
                     // An unflagged frame is still saved while it is within the post-record seconds
                     // of the last flagged frame, before or after it.
                     if (Math.Abs(image_data.TimeReceived.Subtract(_post_saveimage_countdown).TotalSeconds) < _internal_postrecordseconds)
-                        flag = true;
+                        save = true;
                 }
             }
             else
                 _WriteToLog(LoggingBase.LogActivityType.Error, "_SaveFrame", "Video file output buffer path no set");
 
-            return flag;
+            return save;
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace ValriRen.NVR.VideoCapture
         /// </summary>
         private bool _ParseSize(string size_text, out Size size)
         {
-            bool flag = false;
+            bool parsed = false;
             size = new Size();
             string[] parts = size_text.Split(new char[] { 'x' });
             if (parts.Length == 2)
@@ -373,11 +373,11 @@ namespace ValriRen.NVR.VideoCapture
                     if (int.TryParse(parts[1], out height))
                     {
                         size = new Size(width, height);
-                        flag = true;
+                        parsed = true;
                     }
                 }
             }
-            return flag;
+            return parsed;
         }
 
         private void _BufferImageForPreRecord(ImageData image_data)
