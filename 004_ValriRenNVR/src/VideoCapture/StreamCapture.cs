@@ -311,11 +311,11 @@ namespace ValriRen.NVR.VideoCapture
         private bool _ParseResolution2(string text)
         {
             bool parse_complete = false;
-            string text2 = text.Trim();
-            string[] dims = text2.Split('x');
+            string trimmed = text.Trim();
+            string[] dims = trimmed.Split('x');
             if (dims.Length == 2)
             {
-                string res = text2.Split(new string[] { " " }, StringSplitOptions.None)[0];
+                string res = trimmed.Split(new string[] { " " }, StringSplitOptions.None)[0];
                 if (!_source_res_set)
                 {
                     this.SourceResolution = res;
