@@ -456,7 +456,8 @@ namespace ValriRen.NVR.UI
             if (_GetRowLabel(row, out lae))
             {
                 ToolTip tt = (ToolTip)lae.ToolTip;
-                if (tt != null) tt.Content = wpf_content;
+                if (tt == null) lae.ToolTip = tt = new ToolTip();
+                tt.Content = wpf_content;
                 // A short initial delay of 10 ms makes the tooltip appear almost at once when the
                 // pointer rests on the element.
                 if (wpf_content != null) ToolTipService.SetInitialShowDelay(lae, 10);
