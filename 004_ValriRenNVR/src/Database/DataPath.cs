@@ -205,8 +205,6 @@ namespace ValriRen.NVR.Database
         private bool _last_create_result = false;
 
         //used for adding data
-        private AutoResetEvent _add_autoreset;
-        private IOResult _add_result = new IOResult();
         private ConditionalWeakTable<IOResult, AutoResetEvent> _add_waits = new ConditionalWeakTable<IOResult, AutoResetEvent>();
         public event EventHandler<AddCompletedEventArgs> AddCompleted;
         public class AddCompletedEventArgs : EventArgs
