@@ -286,8 +286,7 @@ namespace ValriRen.NVR.VideoDatabase
 
             TimeSpan time = new TimeSpan(0,0,0,0,0);
             // Cue times are computed from the frame number, so they do not drift. An fps of 0
-            // throws here.
-            int milliseconds_per_frame = 1000/fps;
+            // throws.
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < time_index.Count; i++)
             {
