@@ -220,9 +220,6 @@ namespace CysaDex
 				if( camera_number == -1 )
 				{
 					_all_hours_dates.Add( date.Date );
-				}
-				if( camera_number == -1 )
-				{
 					// This replaces the whole dictionary for the date, dropping any single-camera
 					// entries cached earlier.
 					_time_cache.Hours[ date.Date ] = hours;
