@@ -406,7 +406,6 @@ namespace ValriRen.RemoteAccess
                 }
                 catch (System.Exception)
                 {
-                    ;
                 }
                 finally
                 {
