@@ -70,12 +70,6 @@ namespace GarvoDor
             {
                 _player.BeforeGotFrame -= new EventHandler<SearchFrameInformationArgs>(_player_BeforeGotFrame);
                 _player.GotFrame -= new EventHandler<SearchFrameInformationArgs>(_player_GotFrame);
-
-                IDisposable old_player = ((object)_player) as IDisposable;
-                if (old_player != null)
-                {
-                    old_player.Dispose();
-                }
             }
 
             // The dialog state is the folder path.
