@@ -136,7 +136,7 @@ namespace ValriRen.Utilities.CustomTypes.HTTPServer
                 {
                     // Names are compared without regard to case: "news" and "NEWS" both find an
                     // entry named "NEWS". Null entries are skipped.
-                    if (string.Equals(FolderParameters[i].Name.ToLower(), virtual_name, StringComparison.CurrentCultureIgnoreCase))
+                    if (string.Equals(FolderParameters[i].Name, virtual_name, StringComparison.CurrentCultureIgnoreCase))
                     {
                         result = true;
                         break;
@@ -158,7 +158,7 @@ namespace ValriRen.Utilities.CustomTypes.HTTPServer
             {
                 if (FolderParameters[i] != null)
                 {
-                    if (string.Equals(FolderParameters[i].Name.ToLower(), virtual_name, StringComparison.CurrentCultureIgnoreCase))
+                    if (string.Equals(FolderParameters[i].Name, virtual_name, StringComparison.CurrentCultureIgnoreCase))
                     {
                         // Returns the first match; later entries with the same name are never
                         // reached.
