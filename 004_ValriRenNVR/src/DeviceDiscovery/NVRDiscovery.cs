@@ -43,9 +43,9 @@ namespace ValriRen.NVR.DeviceDiscovery
 
         private void _client_AnnounceDataReceived(object sender, UDPBroadcast.UDPDataReceivedEventArgs e)
         {
-            ValriRen.Utilities.XML.Binary.Serialize s = new ValriRen.Utilities.XML.Binary.Serialize();
+            ValriRen.Utilities.XML.Binary.Serialize s = new ValriRen.Utilities.XML.Binary.Serialize() { LibraryTypesOnly = true };
             var d = s.FromArray(e.ReceiveData);
-            if (d!=null)
+            if (d is CaptureDevice)
             {
                 CaptureDevice device = (CaptureDevice)d;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using ValriRen.NVR.DeviceDiscovery;
@@ -40,6 +41,45 @@ namespace ValriRen.Tests.DeviceDiscovery
                 CaptureDevice device = found.Task.Result;
                 Assert.Equal("http://127.0.0.1:8081/", device.DeviceURI.ToString());
                 Assert.Equal("NVR 1", device.FriendlyName);
+            }
+            finally
+            {
+                discovery.Stop();
+                server.Stop();
+            }
+        }
+
+        [Serializable]
+        private class ForeignType : ISerializable
+        {
+            public static int Read;
+            public ForeignType() { }
+            protected ForeignType(SerializationInfo info, StreamingContext context) { Interlocked.Increment(ref Read); }
+            public void GetObjectData(SerializationInfo info, StreamingContext context) { }
+        }
+
+        [Fact]
+        public void AnAnnouncementHoldingAForeignTypeIsNotRead()
+        {
+            TestStorage.Init();
+            CaptureDevice nvr = new CaptureDevice { DeviceURI = new Uri("http://192.0.2.10:8081/") };
+            CaptureDevice foreign = new CaptureDevice { DeviceURI = new Uri("http://192.0.2.10:8081/") };
+            foreign.Properties.Set("foreign", new ForeignType());
+            int sent = 0;
+            UDPBroadcastServer server = new UDPBroadcastServer { BroadcastInterval = 100 };
+            server.GetMessageToBroadcast += (sender, e) => e.Message = new BinarySerialize().ToArray(Interlocked.Increment(ref sent) % 2 == 0 ? nvr : foreign);
+            NVRDiscovery discovery = new NVRDiscovery { TimeOut = TimeSpan.FromSeconds(30) };
+            ManualResetEventSlim found = new ManualResetEventSlim();
+            discovery.DeviceDiscovered += (sender, e) => found.Set();
+            Assert.True(server.Start());
+            try
+            {
+                Assert.True(discovery.Start());
+                Assert.True(found.Wait(TimeSpan.FromSeconds(20)));
+                int sent_when_found = sent;
+                Assert.True(SpinWait.SpinUntil(() => sent >= sent_when_found + 4, TimeSpan.FromSeconds(10)));
+                Thread.Sleep(300);
+                Assert.Equal(0, ForeignType.Read);
             }
             finally
             {

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace ValriRen.Utilities.XML.Binary
@@ -25,6 +28,12 @@ namespace ValriRen.Utilities.XML.Binary
         {
             get { return _error_message; }
         }
+
+        /// <summary>
+        /// When true, FromArray reads only this library's types and the plain framework types that they
+        /// hold, so bytes from an unknown sender cannot make it build any other type.
+        /// </summary>
+        public bool LibraryTypesOnly { get; set; }
 
         #endregion
 
@@ -66,7 +75,7 @@ namespace ValriRen.Utilities.XML.Binary
             {
                 using (MemoryStream stream = new MemoryStream(data))
                 {
-                    return new BinaryFormatter().Deserialize(stream);
+                    return new BinaryFormatter() { Binder = LibraryTypesOnly ? new LibraryTypesBinder() : null }.Deserialize(stream);
                 }
             }
             catch (Exception e)
@@ -129,6 +138,39 @@ namespace ValriRen.Utilities.XML.Binary
         {
             byte[] data = ToArray(o);
             return _error_message.Length == 0 ? FromArray(data) : null;
+        }
+
+        #endregion
+
+        #region LibraryTypesBinder
+
+        /// <summary>
+        /// Binds a type only when it, its element type and its generic arguments are primitives, enums,
+        /// strings, types of this library or one of the framework types listed here; any other type is
+        /// refused with a SerializationException.
+        /// </summary>
+        private class LibraryTypesBinder : SerializationBinder
+        {
+            private static readonly Type[] _framework_types = { typeof(object), typeof(Uri), typeof(Guid), typeof(System.Drawing.Size), typeof(System.Drawing.Point), typeof(Nullable<>), typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !_IsAllowed(type))
+                    throw new SerializationException("Type not allowed, " + typeName);
+                return type;
+            }
+
+            private static bool _IsAllowed(Type type)
+            {
+                if (type.HasElementType)
+                    return _IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                    return _IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(_IsAllowed);
+                // A dictionary carries its key comparer: the framework's own default comparers are read too.
+                bool is_default_comparer = type.Assembly == typeof(object).Assembly && type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(EqualityComparer<>);
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type.Assembly == typeof(Serialize).Assembly || _framework_types.Contains(type) || is_default_comparer;
+            }
         }
 
         #endregion
