@@ -178,12 +178,11 @@ namespace ValriRen.NVR.UI.ClientServerCommon
             }
 
 
-            _GetDiscoveryCache(FindDevicesOfType);
-
-            // The timer must exist before any discovery starts, because _InitConnection calls
-            // _t.Change; it is created here after _GetDiscoveryCache, so it has to be in place
-            // before the queued _InitConnection runs.
+            // The timer must exist before any discovery starts, because the queued _InitConnection
+            // calls _t.Change; so it is created before _GetDiscoveryCache.
             _t = new Timer(_t_cb);
+
+            _GetDiscoveryCache(FindDevicesOfType);
         }
 
         /// <summary>
