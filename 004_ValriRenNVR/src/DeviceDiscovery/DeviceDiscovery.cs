@@ -25,6 +25,7 @@ namespace ValriRen.NVR.DeviceDiscovery
     public class DeviceDiscoveryCollection : DeviceDiscoveryBase
     {
         private List<DeviceDiscoveryBase> _discovery_implementaions = new List<DeviceDiscoveryBase>();
+        private List<DeviceDiscoveryBase> _discovery_implementations_added = new List<DeviceDiscoveryBase>();
         public event EventHandler<CancelEventArgs> CancelRequest;
         public void Add(DeviceDiscoveryBase discovery_implementation)
         {
@@ -34,7 +35,7 @@ namespace ValriRen.NVR.DeviceDiscovery
             discovery_implementation.TimeOut       = this.TimeOut;
             discovery_implementation.MaximumResults = this.MaximumResults;
             discovery_implementation.CheckForWebserver = this.CheckForWebserver;
-            if (!_discovery_implementaions.Contains(discovery_implementation))
+            if (!_discovery_implementations_added.Contains(discovery_implementation))
             {
                 // Unsubscribing before subscribing keeps each handler attached once, even if the
                 // implementation was already wired to this collection.
@@ -42,7 +43,7 @@ namespace ValriRen.NVR.DeviceDiscovery
                 discovery_implementation.DeviceDiscoveryCompleted -= discovery_implementation_DeviceDiscoveryCompleted;
                 discovery_implementation.DeviceDiscovered += discovery_implementation_DeviceDiscovered;
                 discovery_implementation.DeviceDiscoveryCompleted += discovery_implementation_DeviceDiscoveryCompleted;
-                _discovery_implementaions.Add(discovery_implementation);
+                _discovery_implementations_added.Add(discovery_implementation);
                 this._WriteToLog(ValriRen.NVR.LoggingBase.LogActivityType.DebugData, "Discovery tool added : " + discovery_implementation.GetType().Name );
             }
         }
@@ -81,7 +82,10 @@ namespace ValriRen.NVR.DeviceDiscovery
                 // Devices from an earlier run are dropped so the duplicate checks below only see
                 // this run.
                 this.DiscoveredDevices.Clear();
-                foreach (DeviceDiscoveryBase discover in _discovery_implementaions)
+                // Every added implementation runs again, also those that completed an earlier run.
+                lock (_sync)
+                    _discovery_implementaions = new List<DeviceDiscoveryBase>(_discovery_implementations_added);
+                foreach (DeviceDiscoveryBase discover in _discovery_implementations_added)
                 {
                     // Only the last implementation's result survives this loop.
                     ret = discover.Start();

@@ -101,5 +101,20 @@ namespace ValriRen.Tests.DeviceDiscovery
             Assert.True(ping.Start());
             Assert.True(completed.WaitOne(TimeSpan.FromSeconds(20)));
         }
+
+        [Fact]
+        public void ACollectionRunThatFinishedCanBeStartedAgain()
+        {
+            TestStorage.Init();
+            DeviceDiscoveryCollection collection = new DeviceDiscoveryCollection { CheckForWebserver = false };
+            collection.Add(new Ping { IPAddresses = new List<IPAddress> { IPAddress.Loopback } });
+            AutoResetEvent completed = new AutoResetEvent(false);
+            collection.DeviceDiscoveryCompleted += (sender, e) => completed.Set();
+
+            Assert.True(collection.Start());
+            Assert.True(completed.WaitOne(TimeSpan.FromSeconds(20)));
+            Assert.True(collection.Start());
+            Assert.True(completed.WaitOne(TimeSpan.FromSeconds(20)));
+        }
     }
 }
