@@ -76,10 +76,12 @@ namespace ValriRen.NVR
 				var attribute = (BrowsableAttribute)descriptor.Attributes[typeof(BrowsableAttribute)];
 				// BrowsableAttribute is read-only, so its private backing field is written by
 				// reflection; the attribute found through TypeDescriptor is shared for the type,
-				// so the change affects every instance.
+				// so the change affects every instance. A property without its own attribute gets
+				// the shared default, which every such property of every type reads, so it is left alone.
 				var fieldInfo = attribute.GetType()
 					.GetField("Browsable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
-				fieldInfo.SetValue(attribute, bIsBrowsable);
+				if (attribute != BrowsableAttribute.Default)
+					fieldInfo.SetValue(attribute, bIsBrowsable);
 			}
 		}
         #endregion

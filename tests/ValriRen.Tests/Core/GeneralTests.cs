@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using ValriRen.NVR.UI.PTZ;
 using ValriRen.NVR.Utilities;
 using Xunit;
 using WindowsSize = System.Windows.Size;
@@ -71,6 +73,14 @@ namespace ValriRen.Tests.Core
 
             General.ResizeImage(image, new Size(100, 100), false, out made, true);
             Assert.Equal(new Size(100, 100), made);
+        }
+
+        [Fact]
+        public void HidingAnOptionLeavesTheOtherOptionsBrowsable()
+        {
+            new RS485Config().SetBrowsableProperty("AlwaysShowAdvancedOptions", false);
+
+            Assert.True(TypeDescriptor.GetProperties(typeof(RS485Config))["Address"].IsBrowsable);
         }
     }
 }
