@@ -80,7 +80,7 @@ namespace ValriRen.Utilities
         #endregion  
 
         #region Temporary Variables
-        private Queue _parse_q = new Queue();
+        private Queue _parse_q = Queue.Synchronized(new Queue());
 
         private ArrayList _byte_q = new ArrayList();
 

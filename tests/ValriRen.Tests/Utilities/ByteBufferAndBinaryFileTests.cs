@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Diagnostics;
+using System.Text;
 using System.Threading;
 using ValriRen.Utilities;
 using ValriRen.Utilities.File;
@@ -36,6 +37,25 @@ namespace ValriRen.Tests.Utilities
             Assert.True(flushed_after >= 190, flushed_after.ToString());
             Assert.Equal("abcdef", flushed);
             Assert.Equal(new byte[] { 97, 98, 99, 100, 101, 102 }, flushed_bytes);
+        }
+
+        [Fact]
+        public void StringsAddedWhileTheTimerFlushesComeOutOnceAndInOrder()
+        {
+            ByteBuffer buffer = new ByteBuffer();
+            StringBuilder sent = new StringBuilder(), flushed = new StringBuilder();
+            buffer.OnDataFlush += (data, chars) => { lock (flushed) flushed.Append(chars); };
+
+            for (Stopwatch adding = Stopwatch.StartNew(); adding.ElapsedMilliseconds < 300; )
+            {
+                string digit = (sent.Length % 10).ToString();
+                sent.Append(digit);
+                buffer.Add(digit);
+            }
+            Thread.Sleep(100);
+
+            lock (flushed)
+                Assert.StartsWith(flushed.ToString(), sent.ToString());
         }
 
         [Fact]
