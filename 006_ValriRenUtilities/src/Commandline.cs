@@ -138,12 +138,11 @@ namespace ValriRen.Utilities
         {
             if (!string.IsNullOrEmpty(value))
             {
-                // These are the literal two-character sequences backslash-r and backslash-n, not
-                // control characters; the third replace can match nothing once the first two have
-                // run.
-                value = value.Replace(@"\r", string.Empty);
-                value = value.Replace(@"\n", string.Empty);
-                value = value.Replace(@"\r\n", string.Empty);
+                // These are the control characters carriage return and line feed; the third
+                // replace can match nothing once the first two have run.
+                value = value.Replace("\r", string.Empty);
+                value = value.Replace("\n", string.Empty);
+                value = value.Replace("\r\n", string.Empty);
             }
             return value;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using ValriRen.Utilities;
 using Xunit;
 
@@ -41,6 +42,20 @@ namespace ValriRen.Tests.Utilities
             Assert.Equal(7, commandline.GetArgument("-no-such-switch", 7));
             Assert.Equal("fallback", commandline.GetArgument("-no-such-switch", "fallback"));
             Assert.Equal(7, commandline.GetArgument("-role", 7));
+        }
+
+        /// <summary>
+        /// The host's own arguments hold no Windows path, so this parse runs on arguments set by hand.
+        /// </summary>
+        [Fact]
+        public void AWindowsPathKeepsItsBackslashesBeforeNAndR()
+        {
+            Commandline commandline = new Commandline();
+            commandline.Arguments.Clear();
+            commandline.UnModified.Arguments = new[] { "program", "/file", @"C:\videos\new\rooms\clip.dat" };
+            typeof(Commandline).GetMethod("_Parse", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(commandline, null);
+
+            Assert.Equal(@"C:\videos\new\rooms\clip.dat", commandline.GetArgument("file", string.Empty));
         }
     }
 }
