@@ -200,9 +200,10 @@ namespace ValriRen.NVR.Logging
             lock (_activity_save_sync)
             {
                 // Writers are matched by GetName, so a second writer with the same name is
-                // ignored, but it is still enabled.
+                // ignored, but it is still enabled. The list is replaced, not changed, so a timer
+                // tick that is going through the old list is not disturbed.
                 if (_writers.Where(w => w.GetName() == writer.GetName()).Count() == 0)
-                    _writers.Add(writer);
+                    _writers = new List<ILogWriter>(_writers) { writer };
             }
             EnableWriter(writer.GetName(), true);
         }

@@ -59,6 +59,45 @@ namespace ValriRen.Tests.Core
             Assert.Equal("started", _WaitForEntry(reader.GetApplicationLogFolderInfo, reader, app_key)?.ActivityMessage);
         }
 
+        /// <summary>
+        /// Holds the first Write until released, and counts the entries with the key.
+        /// </summary>
+        private class HeldWriter : ILogWriter
+        {
+            public string Name = "W" + Guid.NewGuid().ToString("N"), Key;
+            public ManualResetEventSlim Inside = new ManualResetEventSlim(), Release = new ManualResetEventSlim(true);
+            public int Found;
+            public string GetName() { return Name; }
+            public void Delete(string folder, TimeSpan older_than, out string error) { error = string.Empty; }
+            public void Write(string folder, Queue<LoggingBase.LogActivity> activity)
+            {
+                Inside.Set();
+                Release.Wait();
+                Interlocked.Add(ref Found, activity.Count(a => a.ActivityKey == Key));
+            }
+        }
+
+        [Fact]
+        public void AWriterAddedWhileTheTimerWritesGetsTheNextEntries()
+        {
+            TestStorage.Init();
+            string key = "K" + Guid.NewGuid().ToString("N");
+            HeldWriter held = new HeldWriter { Key = key }, added = new HeldWriter { Key = key };
+            held.Release.Reset();
+            Log.AddWriter(held);
+            Log.WriteToApplicationLog("C", key, "first");
+            Assert.True(held.Inside.Wait(5000));
+
+            Log.AddWriter(added);
+            held.Release.Set();
+            Log.WriteToApplicationLog("C", key, "second");
+
+            Stopwatch watch = Stopwatch.StartNew();
+            while (added.Found == 0 && watch.Elapsed < TimeSpan.FromSeconds(5))
+                Thread.Sleep(20);
+            Assert.True(added.Found > 0);
+        }
+
         [Fact]
         public void TableLogCountsRemovesAndFindsTheFirstEntryOfTheAskedType()
         {
