@@ -465,8 +465,8 @@ namespace ValriRen.Utilities
                 // Use a mutex to make this operation atomic
                 using(Mutex mutex = new Mutex(false, this._ApplicationName))
                 {
-                    // Get a file lock prior to save
-                    _GetFileLock(mutex, "Save");
+                    // Get a file lock prior to save; without it nothing is written
+                    if (!_GetFileLock(mutex, "Save")) return false;
                     // we need to load entries prior to writing
                     _LoadBeforeSave();
                     // Serialization provider
@@ -718,19 +718,22 @@ namespace ValriRen.Utilities
             return this._settings != null ? true : false;
         }
 
-        private void _GetFileLock(Mutex mutex, string calling_method)
+        private bool _GetFileLock(Mutex mutex, string calling_method)
         {
             try
             {
                 // Waits at most 5000 ms. An AbandonedMutexException means the lock was acquired
                 // after another holder exited without releasing it.
-                mutex.WaitOne(5000);
+                if (mutex.WaitOne(5000)) return true;
+                ErrorMessage = "Method " + calling_method + " : Mutex.WaitOne timed out aquiring lock";
+                return false;
             }
             catch ( AbandonedMutexException am )
             {
-                // lock aquisition failed
+                // the lock is held, but its last holder did not release it
                 ErrorMessage = "Method " + calling_method + " : Mutex.WaitOne Error aquiring lock , " + am.Message;
             }
+            return true;
         }
 
         private void _ReleaseFileLock(Mutex mutex, string calling_method)

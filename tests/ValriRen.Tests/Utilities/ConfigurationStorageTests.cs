@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using ValriRen.Utilities;
 using Xunit;
 
@@ -84,6 +85,32 @@ namespace ValriRen.Tests.Utilities
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void SaveFailsAndWritesNothingWhileAnotherHolderKeepsTheLock()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string application = "Test" + Guid.NewGuid().ToString("N");
+            ManualResetEventSlim held = new ManualResetEventSlim(), release = new ManualResetEventSlim();
+            Thread holder = new Thread(() => { using (Mutex mutex = new Mutex(true, application)) { held.Set(); release.Wait(); mutex.ReleaseMutex(); } });
+            holder.Start();
+            try
+            {
+                Assert.True(held.Wait(5000));
+                ConfigurationStorage storage = _Open(folder, application);
+                storage.Set("name", "value");
+
+                Assert.False(storage.Save());
+                Assert.False(File.Exists(Path.Combine(storage.GetFolderName(), storage.Filename)));
+            }
+            finally
+            {
+                release.Set();
+                holder.Join();
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
             }
         }
     }
