@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -5,6 +6,7 @@ using System.Linq;
 using ValriRen.NVR.Utilities;
 using ValriRen.Utilities;
 using ValriRen.Utilities.Net.IPAddress;
+using ValriRen.Utilities.UI.Drawing;
 using Xunit;
 using ImageCaptioning = ValriRen.Utilities.UI.Graphics.ImageCaptioning;
 
@@ -74,6 +76,16 @@ namespace ValriRen.Tests.Utilities
             Assert.Equal(Color.Black.ToArgb(), frame.GetPixel(25, 35).ToArgb());
             Assert.Equal(Color.White.ToArgb(), frame.GetPixel(15, 35).ToArgb());
             Assert.Equal(new Size(50, 40), graphics.ResizeImage(frame, new Size(50, 40)).Size);
+        }
+
+        [Fact]
+        public void APointOnAnEdgeAtZeroIsInsideARectangleAtTheOrigin()
+        {
+            RectangleGeometry geometry = new RectangleGeometry();
+            List<Rectangle> rects = new List<Rectangle> { new Rectangle(0, 0, 10, 10) };
+
+            Assert.True(geometry.IsPointInside(new Point(0, 5), rects));
+            Assert.True(geometry.IsPointInside(new Point(5, 0), rects));
         }
 
         [Fact]

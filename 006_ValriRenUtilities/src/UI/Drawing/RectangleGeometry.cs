@@ -404,15 +404,11 @@ namespace ValriRen.Utilities.UI.Drawing
             bool b = false;
             for (int i = 0; i < rects.Count; i++)
             {
-                // A point with X or Y equal to zero is never reported inside, even when a
-                // rectangle contains it. An empty list gives false.
-                if (point.X != 0 && point.Y != 0)
+                // An empty list gives false.
+                if (rects[i].Contains(point))
                 {
-                    if (rects[i].Contains(point))
-                    {
-                        b = true;
-                        break;
-                    }
+                    b = true;
+                    break;
                 }
             }
             return b;
