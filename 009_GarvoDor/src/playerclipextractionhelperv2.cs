@@ -103,6 +103,7 @@ namespace GarvoDor
         LocalDatabaseFolderPlayer _player;
         ProgressUIUpdateCallbackDelegate _catalog_async_cb;
         AutoResetEvent _autoreset;
+        bool _extraction_success;
 
         public PlayerClipExtractionHelperV2(LocalDatabaseFolderPlayer player)
         {
@@ -189,7 +190,7 @@ namespace GarvoDor
             // Waits with no timeout, so only a Completed progress event releases the worker.
             _autoreset.WaitOne();
 
-             return result;
+             return result && _extraction_success;
         }
 
         private void Vseh_ExtractionProgress(object sender, VideoSegmentExtractor.ExtractionProgressEventArgs e)
@@ -200,6 +201,7 @@ namespace GarvoDor
 
             if (e.Completed)
             {
+                _extraction_success = e.Success;
                 _autoreset.Set();
             }
         }
@@ -213,6 +215,7 @@ namespace GarvoDor
 
             if (e.Completed)
             {
+                _extraction_success = e.Success;
                 _autoreset.Set();
             }
         }
