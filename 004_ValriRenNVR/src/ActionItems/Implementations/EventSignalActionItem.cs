@@ -64,6 +64,7 @@ namespace ValriRen.NVR.ActionItems.Implementations
             // The name loaded before editing, so saving again under the same name does not count
             // as a clash with itself.
             string original_name = st.EventName;
+            EventSignalActionItemSettings original_settings = st;
             List<string> names = this.GetEventSignalNames(this.ServerSettingAccessor);
             bool need_to_repeat = false;
             do
@@ -96,6 +97,8 @@ namespace ValriRen.NVR.ActionItems.Implementations
                 }
             }
             while (need_to_repeat);
+            if (!ret)
+                this.SetSettings(this, original_settings);
             return ret;
         }
 
