@@ -28,6 +28,7 @@ namespace ValriRen.NVR.VideoCapture
 
         private Dictionary<int, System.Windows.Controls.Image> _DisplaySurfaces = new Dictionary<int, Image>();
         private Dictionary<int, System.Windows.Controls.Image> _HighLightedMotionImageDisplaySurface = new Dictionary<int, Image>();
+        private Dictionary<int, System.Windows.Controls.Image> _HookedImageDisplaySurface = new Dictionary<int, Image>();
         private Dictionary<int, bool> _hidden_display = new Dictionary<int, bool>();
         private Dictionary<int, Size> _DisplaySize = new Dictionary<int, Size>();
         private FrequencyCalculator _fps_calc = new FrequencyCalculator();
@@ -232,8 +233,8 @@ namespace ValriRen.NVR.VideoCapture
 
         
         /// <summary>
-        /// The surface gets null until the first frame creates the bitmap; _AssignWritableBitmap
-        /// then sets Source itself only when it creates a new bitmap, not on this surface.
+        /// The surface gets null until the first frame creates the bitmap; each drawn frame then
+        /// sets it to the id's current bitmap, which a new frame size replaces.
         /// </summary>
         public void HookImageDisplaySurface(int id, System.Windows.Controls.Image surface)
         {
@@ -246,11 +247,12 @@ namespace ValriRen.NVR.VideoCapture
             {
                 surface.Source = _writable_bm[id];
             }
+            _HookedImageDisplaySurface[id] = surface;
         }
 
         public void RemoveHookedImageDisplaySurface(int id)
         {
-
+            _HookedImageDisplaySurface.Remove(id);
         }
 
         /// <summary>
@@ -457,6 +459,8 @@ namespace ValriRen.NVR.VideoCapture
                 byte[] bytes = image_data.Data.ToArray();
                 _AssignWritableBitmap(ref writabl_bitmap, display_surface, bytes, display_resolution);
                 _writable_bm[image_data.ImageKey] = writabl_bitmap;
+                if (_HookedImageDisplaySurface.ContainsKey(image_data.ImageKey))
+                    _HookedImageDisplaySurface[image_data.ImageKey].Source = writabl_bitmap;
 
                 //we don't know the resolution ..we just retrieved it
                 #region set the resolution_display
