@@ -937,9 +937,10 @@ namespace ValriRen.WPF.UI
             lock (_images_sync)
             {
                 Image img = _GetSelected();
-                // This throws when nothing is selected, because _GetSelected returns null. The
-                // lock guards against tag replacement during a swap.
-                index = ((ImageParameters)img.Tag).Index;    
+                // Position 0 is returned when nothing is selected yet. The lock guards against
+                // tag replacement during a swap.
+                if (img != null)
+                    index = ((ImageParameters)img.Tag).Index;    
             }
             return index;
         }
