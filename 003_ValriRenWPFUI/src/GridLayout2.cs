@@ -1496,12 +1496,13 @@ namespace ValriRen.WPF.UI
 
     public int GetSelectedPositionNumber()
     {
-      // Throws if nothing is selected, because _GetSelected then returns null.
+      // Position 0 is returned when nothing is selected yet.
       int index = 0;
       lock (_images_sync)
       {
         Image selected = _GetSelected();
-        index = ((ImageParameters)selected.Tag).Index;
+        if (selected != null)
+          index = ((ImageParameters)selected.Tag).Index;
       }
       return index;
     }
