@@ -75,7 +75,7 @@ namespace ValriRen.NVR
         {
             public int DATA_FILESIZE { get; set; }
             public int DATAPATH_MINIMUM_FREE_SPACE { get; set; }
-            public int DATAPATH_MINIMUM_SIZE { get; set; }
+            public long DATAPATH_MINIMUM_SIZE { get; set; }
             public int MAXIMUMDATAFOLDERCOUNT { get; set; }
             public string ClassName { get; set; }
 
@@ -91,10 +91,11 @@ namespace ValriRen.NVR
             public Database()
             {
                 DATA_FILESIZE = 128000000;
-                // DATA_FILESIZE and the values derived from it are int, so each product must stay
-                // at or below int.MaxValue (2,147,483,647). Times 10 gives 1,280,000,000.
+                // DATA_FILESIZE and the free space derived from it are int, so that product must
+                // stay at or below int.MaxValue (2,147,483,647). Times 10 gives 1,280,000,000; the
+                // minimum size, times 50, is 6,400,000,000 and is a long.
                 DATAPATH_MINIMUM_FREE_SPACE = DATA_FILESIZE * 10;
-                DATAPATH_MINIMUM_SIZE = DATA_FILESIZE * 50;
+                DATAPATH_MINIMUM_SIZE = DATA_FILESIZE * 50L;
                 MAXIMUMDATAFOLDERCOUNT = int.MaxValue;
                 ClassName = "SGDatabase";
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ValriRen.NVR.Database;
+using ValriRen.NVR.Database.LowLevel;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.NVR.VideoDatabase;
 using Xunit;
@@ -103,6 +104,18 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.Equal(new List<long> { 1001 }, day.GetDataIDs(1));
             Assert.Equal((DateTime?)start.Date.AddDays(1), rest.Single().Date);
             Assert.Equal(new List<long> { 1002 }, rest.Single().GetDataIDs(1));
+        }
+
+        [Fact]
+        public void ASmallDatapathIsRaisedToTheMinimumSizeWhenTheDiskHasRoom()
+        {
+            string folder = Path.Combine(TestStorage.Root, "systemtable-" + Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            SystemTableReadWriteConfigFile tables = new SystemTableReadWriteConfigFile();
+            long minimum = 128000000L * 50;
+
+            Assert.True(tables.Write(folder, new IndexIO.SystemTable { DatabaseID = "DB", DatapathID = 1, MaximumSize = 3000000000L }));
+            Assert.Equal(new FileSystemIO().GetFreeSpace(folder) > minimum ? minimum : 3000000000L, tables.Read(folder).MaximumSize);
         }
 
         [Fact]
