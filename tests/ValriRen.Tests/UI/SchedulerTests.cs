@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
 using System.Threading;
 using ValriRen.NVR.UI.InternalScheduler;
 using Xunit;
@@ -35,6 +37,22 @@ namespace ValriRen.Tests.UI
             ScheduleParameters schedule = new ScheduleParameters { StartTimeSpan = TimeSpan.FromSeconds(90), RecurringTime = recurring };
 
             Assert.Equal("On Start Wait 1 min 30 sec, every Mon,Wed from " + recurring.StartTime.ToLongTimeString() + " to " + recurring.EndTime.ToLongTimeString(), schedule.ToString());
+        }
+
+        [Fact]
+        public void AScheduleWithAnEndSpanIsReadBackWithItsEndDate()
+        {
+            DateTime start = new DateTime(2021, 3, 5, 10, 0, 0);
+            ScheduleParameters schedule = new ScheduleParameters { StartDate = new StartDateTime(start), EndTimeSpan = TimeSpan.FromHours(2) };
+            DataContractSerializer serializer = new DataContractSerializer(typeof(ScheduleParameters));
+            MemoryStream stream = new MemoryStream();
+            serializer.WriteObject(stream, schedule);
+            stream.Position = 0;
+
+            ScheduleParameters read = (ScheduleParameters)serializer.ReadObject(stream);
+
+            Assert.Equal(start.AddHours(2), read.EndDate.DateAndTime);
+            Assert.Equal(TimeSpan.FromHours(2), read.EndTimeSpan);
         }
 
         [Fact]

@@ -433,11 +433,13 @@ namespace ValriRen.NVR.UI.InternalScheduler
             {
                 return _EndTimeSpan;
             }
-            // Setting this also replaces EndDate with StartDate plus the span, so StartDate must
-            // be set first; assigning null throws on .Value.
+            // Setting a span also replaces EndDate with StartDate plus the span. Null, or a span
+            // set while StartDate is still unset (as when a schedule is read back), is only kept.
             set
             {
                 _EndTimeSpan = value;
+                if (!value.HasValue || this.StartDate == null)
+                    return;
 
                 this.EndDate = new EndDateTime();
 
