@@ -140,8 +140,8 @@ namespace ValriRen.NVR.VideoDatabase
                         Cancel();
                 }
 
-                // This is reset on every day, so the start constraint below applies on every day
-                // whose date is on or after start.Date, and not only on the first.
+                // This is reset on every day, and the start constraint below applies only on the
+                // first day, the one whose date is start.Date.
                 bool start_date_found = false;
 
                 // Get day table ids.
@@ -165,7 +165,7 @@ namespace ValriRen.NVR.VideoDatabase
                         // Only the first day is queried at creation_time itself. Later days begin
                         // at midnight, because creation_time is moved to the next date at the
                         // bottom of the loop.
-                        if (creation_time.Date >= start.Date)
+                        if (creation_time.Date == start.Date)
                         {
                             start_time_contstraint = start_date_found == false;
                             start_date_found = true;

@@ -118,6 +118,36 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.Equal(new FileSystemIO().GetFreeSpace(folder) > minimum ? minimum : 3000000000L, tables.Read(folder).MaximumSize);
         }
 
+        /// <summary>
+        /// Day tables held in memory, as the catalog builder reads them from the database.
+        /// </summary>
+        private class DayTablesInMemory : IVideoDatabaseAccess
+        {
+            public readonly DayTableCollection Collection = new DayTableCollection();
+            public readonly Dictionary<long, DayTable> Tables = new Dictionary<long, DayTable>();
+            public DayTableCollection GetDayTableCollection() { return Collection; }
+            public bool LoadDayTable(long id, out DayTable dt) { return Tables.TryGetValue(id, out dt); }
+            public IOResult FindData(long dataid, out DatafileInfo datafileInfo) { datafileInfo = null; return new IOResult(); }
+        }
+
+        [Fact]
+        public void CatalogOverTwoDaysHoldsTheRecordingsOfTheSecondDay()
+        {
+            DateTime start = new DateTime(2021, 3, 5, 10, 0, 0);
+            DayTablesInMemory access = new DayTablesInMemory();
+            List<DayTable> rest;
+            for (int day = 0; day < 2; day++)
+            {
+                access.Tables[day + 1] = new DayTable();
+                access.Tables[day + 1].Add(1, start.AddDays(day), start.AddDays(day).AddMinutes(1), 1001 + day, out rest);
+                access.Collection.Add(day + 1, access.Tables[day + 1]);
+            }
+            Dictionary<long, CameraRecordCatalog> catalog;
+
+            Assert.True(new VideoCatalogBuilder("two days", null) { DatabaseAccessMethod = access }.CreateCatalogIndex(1, start, start.AddDays(1).AddHours(1), out catalog));
+            Assert.Equal(new long[] { 1001, 1002 }, catalog.Keys.OrderBy(k => k));
+        }
+
         [Fact]
         public void FrameTableFindsTheFirstAndLastDayAcrossAYearEnd()
         {
