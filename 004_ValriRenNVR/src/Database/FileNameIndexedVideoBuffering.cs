@@ -43,8 +43,8 @@ namespace ValriRen.NVR.Database
                 //however the data file exists under a temporary original filename so we need to rename it
                 //before just updating the source buffer databse with the newly recalculated filename for it (for playback purposes)...
                 result_id = dfi.DBRecordID;
-                // The new name is recorded before the move is tried. A failed move is swallowed,
-                // so this entry can name a file that does not exist.
+                // The new name is recorded before the move is tried. A failed move puts the
+                // original name back and gives -1, so this entry names the file that exists.
                 image_properties.Set(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, dfi.Datafilename);
 
                 //move the from file to the target file (rename it because it was precalculated to be unique...)
@@ -52,7 +52,7 @@ namespace ValriRen.NVR.Database
                 {
                     System.IO.File.Move(Path.Combine(from_datapath, from_datafile), dfi.Datafilename);
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { image_properties.Set(_constants.DATABASE.VIDEO_BUFFERING.OUTPUT_FILENAME, Path.Combine(from_datapath, from_datafile)); result_id = -1; }
 
                 // Registers the folder so that FindNext, Delete, GetRecordCount and Purge will
                 // search it.

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ValriRen.NVR;
 using ValriRen.NVR.Database;
 using ValriRen.NVR.Database.LowLevel;
+using ValriRen.NVR.Utilities;
 using ValriRen.NVR.VideoCapture.VideoIndexing;
 using ValriRen.NVR.VideoDatabase;
 using Xunit;
@@ -116,6 +118,28 @@ namespace ValriRen.Tests.VideoDatabase
 
             Assert.True(tables.Write(folder, new IndexIO.SystemTable { DatabaseID = "DB", DatapathID = 1, MaximumSize = 3000000000L }));
             Assert.Equal(new FileSystemIO().GetFreeSpace(folder) > minimum ? minimum : 3000000000L, tables.Read(folder).MaximumSize);
+        }
+
+        [Fact]
+        public void ABufferedClipThatCannotBeRenamedKeepsItsNameAndIsNotCounted()
+        {
+            string folder = Path.Combine(TestStorage.Root, "buffer-" + Guid.NewGuid().ToString());
+            string clip = Path.Combine(folder, "clip.mp4");
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(clip, new byte[100]);
+            var keys = new Constants().DATABASE.VIDEO_BUFFERING;
+            BasicPropertyBag properties = new BasicPropertyBag();
+            properties.Set(keys.OUTPUT_FILENAME, clip);
+            properties.Set(keys.STARTTIME, new DateTime(2021, 3, 5, 10, 0, 0));
+            properties.Set(keys.ENDTIME, new DateTime(2021, 3, 5, 10, 0, 2));
+            DatafileInfo info;
+            VideoDatabaseHandler.ConvertToDataFileInfo(properties, out info);
+            info.DBRecordID = 1;
+            // A folder holds the name the clip is to be renamed to (the folder's first record id).
+            Directory.CreateDirectory(Path.Combine(folder, new V2DataFileFormat().CreateDatafilename(info)));
+
+            Assert.Equal(-1, new FileNameIndexedVideoBuffering().Add(properties));
+            Assert.Equal(clip, properties.Get<string>(keys.OUTPUT_FILENAME, string.Empty));
         }
 
         /// <summary>
