@@ -23,6 +23,9 @@ namespace ValriRen.NVR.Database
             int invalidFilenamesDeleted = 0;
             int overLimitFilesDeleted = 0;
             bool cancelled = false;
+            // The reader's names before any deletion: the names marked below push them out of the
+            // five-entry list, so they are checked here as well.
+            List<string> last_find = VideoBufferPathsCache.GetLastFind();
             foreach (string path in paths)
             {
                 if (cancelled)
@@ -93,7 +96,7 @@ namespace ValriRen.NVR.Database
                         {
                             // Recently found names are skipped and then added to that list, so the
                             // reader skips files that are about to be deleted.
-                            if (!VideoBufferPathsCache.GetLastFind().Contains(files_oldest_first[current_file_to_delete].Name)) //only delete if it is definitely not the same one as what the service applicaiton is trying to find...
+                            if (!last_find.Contains(files_oldest_first[current_file_to_delete].Name) && !VideoBufferPathsCache.GetLastFind().Contains(files_oldest_first[current_file_to_delete].Name)) //only delete if it is definitely not the same one as what the service applicaiton is trying to find...
                             {
                                 VideoBufferPathsCache.SetLastFind(files_oldest_first[current_file_to_delete].Name);
                                 cancelled = message_callback.Invoke("Deleting overlimit file : " + files_oldest_first[current_file_to_delete].FullName);
