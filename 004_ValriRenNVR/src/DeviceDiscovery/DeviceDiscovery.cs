@@ -53,8 +53,8 @@ namespace ValriRen.NVR.DeviceDiscovery
         /// </summary>
         public override void Stop()
         {
-            // The list only shrinks when the completed handler removes an implementation, and that
-            // handler takes the same lock. Monitor locks are re-entrant, so a completion raised on
+            // Between starts the list only shrinks when the completed handler removes an
+            // implementation, and that handler takes the same lock. Monitor locks are re-entrant, so a completion raised on
             // this thread during Stop can still get in.
             lock (_sync)
             {
