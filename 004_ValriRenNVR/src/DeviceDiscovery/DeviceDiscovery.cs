@@ -903,10 +903,11 @@ namespace ValriRen.NVR.DeviceDiscovery
                                             }
                                         }
                                         device.Standard = DeviceStandard.Encoder;
-                                        // assign device mac, ip addresses from device properties
-                                        this.EncoderTemplates[templateIndex].MACAddress = device.Properties.Get<string>(consts.VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS, string.Empty);
-                                        this.EncoderTemplates[templateIndex].IPAddress = device.DeviceURI.Host;
-                                        device.Properties.Set("encoder", this.EncoderTemplates[templateIndex]); //add template settings into devices settings - we need these
+                                        // assign device mac, ip addresses from device properties, on the device's own copy of the template
+                                        AnalogEncoder.EncoderTemplate encoder = new ValriRen.Utilities.XML.Serialize().CloneObject(this.EncoderTemplates[templateIndex]);
+                                        encoder.MACAddress = device.Properties.Get<string>(consts.VIDEOCAPTURE.DEVICE.PROPERTIES.MAC_ADDRESS, string.Empty);
+                                        encoder.IPAddress = device.DeviceURI.Host;
+                                        device.Properties.Set("encoder", encoder); //add template settings into devices settings - we need these
                                     }
                                 }
                                 // In encoders-only mode, only devices that matched a template are
