@@ -108,15 +108,16 @@ namespace ValriRen.NVR.VideoDatabase
                             tableIndex.RemoveBeginningToIndex(beginning_split_frame);
                             beginning_split_total = tableIndex.TimeIndex.Count;
                         }
-                        else if (i == (sort_catalog.Count - 1))
+                        if (i == (sort_catalog.Count - 1))
                         {
                             if (!tableIndex.GetEqualOrLessThanPosition(bookmark.EndDate, out end_split_frame))
                                 end_split_frame = 0;
                             // An end point on the last frame needs no cut. Zero stands for "no
-                            // trim" here, and the split step checks for it.
+                            // trim" here: the split step checks for it, and the index keeps every frame.
                             if (end_split_frame == (tableIndex.TimeIndex.Count - 1))
                                 end_split_frame = 0;
-                            tableIndex.RemoveAfterIndexToEnd(end_split_frame);
+                            if (end_split_frame > 0)
+                                tableIndex.RemoveAfterIndexToEnd(end_split_frame);
                         }
                     }
                     // Keeps the joined timeline in order. A file whose first timestamp falls
@@ -165,8 +166,8 @@ namespace ValriRen.NVR.VideoDatabase
                                 sort_catalog[0].DataFilePath = new_video_filename;
                         }
                         // The last file is cut only when the first cut succeeded and an end point
-                        // was found. With a single file, only the leading cut applies, because the
-                        // end check is in the else branch.
+                        // was found. With a single file, the end cut applies to the file the first
+                        // cut made, and its end point was found after the leading frames were removed.
                         if (success && end_split_frame>0)
                         {
                             success = _SplitFile(sort_catalog[sort_catalog.Count-1].DataFilePath, 0, end_split_frame, 0, out new_video_filename);

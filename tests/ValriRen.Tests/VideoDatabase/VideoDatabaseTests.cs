@@ -142,6 +142,19 @@ namespace ValriRen.Tests.VideoDatabase
             Assert.Equal(40, index.TotalFrames);
             Assert.Equal(_db.Start, index.TimeIndex.First());
             Assert.Equal(_db.Start.AddMilliseconds(3900), index.TimeIndex.Last());
+
+            // With trimming on, a range inside one recording is cut at both of its ends, and a range
+            // past the recording's last frame keeps every frame up to it.
+            foreach ((int end, int frames) in new[] { (1500, 11), (1950, 15) })
+            {
+                bookmark = _Bookmark(handler.Adorner, Path.Combine(handler.Adorner.DefaultOutputFolder, "trimmed" + end + ".mp4"));
+                bookmark.StartDate = _db.Start.AddMilliseconds(500);
+                bookmark.EndDate = _db.Start.AddMilliseconds(end);
+                new VideoDatabaseFastClipExtractor(bookmark.ID, _db.Group) { TrimVideo = true }.Start(bookmark);
+                Assert.True(new VideoFileIndexer().ExtractIndex(bookmark.OutputFilename, out index));
+                Assert.Equal(frames, index.TotalFrames);
+                Assert.Equal(_db.Start.AddMilliseconds(500 + 100 * (frames - 1)), index.TimeIndex.Last());
+            }
         }
 
         [Fact]
