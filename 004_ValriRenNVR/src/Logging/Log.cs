@@ -110,7 +110,7 @@ namespace ValriRen.NVR.Logging
                 }
                 if (queue_to_save.Count > 0)
                 {
-                    foreach (ILogWriter writer in _writers)
+                    foreach (ILogWriter writer in _writers.Where(w => _enable_writers.TryGetValue(w.GetName(), out bool enabled) && enabled))
                     {
                         try
                         {
@@ -137,7 +137,7 @@ namespace ValriRen.NVR.Logging
                 // delete old files
                 if (Math.Abs(DateTime.Now.Subtract(_activity_last_delete).TotalMinutes) >= 5)
                 {
-                    foreach (ILogWriter writer in _writers)
+                    foreach (ILogWriter writer in _writers.Where(w => _enable_writers.TryGetValue(w.GetName(), out bool enabled) && enabled))
                     {
                         try
                         {

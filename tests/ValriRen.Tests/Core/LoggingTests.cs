@@ -96,6 +96,14 @@ namespace ValriRen.Tests.Core
             while (added.Found == 0 && watch.Elapsed < TimeSpan.FromSeconds(5))
                 Thread.Sleep(20);
             Assert.True(added.Found > 0);
+
+            // A disabled writer gets nothing more, while the writer after it still does.
+            Log.EnableWriter(held.Name, false);
+            Log.WriteToApplicationLog("C", key, "third");
+            while (added.Found < 4 && watch.Elapsed < TimeSpan.FromSeconds(10))
+                Thread.Sleep(20);
+            Assert.Equal(4, added.Found);
+            Assert.Equal(4, held.Found);
         }
 
         [Fact]
