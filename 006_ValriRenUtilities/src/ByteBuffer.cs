@@ -143,10 +143,10 @@ namespace ValriRen.Utilities
             // about one entry per millisecond.
             if (_parse_q.Count > 0)
             {
-                string current = (string)_parse_q.Dequeue();
-                if (!string.IsNullOrEmpty(current))
+                object current = _parse_q.Dequeue();
+                if (current is byte[] || !string.IsNullOrEmpty((string)current))
                 {
-                    byte[] data = StringToByteArray(current);
+                    byte[] data = current as byte[] ?? StringToByteArray((string)current);
                     for (int i = 0; i < data.Length; i++)
                     {
                         _byte_q.Add(data[i]);
@@ -216,10 +216,8 @@ namespace ValriRen.Utilities
             // A null array throws here, while the string overload ignores null.
             if(data.Length > 0)
 	        {
-                // Bytes above 127 become '?' when converted to a string, and that survives the
-                // round trip, so binary data is changed.
-                string value = ByteArrayToString(data);
-		        _parse_q.Enqueue(value);
+                // A copy of the bytes is queued as it is, so binary data is flushed unchanged.
+		        _parse_q.Enqueue(data.Clone());
 	        }
         }
 

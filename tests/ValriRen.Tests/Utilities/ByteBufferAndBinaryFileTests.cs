@@ -37,6 +37,12 @@ namespace ValriRen.Tests.Utilities
             Assert.True(flushed_after >= 190, flushed_after.ToString());
             Assert.Equal("abcdef", flushed);
             Assert.Equal(new byte[] { 97, 98, 99, 100, 101, 102 }, flushed_bytes);
+
+            // Bytes above 127 are flushed as they were added.
+            done.Reset();
+            buffer.Add(new byte[] { 1, 128, 255 });
+            Assert.True(done.Wait(5000));
+            Assert.Equal(new byte[] { 1, 128, 255 }, flushed_bytes);
         }
 
         [Fact]
